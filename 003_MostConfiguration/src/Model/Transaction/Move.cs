@@ -1,0 +1,6 @@
+namespace Most.Configuration.Model.Transaction
+{
+	public class Move : Copy
+	{
+	};
+}

@@ -1,0 +1,15 @@
+namespace Talritra.Model
+{
+    public enum PlatformType
+    {
+        /// <summary>
+        /// Zero is the default value, so an unset PlatformType reads as Custom; the order of the
+        /// other members fixes their numeric values.
+        /// </summary>
+        Custom = 0,
+        TalritraGameCenter,
+        BASE,
+        Steam,
+        VKPlay
+    }
+}

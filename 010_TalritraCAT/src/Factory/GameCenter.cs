@@ -1,0 +1,19 @@
+using Talritra.CAT.Model;
+using Talritra.Installation;
+
+namespace Talritra.CAT.Factory
+{
+	public static class GameCenter
+	{
+		public static Model.GameCenter Generate()
+		{
+			// Returns null when not installed so lgc is left out of the JSON.
+			if (!TalritraGameCenter.Executable.IsInstalled)
+			{
+				return null;
+			}
+
+			return new Model.GameCenter {installation_id = TalritraGameCenter.Id};
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using System.Threading.Tasks;
+
+namespace Most.Common.Services.NavigationService
+{
+	public enum NavigationDirection
+	{
+		Modifications,
+		Settings,
+		Information,
+		ClientSelection
+	}
+	/// <summary>
+	/// Switches the shown section; forcedNavigate is optional and null by default.
+	/// </summary>
+	public interface INavigationService
+	{
+		Task NavigateToAsync(NavigationDirection section, bool? forcedNavigate = null);
+	}
+}

@@ -1,0 +1,18 @@
+namespace Talritra.Application.ViewModel
+{
+  /// <summary>
+  /// Base Class for Windows View Models 
+  /// </summary>
+  public abstract class ViewModelBase : PropertyChangedBase, IViewModelBase
+  {
+    #region constructor
+
+    /// <summary>
+    /// Protected, so only derived view models can be constructed.
+    /// </summary>
+    protected ViewModelBase() : base()
+    {
+    }
+    #endregion
+  }
+}

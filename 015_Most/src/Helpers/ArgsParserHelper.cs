@@ -1,0 +1,27 @@
+using System;
+
+namespace Most.Helpers
+{
+    public static class ArgsParserHelper
+    {
+        /// <summary>
+        /// The prefix match ignores case, e.g. "/version:1.2" gives "1.2". Any other argument
+        /// becomes cacheUrl, and the last one wins.
+        /// </summary>
+        public static void Parse(string[] arguments, out string cacheUrl, out string preferredVersion)
+        {
+            cacheUrl = preferredVersion = null;
+
+            foreach (var argument in arguments)
+            {
+                if(argument.ToUpper().StartsWith(PreferredVersionFormat))
+                    preferredVersion = argument.Substring(PreferredVersionFormat.Length);
+                else
+                    cacheUrl = argument;
+            }
+        }
+        
+        
+       public const string PreferredVersionFormat = "/VERSION:";
+    }
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Talritra;
+using Microsoft.Web.WebView2.Core;
+
+namespace Most.UI.Services.Calendar
+{
+    public class LazyWebViewProvider : IWebViewProvider
+    {
+        private bool _disposed;
+        private CoreWebView2? _webView;
+        /// <summary>
+        /// Created once and never replaced. It completes on the first registration, and from then
+        /// on every caller gets that WebView.
+        /// </summary>
+        private readonly TaskCompletionSource<CoreWebView2> _webViewTcs;
+        private readonly object _lock = new object();
+
+        public event EventHandler? WebViewReady;
+
+        /// <summary>
+        /// Follows the stored reference, not the task. It turns false after an unregister or a
+        /// process failure even though the task stays completed.
+        /// </summary>
+        public bool IsReady => _webView != null;
+
+        public LazyWebViewProvider()
+        {
+            _webViewTcs = new TaskCompletionSource<CoreWebView2>();
+        }
+
+        public async Task<CoreWebView2> GetWebViewAsync(CancellationToken cancellationToken = default)
+        {
+            if (_disposed)
+            {
+                throw new ObjectDisposedException(nameof(LazyWebViewProvider));
+            }
+
+            // The registration is disposed when the await ends. TrySetCanceled has no effect once
+            // the task already holds a WebView.
+            using (cancellationToken.Register(() => _webViewTcs.TrySetCanceled(cancellationToken)))
+            {
+                return await _webViewTcs.Task;
+            }
+        }
+
+        /// <summary>
+        /// Регистрирует WebView2 в провайдере.
+        /// </summary>
+        public void RegisterWebView(CoreWebView2 webView)
+        {
+            if (_disposed)
+            {
+                return;
+            }
+
+            lock (_lock)
+            {
+                // The first registration wins; later calls are ignored while a WebView is held.
+                if (_webView != null)
+                {
+                    return;
+                }
+
+                _webView = webView;
+                _webView.ProcessFailed += OnWebViewProcessFailed;
+                _webViewTcs.TrySetResult(_webView);
+
+                // Raised inside the lock, so handlers run on the registering thread while the lock
+                // is held.
+                WebViewReady?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public void UnregisterWebView()
+        {
+            if (_disposed)
+            {
+                return;
+            }
+
+            lock (_lock)
+            {
+                if (_webView != null)
+                {
+                    _webView.ProcessFailed -= OnWebViewProcessFailed;
+                    _webView = null;
+                }
+            }
+        }
+
+        private void OnWebViewProcessFailed(object? sender, CoreWebView2ProcessFailedEventArgs e)
+        {
+            Logger.Log($"LazyWebViewProvider: Процесс WebView завершился с ошибкой: {e.Reason}");
+
+            lock (_lock)
+            {
+                var tcs = _webViewTcs;
+
+                // Инвалидируем ссылку на старый WebView.
+                if (tcs.Task.IsCompleted && !tcs.Task.IsFaulted)
+                {
+                    // Only detaches the handler and drops the reference. The completed task keeps
+                    // the old WebView.
+                    _webView!.ProcessFailed -= OnWebViewProcessFailed;
+                    _webView = null;
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            if (_disposed)
+            {
+                return;
+            }
+
+            // Must run before the flag is set, because UnregisterWebView returns early once
+            // disposed.
+            UnregisterWebView();
+            _disposed = true;
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace Most.UI.View.Authorization {
+  public partial class ExternalAuthView: UserControl {
+    public ExternalAuthView() {
+    }
+  }
+}

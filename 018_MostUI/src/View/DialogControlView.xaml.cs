@@ -1,0 +1,9 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Most.UI.View {
+  public partial class DialogControlView: UserControl {
+    public DialogControlView() {
+    }
+  }
+}

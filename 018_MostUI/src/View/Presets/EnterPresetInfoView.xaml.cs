@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace Most.UI.View.Presets {
+  public partial class EnterPresetInfoView: UserControl {
+    public EnterPresetInfoView() {
+    }
+  }
+}
