@@ -8,7 +8,10 @@ namespace Most.Web
     {
         public static class Information
         {
-            public const string Url = "http://iam.gcdn.co/info";
+            /// <summary>
+            /// Set from outside to point the request elsewhere (tests use 127.0.0.1).
+            /// </summary>
+            public static string Url { get; set; } = "http://iam.gcdn.co/info";
 
             /// <summary>
             /// Returns null when the request fails or the body is empty; empty lines are dropped.

@@ -14,14 +14,14 @@ namespace Talritra
 		#region Images
 
 		/// <summary>
-		/// Keys are launcher names; "Launcher" must match Korabli.Launcher.Name for that logo to be
+		/// Keys are launcher names; "Launcher" must match Game.Launcher.Name for that logo to be
 		/// found.
 		/// </summary>
 		public static Dictionary<String, List<BitmapImage>> Images = new Dictionary<String, List<BitmapImage>>()
 		{
-			{ "Launcher", new List<BitmapImage>() { ImageItemConverter.Load(Resources.wows_logo) } },
-			{ GameCenter.Name, new List<BitmapImage>() { ImageItemConverter.Load(Resources.lgc_logo) } },
-			{ "Steam", new List<BitmapImage>() { ImageItemConverter.Load(Resources.steam_logo) } }
+			{ "Launcher", new List<BitmapImage>() { ImageItemConverter.Load(Properties.Resources.wows_logo) } },
+			{ TalritraGameCenter.Name, new List<BitmapImage>() { ImageItemConverter.Load(Properties.Resources.lgc_logo) } },
+			{ "Steam", new List<BitmapImage>() { ImageItemConverter.Load(Properties.Resources.steam_logo) } }
 		};
 
 		#endregion

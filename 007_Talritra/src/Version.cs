@@ -69,9 +69,8 @@ namespace Talritra
                             switch (subVersions.Length)
                             {
                                 case 3:
-                                    // Three parts keep only the first two: "1.2.3" becomes
-                                    // 1.2.0.0.
-                                    newVersion = string.Format("{0}.{1}.{2}.{3}", subVersions[0], subVersions[1], 0, 0);
+                                    // Three parts are kept: "1.2.3" becomes 1.2.3.0.
+                                    newVersion = string.Format("{0}.{1}.{2}.{3}", subVersions[0], subVersions[1], subVersions[2], 0);
                                     break;
                                 case 4:
                                     newVersion = string.Format("{0}.{1}.{2}.{3}", subVersions[0], subVersions[1], subVersions[2], 0);

@@ -2,7 +2,7 @@ namespace Most.Transactions.Putty
 {
   internal class Program
   {
-    static void Main(string[] args)
+    static int Main(string[] args)
     {
       // Short-circuit order matters: loading needs a parsed path, and the engine needs a loaded
       // document.
@@ -13,8 +13,11 @@ namespace Most.Transactions.Putty
       {
         // Saving happens only after all three steps succeed, so a failed run leaves the list and
         // its backup untouched.
-        Storage.Transactions.Save(document);
+        if (Storage.Transactions.Save(document))
+          return 0;
       }
+      // A failed step has already printed its error; the exit code tells the caller.
+      return 1;
     }
   }
 }

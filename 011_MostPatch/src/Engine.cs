@@ -207,16 +207,14 @@ namespace Most.Patch
 
             /// <summary>
             /// With Unique true, refuses the add when an equal element already exists among the
-            /// children. The element compared is the first element sibling after the first payload
-            /// node, which is normally the leading whitespace text. Whitespace-sensitive DeepEquals
-            /// means formatting differences count as different.
+            /// children. The element compared is the first element of the payload.
+            /// Whitespace-sensitive DeepEquals means formatting differences count as different.
             /// </summary>
             static private bool CanAdd(XElement sourceElement, XElement patchElement, IEnumerable<XNode> nodes)
             {
                 if (Attribute.IsUnique(patchElement))
                 {
-                    XNode firstNode = nodes.FirstOrDefault();
-                    XElement nextElement = firstNode?.ElementsAfterSelf()?.FirstOrDefault();
+                    XElement nextElement = nodes.OfType<XElement>().FirstOrDefault();
 
                     foreach (var element in sourceElement.Elements())
                         if (XNode.DeepEquals(element, nextElement))

@@ -33,7 +33,7 @@ namespace Talritra.Application
       Available = true;
       Id = id;
       AssemblyInfo = assemblyInfo;
-      Executable = Factory.Executable.Generate(assemblyInfo.Assembly);
+      Executable = Talritra.Factory.Executable.Generate(assemblyInfo.Assembly);
       Configuration = new Configuration(dataPath);
       MainWindow = new MainWindow();
       MessageBox = new MessageBox();

@@ -12,7 +12,6 @@ using Most.VictoryDayAnimation.Services.Core.Interfaces;
 using Most.VictoryDayAnimation.Services.Engine;
 using Most.VictoryDayAnimation.Services.Rendering;
 using Most.VictoryDayAnimation.Services.Sound;
-using Most.VictoryDayAnimation.Utils;
 using Most.VictoryDayAnimation.ViewModels;
 using SkiaSharp;
 using SkiaSharp.Views.Desktop;
@@ -69,7 +68,7 @@ namespace Most.VictoryDayAnimation.Services
                 {
                     // Only VehicleType.Tank picks the tank sound; every other vehicle type gets
                     // the ship sound.
-                    string soundPath = config.VehicleType == VehicleType.Tank
+                    string soundPath = config.VehicleType == VehicleTypeEnum.Tank
                         ? config.TankSoundPath
                         : config.ShipSoundPath;
 
@@ -123,14 +122,14 @@ namespace Most.VictoryDayAnimation.Services
         /// </summary>
         private string GetLeaderImagePath()
         {
-            return _config.VehicleType == VehicleType.Tank
+            return _config.VehicleType == VehicleTypeEnum.Tank
                 ? _config.TankImagePath
                 : _config.ShipImagePath;
         }
 
         private string GetFollowerImagePath()
         {
-            return _config.VehicleType == VehicleType.Tank
+            return _config.VehicleType == VehicleTypeEnum.Tank
                 ? _config.TankFollowerImagePath
                 : _config.ShipFollowerImagePath;
         }

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using Most.VictoryDayAnimation.Config;
-using Most.VictoryDayAnimation.Config.Enums;
 using Most.VictoryDayAnimation.Services.Core.Interfaces;
 using Most.VictoryDayAnimation.Services.Core.DTO;
 using SkiaSharp;
@@ -103,7 +102,7 @@ private bool _isSoundPreloaded;
             _config = config;
 
             // Вычисляем размеры в зависимости от ТИПА ТЕХНИКИ
-            if (_config.VehicleType == VehicleType.Tank)
+            if (_config.VehicleType == VehicleTypeEnum.Tank)
             {
                 _leaderWidth = (float)_config.LeaderWidth;
                 _leaderHeight = (float)_config.LeaderHeight;
@@ -131,7 +130,7 @@ private bool _isSoundPreloaded;
             string leaderPath;
             string followerPath;
 
-            if (_config.VehicleType == VehicleType.Tank)
+            if (_config.VehicleType == VehicleTypeEnum.Tank)
             {
                 leaderPath = _config.TankImagePath;
                 followerPath = _config.TankFollowerImagePath;
@@ -293,7 +292,7 @@ public void EnsureSoundIsLoaded()
     {
         try
         {
-            var path = _config.VehicleType == VehicleType.Tank 
+            var path = _config.VehicleType == VehicleTypeEnum.Tank 
                 ? _config.TankSoundPath 
                 : _config.ShipSoundPath;
             
@@ -325,7 +324,7 @@ public void EnsureSoundIsLoaded()
             {
                 try
                 {
-                    string soundPath = _config.VehicleType == VehicleType.Tank 
+                    string soundPath = _config.VehicleType == VehicleTypeEnum.Tank 
                         ? _config.TankSoundPath 
                         : _config.ShipSoundPath;
                     soundLoaded = await _soundService.LoadAsync(soundPath);
@@ -341,7 +340,7 @@ public void EnsureSoundIsLoaded()
             float baseVerticalOffset;
             // Both start positions lie past the left edge so the vehicle enters from off screen.
             // Ships start further left (-800 vs -500).
-            if (_config.VehicleType == VehicleType.Tank)
+            if (_config.VehicleType == VehicleTypeEnum.Tank)
             {
                 startX = -500f; // За экраном слева
                 baseVerticalOffset = 10;
@@ -359,7 +358,7 @@ public void EnsureSoundIsLoaded()
             float totalDistance = Math.Abs(endX - startX);
             
             // Скорость: танки проходят весь путь за 32 секунды, корабли за 40 секунд
-            float speed = totalDistance / (_config.VehicleType == VehicleType.Tank ? 32f : 40f);
+            float speed = totalDistance / (_config.VehicleType == VehicleTypeEnum.Tank ? 32f : 40f);
 
             // Ограничиваем скорость диапазоном из конфигурации
             float minSpeed = (float)(_config.MachineSpeed * 100.0);
@@ -469,7 +468,7 @@ public void EnsureSoundIsLoaded()
             };
             
             // Устанавливаем флаг в зависимости от типа техники
-            if (_config.VehicleType == VehicleType.Tank)
+            if (_config.VehicleType == VehicleTypeEnum.Tank)
             {
                 // Flag placement and size come from the per-type config and replace the defaults
                 // above.
@@ -703,7 +702,7 @@ public void EnsureSoundIsLoaded()
             if (vehicle.IsLeader)
             {
                 // Используем Offset из конфига в зависимости от типа техники
-                if (_config.VehicleType == VehicleType.Tank)
+                if (_config.VehicleType == VehicleTypeEnum.Tank)
                 {
                     offsetX = (float)_config.ExhaustOffsetX;
                     offsetY = (float)_config.ExhaustOffsetY;

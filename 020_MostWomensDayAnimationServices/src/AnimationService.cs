@@ -64,7 +64,7 @@ namespace Most.WomensDayAnimation.Services
                 // when the animation starts. Errors are only traced.
                 try
                 {
-                    string soundPath = config.VehicleType == VehicleType.Tank
+                    string soundPath = config.VehicleType == WomensDayVehicleTypeEnum.Tank
                         ? config.TankSoundPath
                         : config.ShipSoundPath;
                     bool soundReady = await _soundService.LoadAsync(soundPath);
@@ -348,7 +348,7 @@ namespace Most.WomensDayAnimation.Services
             try
             {
                 // Any vehicle type other than Tank uses the ship image.
-                string imagePath = _config.VehicleType == VehicleType.Tank
+                string imagePath = _config.VehicleType == WomensDayVehicleTypeEnum.Tank
                     ? _config.TankImagePath
                     : _config.ShipImagePath;
 

@@ -127,7 +127,7 @@ namespace Most.WomensDayAnimation.Services
             {
                 try
                 {
-                    string soundPath = _config.VehicleType == VehicleType.Tank
+                    string soundPath = _config.VehicleType == WomensDayVehicleTypeEnum.Tank
                         ? _config.TankSoundPath
                         : _config.ShipSoundPath;
 
@@ -157,7 +157,7 @@ namespace Most.WomensDayAnimation.Services
             {
                 try
                 {
-                    string soundPath = _config.VehicleType == VehicleType.Tank
+                    string soundPath = _config.VehicleType == WomensDayVehicleTypeEnum.Tank
                         ? _config.TankSoundPath
                         : _config.ShipSoundPath;
                     // The vehicle is created only after this load finishes. A failed load is
@@ -206,8 +206,8 @@ namespace Most.WomensDayAnimation.Services
                 TravelDistance = (float)travelDistance,
             
                 // Flag offset and dimensions
-                FlagOffsetX = _config.VehicleType == VehicleType.Tank ? -110f : -5f,
-                FlagOffsetY = _config.VehicleType == VehicleType.Tank ? 0f : 0f,
+                FlagOffsetX = _config.VehicleType == WomensDayVehicleTypeEnum.Tank ? -110f : -5f,
+                FlagOffsetY = _config.VehicleType == WomensDayVehicleTypeEnum.Tank ? 0f : 0f,
                 FlagWidth = 80f,
                 FlagHeight = 50f
             };
@@ -220,7 +220,7 @@ namespace Most.WomensDayAnimation.Services
             {
                 try
                 {
-                    await PlayVehicleSound(canvasWidth);
+                    _ = PlayVehicleSound(canvasWidth);
                 }
                 catch (Exception ex)
                 {
@@ -250,7 +250,7 @@ namespace Most.WomensDayAnimation.Services
                 if (_soundService == null || _config == null)
                     return;
 
-                string soundPath = _config.VehicleType == VehicleType.Tank
+                string soundPath = _config.VehicleType == WomensDayVehicleTypeEnum.Tank
                     ? _config.TankSoundPath
                     : _config.ShipSoundPath;
 

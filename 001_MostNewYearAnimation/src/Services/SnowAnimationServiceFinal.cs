@@ -64,7 +64,7 @@ namespace Most.NewYearAnimation.Services
                 // faults. The path follows the same vehicle choice as LoadMachineBitmap.
                 try
                 {
-                    string soundPath = config.SnowPlowVehicle == SnowPlowVehicle.Tank
+                    string soundPath = config.SnowPlowVehicle == SnowPlowVehicleType.Tank
                         ? config.TankSoundPath
                         : config.ShipSoundPath;
                     bool loaded = await _soundService.LoadAsync(soundPath);
@@ -315,7 +315,7 @@ namespace Most.NewYearAnimation.Services
         {
             try
             {
-                string imagePath = _config.SnowPlowVehicle == SnowPlowVehicle.Tank
+                string imagePath = _config.SnowPlowVehicle == SnowPlowVehicleType.Tank
                     ? _config.TankImagePath
                     : _config.ShipImagePath;
 

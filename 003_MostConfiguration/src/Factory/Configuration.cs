@@ -1,4 +1,4 @@
-using Talritra.Factory.Attribute;
+using static Talritra.Factory.Attribute;
 using Most.Configuration.Model.UpdatedModifications;
 using System.Collections.Generic;
 using System;

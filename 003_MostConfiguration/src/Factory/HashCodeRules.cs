@@ -15,8 +15,8 @@ namespace Most.Configuration.Factory
             Game.Model.HashCodeRules hashCodeRules = Most.Game.Factory.Model.HashCodeRules.Generate(rawFileActions);
 
             // These files are skipped whether or not the stored rules mention them.
-            hashCodeRules.Add("readme.txt", Game.Model.HashCodeRules.Action.SKIP);
-            hashCodeRules.Add("Korabli.Most.Modifications.config", Game.Model.HashCodeRules.Action.SKIP);
+            hashCodeRules.Add("readme.txt", Game.Model.HashCodeRules.Action.Exclude);
+            hashCodeRules.Add("Korabli.Most.Modifications.config", Game.Model.HashCodeRules.Action.Exclude);
 
             return hashCodeRules;
         }

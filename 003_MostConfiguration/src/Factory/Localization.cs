@@ -80,8 +80,8 @@ namespace Most.Configuration.Factory
     }
 
     /// <summary>
-    /// Flattens the whole item tree into one localization list, parent before children, then sorts
-    /// it.
+    /// Flattens the root and the whole item tree into one localization list, parent before
+    /// children, then sorts it.
     /// </summary>
     public static RawLocalizations Generate( Model.Configuration configuration )
     {
@@ -93,6 +93,7 @@ namespace Most.Configuration.Factory
           Version = configuration.Version,
         };
 
+        rawLocalizations.Add( Generate( configuration.Localization ) );
         Generate( configuration.Items, rawLocalizations );
         rawLocalizations.Sort();
       }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Patch = Most.Configuration.Model.Patch;
 using RawPatch = Most.Configuration.Model.Raw.Patch;
 
 namespace Most.Configuration.Factory

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Release = Most.Configuration.Model.Release;
 using RawConfigurations = Most.Configuration.Model.Raw.Configurations;
 
 namespace Most.Configuration.Factory

@@ -23,6 +23,7 @@ namespace Most.Configuration.Factory
     {
       var rawUpdate = new RawUpdate();
       rawUpdate.UpdateDateTime = update.UpdateDateTime;
+      rawUpdate.Localizations = new System.Collections.Generic.List<Model.Raw.UpdateLocalization>();
 
       // Languages are written in the dictionary's enumeration order.
       foreach( var updateLocalization in update.Values )

@@ -35,7 +35,7 @@ namespace Most.Configuration.Factory
       // Null updates give null, so none are stored.
       if( configuration != null && configuration.Updates != null )
       {
-        rawUpdates = new RawUpdates();
+        rawUpdates = new RawUpdates { UpdatedModifications = configuration.Updates.UpdatedModifications };
 
         foreach( var update in configuration.Updates.Values )
         {

@@ -43,7 +43,7 @@ namespace Most.Configuration.Model
 					Localization = (Localizations)source.Localization?.Clone(),
 					Transactions = (Transactions)source.Transactions.Clone(),
 					Additions = (Additions)source.Additions.Clone(),
-					Updates = (Updates)source.Updates.Clone(),
+					Updates = (Updates)source.Updates?.Clone(),
 					HashCodeRules = (Game.Model.HashCodeRules)source.HashCodeRules.Clone(),
 					Conflicts = source.Conflicts
 				};

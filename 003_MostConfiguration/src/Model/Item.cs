@@ -7,7 +7,7 @@ using Talritra.Extensions;
 
 using SystemLanguage = Talritra.Application.Language;
 using Most.Configuration.Model.Raw;
-using Most.Configuration.Model.Raw.Item;
+using FormKind = Most.Configuration.Model.Raw.Item.FormKind;
 
 namespace Most.Configuration.Model
 {
@@ -53,7 +53,7 @@ namespace Most.Configuration.Model
 					Items = (Items)origin.Items.Clone(),
 					Paths = (Paths)origin.Paths.Clone(),
 					Patches = (Patches)origin.Patches.Clone(),
-					Localization = (Localizations)origin.Localization.Clone()
+					Localization = (Localizations)origin.Localization?.Clone()
 				});
 			}
 			return result;
@@ -72,7 +72,7 @@ namespace Most.Configuration.Model
 					Items = origin.Items.Copy(),
 					Paths = new Paths(),
 					Patches = new Patches(),
-					Localization = origin.Localization.Copy()
+					Localization = origin.Localization?.Copy()
 				});
 			}
 			return result;
@@ -95,7 +95,7 @@ namespace Most.Configuration.Model
 						Items = origin.Items.Copy(realm),
 						Paths = (Paths)origin.Paths.Clone(),
 						Patches = (Patches)origin.Patches.Clone(),
-						Localization = (Localizations)origin.Localization.Clone()
+						Localization = (Localizations)origin.Localization?.Clone()
 					};
 				}
 				catch (Exception)

@@ -31,10 +31,8 @@ namespace Most.Configuration.Model
 
 		public void Add(string realm, string path)
 		{
-			// When the realm is missing but the empty key exists, the lookup falls back to that
-			// list, so the path is added to it.
-			var paths = this[realm];
-			if (paths == null)
+			// Only the realm's own list is taken; the empty-key fallback is for reading.
+			if (!Items.TryGetValue(realm ?? AnyRealm, out var paths))
 			{
 				paths = new List<string>();
 				Items.Add(realm ?? AnyRealm, paths);

@@ -36,9 +36,9 @@ namespace Most.Configuration.Model
 				}
 				foreach (var release in this)
 				{
-					// Release returns DateTime.MaxValue for a missing realm, and its Equals
-					// against the stored release object decides the match.
-					if (!releases1.Release(release.Key).Equals(release.Value))
+					// Release returns DateTime.MaxValue for a missing realm, which matches no
+					// stored release date.
+					if (!releases1.Release(release.Key).Equals(release.Value.ReleaseDate))
 					{
 						return false;
 					}

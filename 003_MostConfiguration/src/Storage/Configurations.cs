@@ -110,7 +110,7 @@ namespace Most.Configuration.Storage
                 var latestVersion = configurations.Keys.Select(ver =>
                 {
                     return System.Version.TryParse(ver, out var version) ? version : new System.Version();
-                }).LastOrDefault();
+                }).OrderBy(version => version).LastOrDefault();
 
                 foreach (var configuration in configurations.Values)
                 {
@@ -200,10 +200,7 @@ namespace Most.Configuration.Storage
                 }
 
                 Talritra.Logger.Log("Ищем последние изменения в списке обновлений .Updates");
-                // Only the first entry is used, in the dictionary's own order, not the latest
-                // date.
-                var pair = updates.FirstOrDefault();
-                return pair.Value?.UpdateDateTime ?? System.DateTime.MinValue;
+                return updates.Values.Max(update => update.UpdateDateTime);
             }
             catch (System.Exception exception)
             {

@@ -13,20 +13,20 @@ namespace Most.Modification.Install
     public static class Factory
     {
         /// <summary>
-        /// Chooses Install, Update, Remove or Unknown and fills the counts. isResModsFolder picks
-        /// the res_mods or the mods pair of file lists.
+        /// Chooses Install, Update, Remove or Unknown and fills the counts. isCheckModFiles picks
+        /// the res_mods (true) or the mods (false) pair of file lists.
         /// </summary>
-        public static Model State(Modifications selected, Modifications actual, HashCodeRules hashCodeRules, HashSet<string> names, string cachePath, bool isResModsFolder = true)
+        public static Model State(Modifications selected, Modifications actual, HashCodeRules hashCodeRules, HashSet<string> names, string cachePath, bool isCheckModFiles = true)
         {
             // Metrics is static, so every call wipes the results of the call before.
             Metrics.Clear();
             Model model = new Model();
 
-            Files resModsExpectedFiles = isResModsFolder
+            Files resModsExpectedFiles = isCheckModFiles
                 ? actual?.Files?.ResModsExpected
                 : actual?.Files?.ModsExpected;
 
-            Files resModsActualFiles = isResModsFolder
+            Files resModsActualFiles = isCheckModFiles
                 ? actual?.Files?.ResModsActual
                 : actual?.Files?.ModsActual;
 
@@ -102,7 +102,7 @@ namespace Most.Modification.Install
                 {
                     model.State = M.States.Update;
                     model.Restore = Metrics.Restore.Select(selected, names);
-                    model.RestoreDownload = Metrics.Restore.DownloadSize;
+                    model.RestoreDownload = Metrics.Restore.SelectDownloadSize(selected, cachePath);
                 }
                 else
                 {
@@ -347,7 +347,7 @@ namespace Most.Modification.Install
                     return size;
                 }
                 /// <summary>
-                /// Takes over the list of values1 and appends values2, then empties both sources.
+                /// Takes over the lists and sizes of values1 and appends values2, then empties both sources.
                 /// [a] and [b] give Names [a,b] and a count of 2.
                 /// </summary>
                 public long Concat(Value values1, Value values2)
@@ -364,6 +364,16 @@ namespace Most.Modification.Install
                     }
                     else
                         Names = values2.Names;
+                    // The sizes go with the names, each name counted once.
+                    DownloadSizes = values1.DownloadSizes ?? values2.DownloadSizes;
+                    if (values1.DownloadSizes != null && values2.DownloadSizes != null)
+                    {
+                        foreach (var pair in values2.DownloadSizes)
+                        {
+                            if (!DownloadSizes.ContainsKey(pair.Key))
+                                DownloadSizes.Add(pair.Key, pair.Value);
+                        }
+                    }
 
                     values1.Clear();
                     values2.Clear();
@@ -371,11 +381,12 @@ namespace Most.Modification.Install
                     return Count;
                 }
                 /// <summary>
-                /// Moves the list away from `values`, which is emptied.
+                /// Moves the list and sizes away from `values`, which is emptied.
                 /// </summary>
                 public long Apply(Value values)
                 {
                     Names = values.Names;
+                    DownloadSizes = values.DownloadSizes;
                     values.Clear();
 
                     return Count;

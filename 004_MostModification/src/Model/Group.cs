@@ -51,7 +51,12 @@ namespace Most.Modification.Model
             /// <summary>
             /// group for UI elements
             /// </summary>
-            Other
+            Other,
+
+            /// <summary>
+            /// a name that matches no kind above
+            /// </summary>
+            Unknown
         }
 
         /// <summary>

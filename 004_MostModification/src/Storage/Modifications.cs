@@ -1,6 +1,6 @@
 namespace Most.Modification.Storage
 {
-    using Talritra;
+    using Logger = Talritra.Logger;
     using Most.Game.Model.Raw;
     using Most.Game.Storage.Model.Raw;
     using Most.Modification.Model;

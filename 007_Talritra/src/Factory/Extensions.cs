@@ -16,16 +16,26 @@ namespace Talritra.Factory
         /// Returns the last dotted part of the cluster version, or null on any failure. For
         /// example, "0.12.5" gives "5".
         /// </summary>
-        public static string GetInstalledVersionName(string path)
+        public static string GetInstalledVersionName(string path) => GetInstalledVersionName(path, out _);
+
+        /// <summary>
+        /// Also gives the whole cluster version (Version.Zero on failure).
+        /// </summary>
+        public static string GetInstalledVersionName(string path, out System.Version version)
         {
+            version = Talritra.Version.Zero;
             try
             {
                 var xmlDocument = new XmlDocument();
 
-                xmlDocument.Load(@"https://csis.example/csis/wowsru/");
+                xmlDocument.Load(Talritra.CSIS.Address);
 
-                return xmlDocument
-                    .SelectSingleNode(@"/cluster/version").InnerText
+                var text = xmlDocument
+                    .SelectSingleNode(@"/cluster/version").InnerText;
+
+                version = Talritra.Version.CSIS.Generate(text);
+
+                return text
                     .Split('.')
                     .LastOrDefault();
             }

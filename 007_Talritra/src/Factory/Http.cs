@@ -35,7 +35,7 @@ namespace Talritra.Factory
         }
         public static HttpClient Client => _client;
 
-        private static T GetAssemblyAttribute<T>() where T : Attribute =>
+        private static T GetAssemblyAttribute<T>() where T : System.Attribute =>
             Assembly.GetExecutingAssembly()
                     .GetCustomAttributes(typeof(T))
                     .OfType<T>()
@@ -74,10 +74,16 @@ namespace Talritra.Factory
 
                     response.EnsureSuccessStatusCode();
 
+                    // Only a 206 continues the file; a server ignoring the range sends the whole
+                    // file (200), which replaces it.
+                    bool resumed = response.StatusCode == HttpStatusCode.PartialContent;
+                    if (!resumed)
+                        currentPosition = 0;
+
                     using (var responseStream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false))
                     using (var fs = new FileStream(
                             path,
-                            FileMode.Append, // При повторном запуске всегда дописываем файл
+                            resumed ? FileMode.Append : FileMode.Create, // При докачке дописываем файл
                             FileAccess.Write,
                             FileShare.None))
                     {

@@ -10,6 +10,8 @@ namespace Talritra.Factory
     /// </summary>
     public static class Path
     {
+        public static readonly char[] Slashes = Resources.Slashes;
+
         private static readonly char[] Trims = new[] { System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar, ' ' };
 
         public static string Normalize(string path)

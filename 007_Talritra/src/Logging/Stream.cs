@@ -73,6 +73,17 @@ namespace Talritra.Logging
             }
         }
 
+        /// <summary>
+        /// Writes out what the open writer still holds; nothing happens when no handle is live.
+        /// </summary>
+        public static void Flush()
+        {
+            lock (locker)
+            {
+                stream?.Flush();
+            }
+        }
+
         public static Metrics Pack(string packagePath)
         {
             lock (locker)

@@ -29,7 +29,7 @@ namespace Talritra.Model
         private bool isActive = false;
 
         public string Abbreviation { get; set; }
-        public string Platform { get; set; }
+        public PlatformType Platform { get; set; }
         public string Version { get; set; }
         public string Realm { get; set; }
         public string Path { get; set; }

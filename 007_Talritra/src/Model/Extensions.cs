@@ -21,5 +21,11 @@ namespace Talritra.Model
         /// The mods configs folder sits inside the mods folder, not under res_mods.
         /// </summary>
         public string PathModsConfigs => Factory.Path.Combine(PathMods, FolderNameConfigs);
+        public string ResModsPath => PathResMods;
+        public string ModsPath => PathMods;
+        /// <summary>
+        /// The res_mods subfolder named after the installed version, for example res_mods/5.
+        /// </summary>
+        public string ResModsPathVersioned => Factory.Path.Combine(PathResMods, VersionFolderName);
     }
 }

@@ -10,6 +10,12 @@ namespace Talritra.Model
         TalritraGameCenter,
         BASE,
         Steam,
-        VKPlay
+        VKPlay,
+        /// <summary>
+        /// Other names callers use for the same values.
+        /// </summary>
+        None = Custom,
+        Talritra = TalritraGameCenter,
+        GameCenter = TalritraGameCenter
     }
 }

@@ -57,6 +57,40 @@ namespace Talritra.Registry
                     }
                 }
             }
+
+            public static class Microsoft
+            {
+                public static string Key = $@"{Software.Key}\Microsoft";
+
+                public static class Windows
+                {
+                    public static string Key = $@"{Microsoft.Key}\Windows";
+
+                    public static class CurrentVersion
+                    {
+                        public static string Key = $@"{Windows.Key}\CurrentVersion";
+
+                        public static class Uninstall
+                        {
+                            public static string Key = $@"{CurrentVersion.Key}\Uninstall";
+
+                            /// <summary>
+                            /// Games the VK Play game center installs for the user: one Uninstall
+                            /// subkey per game, named by the game's id, holding its InstallLocation.
+                            /// </summary>
+                            public static class VkPlayGameCenterGame
+                            {
+                                public const string InstallLocation = "InstallLocation";
+
+                                public static string GamePathById(string id)
+                                {
+                                    return Computer.GetValue(Registry.CurrentUser.Key, $@"{Uninstall.Key}\{id}", InstallLocation);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
         }
     }
 

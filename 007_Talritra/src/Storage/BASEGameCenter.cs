@@ -1,10 +1,10 @@
 using System.IO;
 using System.Linq;
 using Talritra.Factory;
-using Talritra.TalritraGameCenter;
+using static Talritra.TalritraGameCenter;
 using Talritra.Model;
-using Talritra.Registry.CurrentUser.Software.Microsoft.Windows.CurrentVersion.Uninstall;
-using Talritra.Storage.Game;
+using static Talritra.Registry.CurrentUser.Software.Microsoft.Windows.CurrentVersion.Uninstall;
+using static Talritra.Storage.Game;
 using Path = Talritra.Factory.Path;
 using Executable = Talritra.Storage.Game.Executable;
 using Executables = Talritra.Storage.Game.Executables;
@@ -40,24 +40,24 @@ namespace Talritra.Storage
                 path = Path.Normalize(path);
                 Logger.Log($"[{platform}][Detect]{path}");
 
-                var runner = Executable.Load(path + "/win64");
+                var runner = Storage.Game.Executable.Load(path + "/win64");
 
                 var realm = Login
                     .Version;
 
-                var executables = Executables.ExpectedOrMaximumVersion(
+                var executables = Storage.Game.Executables.ExpectedOrMaximumVersion(
                     path,
                     realm,
                     platform
                 );
 
-                Version.Validate(executables.VersionInfo);
+                Factory.Version.Validate(executables.VersionInfo);
 
                 var engine =
                     EngineConfig.Load(executables.Path);
 
                 var extentions =
-                    Extensions.Load(executables.Path);
+                    Storage.Game.Extensions.Load(executables.Path);
 
                 // A null engine config is passed on as a null realm, which must fail IsValid for
                 // this guard to hold.
@@ -94,26 +94,26 @@ namespace Talritra.Storage
                 // Preferences must load before the result is built because their realm overrides
                 // the realm file.
                 var preference = Preferences.Load(path);
-                var runner = Executable.Load(path);
+                var runner = Storage.Game.Executable.Load(path);
 
                 var realmPath = Path.Combine(path, currentRealmFileName);
                 // "RU" is the default realm when the file is absent; an empty file throws on
                 // First.
-                var realmDataInGameFolder = File.Exists(realmPath) ? File.ReadLines(realmPath).First() : "RU";
+                var realmDataInGameFolder = File.Exists(realmPath) ? System.IO.File.ReadLines(realmPath).First() : "RU";
 
                 Logger.Log("[BASE][Realm]" + realmDataInGameFolder);
-                var realm = CSIS.Version.Generate(CSIS.Load(realmDataInGameFolder));
+                var realm = Factory.CSIS.Version.Generate(CSIS.Load(realmDataInGameFolder));
 
-                var executables = Executables.ExpectedOrMaximumVersion(
+                var executables = Storage.Game.Executables.ExpectedOrMaximumVersion(
                     Path.Combine(path, "bin"),
                     realm,
                     platform
                 );
 
-                Version.Validate(executables.VersionInfo);
+                Factory.Version.Validate(executables.VersionInfo);
 
                 var extentions =
-                    Extensions.Load(executables.Path);
+                    Storage.Game.Extensions.Load(executables.Path);
 
                 // Executables are already loaded and validated when this check rejects the install
                 // with null.

@@ -1,8 +1,8 @@
 using System.IO;
 using Talritra.Factory;
-using Talritra.TalritraGameCenter;
+using static Talritra.TalritraGameCenter;
 using Talritra.Model;
-using Talritra.Storage.Game;
+using static Talritra.Storage.Game;
 using Path = Talritra.Factory.Path;
 using Executable = Talritra.Storage.Game.Executable;
 using Executables = Talritra.Storage.Game.Executables;
@@ -35,23 +35,23 @@ namespace Talritra.Storage
 
                 // Unlike the other Tanki copies, the runner comes from the install root while the
                 // API check looks in win64.
-                var runner = Executable.Load(path);
+                var runner = Storage.Game.Executable.Load(path);
 
                 var realm = Login.Version;
 
-                var executables = Executables.ExpectedOrMaximumVersion(
+                var executables = Storage.Game.Executables.ExpectedOrMaximumVersion(
                     path,
                     realm,
                     platform
                 );
 
-                Version.Validate(executables.VersionInfo);
+                Factory.Version.Validate(executables.VersionInfo);
 
                 var engine =
                     EngineConfig.Load(executables.Path);
 
                 var extentions =
-                    Extensions.Load(executables.Path);
+                    Storage.Game.Extensions.Load(executables.Path);
 
                 if (platform == PlatformType.TalritraGameCenter)
                 {
@@ -99,27 +99,27 @@ namespace Talritra.Storage
                 // path.
                 Login.Initialize(path);
 
-                var runner = Executable.Load(path);
+                var runner = Storage.Game.Executable.Load(path);
 
                 var realm = Login.Version;
                 var build = Login.Build;
 
                 // Unlike the other centers, the build number is also passed, so the executable
                 // match can use it.
-                var executables = Executables.ExpectedOrMaximumVersion(
+                var executables = Storage.Game.Executables.ExpectedOrMaximumVersion(
                     Path.Combine(path, "bin"),
                     realm,
                     platform,
                     build
                 );
 
-                Version.Validate(executables.VersionInfo);
+                Factory.Version.Validate(executables.VersionInfo);
 
                 var engine =
                     EngineConfig.Load(executables.Path);
 
                 var extentions =
-                    Extensions.Load(executables.Path);
+                    Storage.Game.Extensions.Load(executables.Path);
 
                 if (platform == PlatformType.TalritraGameCenter)
                 {

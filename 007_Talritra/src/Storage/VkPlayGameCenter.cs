@@ -2,10 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using Talritra.Factory;
-using Talritra.TalritraGameCenter;
+using static Talritra.TalritraGameCenter;
 using Talritra.Model;
-using Talritra.Registry.CurrentUser.Software.Microsoft.Windows.CurrentVersion.Uninstall;
-using Talritra.Storage.Game;
+using static Talritra.Registry.CurrentUser.Software.Microsoft.Windows.CurrentVersion.Uninstall;
+using static Talritra.Storage.Game;
 using Path = Talritra.Factory.Path;
 using Version = Talritra.Factory.Version;
 using Executable = Talritra.Storage.Game.Executable;
@@ -56,24 +56,24 @@ namespace Talritra.Storage
 
                 // Executable is loaded from the win64 subfolder here, unlike Korabli, which loads
                 // it from the install root.
-                var runner = Executable.Load(path + "/win64");
+                var runner = Storage.Game.Executable.Load(path + "/win64");
 
                 var realm = Login
                     .Version;
 
-                var executables = Executables.ExpectedOrMaximumVersion(
+                var executables = Storage.Game.Executables.ExpectedOrMaximumVersion(
                     path,
                     realm,
                     platform
                 );
 
-                Version.Validate(executables.VersionInfo);
+                Factory.Version.Validate(executables.VersionInfo);
 
                 var engine =
                     EngineConfig.Load(executables.Path);
 
                 var extentions =
-                    Extensions.Load(executables.Path);
+                    Storage.Game.Extensions.Load(executables.Path);
 
                 // Null is returned when the engine config has no recognised realm, so callers must
                 // treat null as "not a usable install".
@@ -122,19 +122,19 @@ namespace Talritra.Storage
                 // Preferences are read before the realm file because a preference realm, when
                 // present, overrides the file value in the result.
                 var preference = Preferences.Load(path);
-                var runner = Executable.Load(path);
+                var runner = Storage.Game.Executable.Load(path);
 
                 var realmPath = Path.Combine(path, currentRealmFileName);
                 // A missing realm file falls back to "RU". Only the first line is read, and an
                 // existing but empty file makes First throw.
-                var realmDataInGameFolder = File.Exists(realmPath) ? File.ReadLines(realmPath).First() : "RU";
+                var realmDataInGameFolder = File.Exists(realmPath) ? System.IO.File.ReadLines(realmPath).First() : "RU";
 
                 Logger.Log("[VKPlay][Realm]" + realmDataInGameFolder);
                 // The realm string picks which expected version Executables searches for under
                 // bin.
-                var realm = CSIS.Version.Generate(CSIS.Load(realmDataInGameFolder));
+                var realm = Factory.CSIS.Version.Generate(CSIS.Load(realmDataInGameFolder));
 
-                var executables = Executables.ExpectedOrMaximumVersion(
+                var executables = Storage.Game.Executables.ExpectedOrMaximumVersion(
                     Path.Combine(path, "bin"),
                     realm,
                     platform
@@ -142,10 +142,10 @@ namespace Talritra.Storage
 
                 // Validation runs before the realm check, so an install with an invalid realm
                 // still goes through executable loading first.
-                Version.Validate(executables.VersionInfo);
+                Factory.Version.Validate(executables.VersionInfo);
 
                 var extentions =
-                    Extensions.Load(executables.Path);
+                    Storage.Game.Extensions.Load(executables.Path);
 
                 // The realm is checked only after the executables load; a bad realm still yields
                 // null, not an exception.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Linq;
 using Most.Game.Model.Raw;
 using Most.Game.Storage.Model.Raw;
@@ -29,6 +30,10 @@ namespace Most.Transactions.Putty.Engine
     /// </summary>
     public const string SizeAttributeName = "Size";
     /// <summary>
+    /// Timestamp format (xs:dateTime to the second)
+    /// </summary>
+    public const string DateTimeFormat = "yyyy-MM-ddTHH:mm:ss";
+    /// <summary>
     /// Putty transactions
     /// </summary>
     public static bool Putty(Most.Transactions.Putty.Arguments arguments, Document document)
@@ -47,8 +52,6 @@ namespace Most.Transactions.Putty.Engine
         {
           if (arguments.MakeId)
             id = PuttyId(item, id);
-          if (arguments.MakeDateTime)
-            PuttyDateTime(item);
           elements.Add(item);
         }
         // Later entries are visited first, so for a repeated file name the last entry is the one
@@ -69,6 +72,10 @@ namespace Most.Transactions.Putty.Engine
             if (!PuttySize(item, arguments.Path))
               notExistFilesInStorage.Add(hash);
           }
+          // Like Size, only the last entry of a name gets the file's time, so earlier duplicates
+          // keep their own Timestamp.
+          if (arguments.MakeDateTime)
+            PuttyDateTime(item, arguments.Path);
           // The name is marked as listed even when the file is missing, so the missing report
           // stays one line per name.
           notExistFilesInFiles.Add(hash);
@@ -104,9 +111,27 @@ namespace Most.Transactions.Putty.Engine
     /// <summary>
     /// Putty DateTime
     /// </summary>
-    public static void PuttyDateTime(XElement node) 
+    public static bool PuttyDateTime(XElement node, string path) 
     {
-      var attribute = node.Attribute(DateTimeAttributeName);
+      // The entry text is a path relative to the cache folder; the Timestamp becomes the file's
+      // last write time in UTC, to the second.
+      path = Talritra.Factory.Path.Combine(path, node.Value);
+      var result = Talritra.Storage.File.Exists(path);
+      // A missing file leaves any existing Timestamp attribute unchanged.
+      if (result)
+      {
+        var attribute = node.Attribute(DateTimeAttributeName);
+        // Written in the form the list already uses: with a trailing 'Z' when the entry's
+        // Timestamp has one (or has none yet), as XmlSerializer writes a UTC time, else without.
+        var format = (attribute == null || attribute.Value.EndsWith("Z"))
+          ? DateTimeFormat + "Z"
+          : DateTimeFormat;
+        var value = System.IO.File.GetLastWriteTimeUtc(path).ToString(format, CultureInfo.InvariantCulture);
+        if (attribute == null)
+          node.Add(new XAttribute(DateTimeAttributeName, value));
+        else attribute.Value = value;
+      }
+      return result;
     }
     /// <summary>
     /// Putty Size

@@ -2,6 +2,7 @@ using System;
 using Talritra.Factory;
 using Talritra.Storage;
 using Most.Patch.Model;
+using Exception = System.Exception;
 
 namespace Most.Transactions.Putty.Storage
 {

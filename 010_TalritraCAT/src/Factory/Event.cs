@@ -1,6 +1,8 @@
 using Talritra.Factory;
 using System;
 using Model = Talritra.CAT.Model;
+using HashCode = Talritra.Factory.HashCode;
+using Exception = System.Exception;
 
 namespace Talritra.CAT.Factory
 {

@@ -1,5 +1,4 @@
 using Talritra.CAT.Model;
-using Talritra.Installation;
 
 namespace Talritra.CAT.Factory
 {

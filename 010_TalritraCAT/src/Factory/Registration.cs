@@ -1,3 +1,5 @@
+using ErrorMonitor = Talritra.Registry.CurrentUser.Software.Talritra.ErrorMonitor;
+
 namespace Talritra.CAT.Factory
 {
 	public static class Registration

@@ -3,10 +3,9 @@ namespace Talritra.CAT.Web
 	public static class Host
 	{
 		/// <summary>
-		/// Base address; the registration and upload endpoints below are written out in full and do
-		/// not derive from it.
+		/// Base address, a setting; the registration and upload endpoints below derive from it.
 		/// </summary>
-		public const string Url = "https://reports.example/api/2";
+		public static string Url = "https://reports.example/api/2";
 
 		public const string Request = "Request";
 		public const string Response = "Response";
@@ -21,7 +20,7 @@ namespace Talritra.CAT.Web
 
 		public static class Registration
 		{
-			public const string Url = "https://reports.example/api/2/event/register/";
+			public static string Url => $"{Host.Url}/event/register/";
 			public const string Name = "Registration";
 
 			public struct Response
@@ -32,7 +31,7 @@ namespace Talritra.CAT.Web
 
 		public static class Upload
 		{
-			public const string Url = "https://reports.example/api/2/artifact/upload/";
+			public static string Url => $"{Host.Url}/artifact/upload/";
 			public const string Name = "Upload";
 		}
 

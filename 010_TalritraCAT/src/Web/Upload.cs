@@ -27,6 +27,8 @@ namespace Talritra.CAT.Web
 				// sent before this await completes.
 				var response = await Talritra.Factory.Http.Client.PostAsync(Host.Upload.Url, request, token);
 				Logging.Upload.Response.Log(response);
+				// A refused upload (non-2xx) fails the send like any other error.
+				response.EnsureSuccessStatusCode();
 
 				return response;
 			}

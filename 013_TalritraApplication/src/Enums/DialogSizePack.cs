@@ -15,5 +15,10 @@ namespace Talritra.Application.Enums
         Settings = 6,
         ExternalWebBrowser = 7,
         PresetComposition = 8,
+        Medium = 9,
+        MediumLarge = 10,
+        ExragSmall = 11,
+        BigSquare = 12,
+        NoSquare = 13,
     }
 }

@@ -24,9 +24,9 @@ namespace Talritra.Application.Handler
         /// </summary>
         private void OnChangeLanguageApplication(object sender, ExecutedRoutedEventArgs e)
         {
-            // The command parameter must be a ViewModel.Languages.
+            // The command parameter must be a ViewModel.Languages; any other does nothing.
             var languages = e.Parameter as ViewModel.Languages;
-            ViewModel.Language selected = languages.FirstOrDefault(lang => !lang.IsActive);
+            ViewModel.Language selected = languages?.FirstOrDefault(lang => !lang.IsActive);
             if (selected == null)
                 return;
 

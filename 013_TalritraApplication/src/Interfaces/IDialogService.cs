@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
+using Talritra.Application.Enums;
 
 namespace Talritra.Application.Interfaces
 {
@@ -27,5 +29,32 @@ namespace Talritra.Application.Interfaces
             MessageBoxResult defaultResult = MessageBoxResult.None,
             MessageBoxResult cancelResult = MessageBoxResult.None,
             IDictionary<MessageBoxResult, string> buttonLabels = null);
+
+        /// <summary>
+        /// Shows the message inside the main window instead of a separate window.
+        /// </summary>
+        Task<MessageBoxResult> ShowEmbeddedMessageBoxAsync(string message,
+            string title,
+            MessageBoxButton buttons = MessageBoxButton.OK,
+            MessageBoxImage image = MessageBoxImage.Exclamation,
+            DialogSizePack size = DialogSizePack.Medium);
+
+        /// <summary>
+        /// Shows the view model's view inside the main window; the result is the button or close
+        /// request that ended it.
+        /// </summary>
+        Task<MessageBoxResult> ShowControlAsEmbeddedDialogAsync(IViewModelBase viewModel,
+            DialogSizePack size = DialogSizePack.Medium,
+            bool showTitlebar = false);
+
+        /// <summary>
+        /// Runs the action off the UI thread while a progress message covers the main window.
+        /// </summary>
+        Task ShowLoadingProgressAsync(Action progressAction, string message);
+
+        /// <summary>
+        /// Opens the view model's web page in a browser window.
+        /// </summary>
+        void ShowBrowserWindow(IViewModelBase viewModel);
     }
 }

@@ -1,3 +1,5 @@
+using Talritra.Application.Interfaces;
+
 namespace Talritra.Application.ViewModel
 {
   /// <summary>
@@ -13,6 +15,11 @@ namespace Talritra.Application.ViewModel
     protected ViewModelBase() : base()
     {
     }
+    #endregion
+
+    #region IViewModelBase
+    public abstract object Result { get; }
+    public abstract string Title { get; }
     #endregion
   }
 }

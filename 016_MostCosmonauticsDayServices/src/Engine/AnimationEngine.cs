@@ -87,6 +87,7 @@ namespace Most.CosmonauticsDay.Services.Engine
             }
 
             _rocketService.Start((float)_canvasWidth, (float)_canvasHeight);
+            RaiseStateChanged(true);
         }
 
         private void PreloadSound()

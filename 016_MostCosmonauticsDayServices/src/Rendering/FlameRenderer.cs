@@ -101,7 +101,7 @@ namespace Most.CosmonauticsDay.Services.Rendering
                 radius: width * config.FlameGradientRadius,
                 colors: new[] { centerColor, edgeColor },
                 colorPos: new[] { 0f, 1f },
-                tileMode: SKShaderTileMode.Clamp))
+                mode: SKShaderTileMode.Clamp))
             {
                 // One paint is shared by all cones; its shader is replaced for each cone.
                 _paint.Shader = shader;

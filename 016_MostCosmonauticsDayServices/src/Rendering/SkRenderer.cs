@@ -96,8 +96,8 @@ namespace Most.CosmonauticsDay.Services.Rendering
                 new SKPoint(flameBaseX, flameBaseY),
                 flameWidth,
                 flameHeight,
-                data.FlameColors.Core,
-                data.FlameColors.Outer,
+                data.FlameColors.Center,
+                data.FlameColors.Edge,
                 rocket.FlameIntensity
             );
 

@@ -85,6 +85,8 @@ namespace Most.CosmonauticsDay.Services.Rocket
                 _config.VibrationDuration, _config.TimeScale);
             _effectiveAscentDuration = AnimationTimeHelper.GetEffectiveDuration(
                 _config.AscentPhaseDuration, _config.TimeScale);
+            _effectiveFlightDuration = AnimationTimeHelper.GetEffectiveDuration(
+                _config.FlightPhaseDuration, _config.TimeScale);
 
             _rocket!.Phase = RocketPhase.PreSmoke;
             _rocket.PhaseProgress = 0f;
@@ -246,7 +248,6 @@ namespace Most.CosmonauticsDay.Services.Rocket
 
             // Y decreases because screen Y grows downward; speed is in pixels per second.
             _rocket.Y -= _rocket.VerticalSpeed * (float)deltaTime;
-            _phaseTimer += deltaTime;
         }
 
         public void CycleFlameColor()

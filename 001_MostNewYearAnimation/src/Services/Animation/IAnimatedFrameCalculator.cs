@@ -6,7 +6,7 @@ namespace Most.NewYearAnimation.Services.Animation;
 /// <summary>
 ///     灯泡动画类型
 /// </summary>
-public enum BulbType
+public enum BulbAnimationType
 {
     Blink,
     Breathe,

@@ -820,8 +820,8 @@ namespace Most.NewYearAnimation.Services.Animation
             if (_isDisposed)
                 return;
 
-            _isDisposed = true;
             StopAsync().Wait(1000);
+            _isDisposed = true;
 
             _bulbs.Clear();
             _wirePoints.Clear();

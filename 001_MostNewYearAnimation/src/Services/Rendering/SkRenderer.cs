@@ -608,7 +608,10 @@ namespace Most.NewYearAnimation.Services.Rendering
                 path.MoveTo(innerX, innerY);
                 path.LineTo(outerX, outerY);
             }
-            return path;
+            // The arms are open lines, which a Fill paint never draws: turn them into a fillable outline.
+            using (path)
+            using (var armPaint = new SKPaint { Style = SKPaintStyle.Stroke, StrokeWidth = 0.1f, StrokeCap = SKStrokeCap.Round })
+                return armPaint.GetFillPath(path);
         }
         private SKPath CreateSimpleSnowflakePath()
         {

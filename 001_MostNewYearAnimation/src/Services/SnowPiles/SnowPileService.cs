@@ -94,6 +94,7 @@ namespace Most.NewYearAnimation.Services.SnowPiles
             // Initialize must run before AccumulateSnowflake or GetPiles, which read _config
             // without a null check. Calling it again drops all existing piles.
             _config = config ?? throw new ArgumentNullException(nameof(config));
+            AutoCallThreshold = config.AutoCallMachineThreshold;
             ClearAll();
         }
 
@@ -268,7 +269,7 @@ namespace Most.NewYearAnimation.Services.SnowPiles
         private SnowPileData FindOrCreatePileData(double centerX, double baseY)
         {
             // 查找已存在的雪堆
-            var existingPile = _piles.FirstOrDefault(p => Math.Abs(p.CenterX - centerX) < MIN_SNOW_FOR_DETAILS);
+            var existingPile = _piles.FirstOrDefault(p => Math.Abs(p.CenterX - centerX) < PILE_SPACING / 2);
             // The tolerance of 10 is half of PILE_SPACING, so only a pile already in the same slot
             // matches.
             if (existingPile != null)

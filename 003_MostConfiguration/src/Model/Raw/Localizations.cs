@@ -37,7 +37,7 @@ namespace Most.Configuration.Model.Raw
         public Item Find(string name)
         {
             return this
-                .Where((item) => item.Name == name)
+                .Where((item) => item?.Name == name)
                 .FirstOrDefault();
         }
 
@@ -143,7 +143,7 @@ namespace Most.Configuration.Model.Raw
             /// </summary>
             public int CompareTo(Item item)
             {
-                return Name.CompareTo(item.Name);
+                return Name.CompareTo(item?.Name);
             }
 
             public override bool Equals(object obj)

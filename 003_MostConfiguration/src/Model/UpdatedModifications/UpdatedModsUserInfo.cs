@@ -51,13 +51,13 @@ namespace Most.Configuration.Model.UpdatedModifications
             }
 
             this.UpdatedModifications.Add(modName, state);
-            this.UnseenUpdatedModifications.Add(modName, state);
+            this.UnseenUpdatedModifications[modName] = state;
             Talritra.Logger.Log($"Мод {modName} добавлен UpdatedModifications и UnseenUpdatedModifications");
         }
 
         /// <summary>
-        /// Only UpdatedModifications is cleared, so unseen entries from earlier calls stay. A name
-        /// still unseen then throws on the second Add.
+        /// Only UpdatedModifications is cleared, so unseen entries from earlier calls stay; a name
+        /// still unseen keeps one entry with the new state.
         /// </summary>
         public void AddModifications(IEnumerable<UpdatedModification> updatedModifications)
         {

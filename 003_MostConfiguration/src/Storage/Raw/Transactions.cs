@@ -7,6 +7,7 @@ using Talritra;
 
 using Namespace=Talritra.Storage.Namespace;
 using Path=Talritra.Factory.Path;
+using Cache=Most.Configuration.Storage.Raw.Storage.Cache;
 
 using Most.Configuration.Model.Raw.Transaction;
 

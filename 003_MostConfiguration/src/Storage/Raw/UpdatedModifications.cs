@@ -7,6 +7,7 @@ using Talritra;
 
 using Namespace=Talritra.Storage.Namespace;
 using Path = Talritra.Factory.Path;
+using Cache = Most.Configuration.Storage.Raw.Storage.Cache;
 
 using Most.Configuration.Model.UpdatedModifications;
 
@@ -29,7 +30,7 @@ namespace Most.Configuration.Storage.Raw
 		{
 			var result = new UpdatedModsUserInfo();
 			var fileName = Path.Combine(Cache.Path, version, FileName);
-			if (Cache.File.Exists(fileName))
+			if (Talritra.Storage.File.Exists(fileName))
 			{
 				try
 				{
@@ -51,7 +52,7 @@ namespace Most.Configuration.Storage.Raw
 		public static void Serialize(UpdatedModsUserInfo updatedModifications)
 		{
 			var fileName = Path.Combine(Cache.Path, updatedModifications.Version, FileName);
-			Cache.File.Remove(fileName);
+			Talritra.Storage.File.Remove(fileName);
 
 			try
 			{

@@ -7,6 +7,7 @@ using Talritra;
 
 using Namespace=Talritra.Storage.Namespace;
 using Path=Talritra.Factory.Path;
+using Cache=Most.Configuration.Storage.Raw.Storage.Cache;
 
 using Most.Configuration.Model.Raw;
 using Most.Configuration.Model.UpdatedModifications;
@@ -73,8 +74,7 @@ namespace Most.Configuration.Storage.Raw
 		}
 
 		/// <summary>
-		/// The wrapper is given only Updates, so UpdatedModifications is written as nil even when
-		/// the model holds a list.
+		/// The updated modifications are written next to the updates, as Deserialize reads them.
 		/// </summary>
 		public static void Serialize(Model.Raw.Updates model, string version)
 		{
@@ -84,7 +84,8 @@ namespace Most.Configuration.Storage.Raw
 			{
 				var wrapper = new Wrapper
 				{
-					Updates = model
+					Updates = model,
+					UpdatedModifications = model?.UpdatedModifications
 				};
 				Serializer.Serialize(stream, wrapper, Namespace.Serializer);
 			}

@@ -1,6 +1,5 @@
 namespace Most.Modification.Factory.Model
 {
-    using Talritra;
     using Most.Game.Model.Raw;
     using Most.Modification.Model;
     using System;

@@ -1,5 +1,4 @@
 using Talritra;
-using Talritra.Interface.Wpf;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;

@@ -37,8 +37,8 @@ namespace Most.WomensDayAnimation.Services.Rendering.Flag
 
 			// 计算源矩形
 			float sourceX = segmentRatio * flagBitmap.Width;
-			// Integer division: a 100 px bitmap with 3 segments gives strips 33 px wide.
-			float sourceWidth = flagBitmap.Width / totalSegments;
+			// Each strip is an equal share of the bitmap, so the strips cover it without gaps.
+			float sourceWidth = flagBitmap.Width / (float)totalSegments;
 			SkiaSharp.SKRect sourceRect = new SkiaSharp.SKRect(
 				sourceX,
 				0,

@@ -9,7 +9,7 @@ namespace Most.NewYearAnimation.Services.Core.Interfaces;
 /// <summary>
 ///     雪花动画引擎接口 - 规则17: 组合所有服务组件
 /// </summary>
-public interface ISnowAnimationEngine 
+public partial interface ISnowAnimationEngine 
 {
     /// <summary>获取铲雪机是否正在运行</summary>
     bool IsSnowplowRunning { get; }

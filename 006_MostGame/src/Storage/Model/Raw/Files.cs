@@ -6,6 +6,7 @@ using System.IO;
 using Talritra.Factory;
 using File = Most.Game.Model.Raw.File;
 using Path = Talritra.Factory.Path;
+using Exception = System.Exception;
 
 namespace Most.Game.Storage.Model.Raw
 {
@@ -23,9 +24,9 @@ namespace Most.Game.Storage.Model.Raw
                 var directoryInfo = new DirectoryInfo(path);
                 foreach (var fileInfo in directoryInfo.EnumerateFiles("*", SearchOption.AllDirectories))
                 {
-                    // Names are made relative by cutting off the root prefix, so path should be
-                    // given exactly as the enumerated full names start.
-                    var relativeFileName = Path.Normalize(fileInfo.FullName.Remove(0, path.Length));
+                    // Names are made relative by cutting off the folder's full name, so a relative
+                    // or normalized path works too.
+                    var relativeFileName = Path.Normalize(fileInfo.FullName.Remove(0, directoryInfo.FullName.Length));
                     rawModels.Add(new File
                     {
                         Name = relativeFileName,

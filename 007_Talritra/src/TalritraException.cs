@@ -6,7 +6,7 @@ using System.Net.Sockets;
 
 namespace Talritra
 {
-	public static class Exception
+	public static class TalritraException
 	{
 		#region Message
 

@@ -5,7 +5,7 @@ using LGCApi = LGCApiCSharp.LGCApi;
 
 namespace Talritra
 {
-	public static class GameCenter
+	public static class TalritraGameCenter
 	{
 		#region Name
 
@@ -28,7 +28,7 @@ namespace Talritra
 		{
 			public static String FileName = "lgc.exe";
 
-			public static String Path => GameCenter.Path;
+			public static String Path => TalritraGameCenter.Path;
 
 			public static String FullPath => Factory.Path.Combine(Path, FileName);
 
@@ -191,7 +191,7 @@ namespace Talritra
 					{
 						LGCApi.PrepareRequirements requirements = new LGCApi.PrepareRequirements(RequirementType, false);
 						LGC_API_RESULT result = LGCApi.Prepare(ref requirements);
-						Logger.Log($"[{GameCenter.Name}][{Name}] Prepare({RequirementType.ToString()}, isMandatory={requirements.isMandatory}) ({result})");
+						Logger.Log($"[{TalritraGameCenter.Name}][{Name}] Prepare({RequirementType.ToString()}, isMandatory={requirements.isMandatory}) ({result})");
 						IsPrepared = IsSuccess(result);
 					}
 				}
@@ -217,7 +217,7 @@ namespace Talritra
 							// The library overwrites the flag; the result code is only logged, not
 							// checked.
 							LGC_API_RESULT result = LGCApi.IsLoginEnabled(ref enabled);
-							Logger.Log($"[{GameCenter.Name}][{Name}] IsLoginEnabled: {enabled} ({result})");
+							Logger.Log($"[{TalritraGameCenter.Name}][{Name}] IsLoginEnabled: {enabled} ({result})");
 						}
 					}
 					catch (System.Exception exception)
@@ -273,11 +273,9 @@ namespace Talritra
 			/// </summary>
 			public static void Initialize(String path)
 			{
-				// Nothing here sets IsInitialized, so this guard alone does not prevent repeated
-				// work.
 				if (!IsInitialized)
 				{
-					using (GameCenter.API api = new API(path))
+					using (TalritraGameCenter.API api = new API(path))
 					{
 						loginInfo = Factory.GameCenter.Generate(api.LoadLoginInfo(), api.ErrorsOccurred);
 					}
@@ -286,6 +284,7 @@ namespace Talritra
 					loginInfo.version = Factory.CSIS.Version.Generate(info);
 					loginInfo.build = Factory.CSIS.Build.Generate(info);
 					Logger.Log($"[GameCenter][LoginInfo] realm='{loginInfo.realm}' version='{loginInfo.version.ToString()}'");
+					IsInitialized = true;
 				}
 			}
 
@@ -324,7 +323,7 @@ namespace Talritra
 					{
 						try
 						{
-							Model.Client client = Storage.GameCenter.Korabli.Load(path);
+							Model.Client client = Storage.TalritraGameCenter.Game.Load(path);
 							if (client != null) result.Add(client);
 						}
 						catch (System.Exception exception)

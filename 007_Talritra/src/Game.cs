@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Talritra
 {
-	public static class Korabli
+	public static class Game
 	{
 		#region Reset
 
@@ -40,9 +40,9 @@ namespace Talritra
 							System.Collections.Generic.List<Model.Client> clientList = new System.Collections.Generic.List<Model.Client>();
 							// Order matters for lookups by path: launcher clients come first, then
 							// Steam, then user-added ones.
-							clientList.AddRange(GameCenter.Korabli.Clients);
+							clientList.AddRange(TalritraGameCenter.Korabli.Clients);
 							clientList.AddRange(Steam.Korabli.Clients);
-							clientList.AddRange(Korabli.Custom.Clients);
+							clientList.AddRange(Custom.Clients);
 							clients = new Model.Clients(clientList);
 						}
 						catch (System.Exception exception)
@@ -62,7 +62,7 @@ namespace Talritra
 		private static IEnumerable<String> GetPaths()
 		{
 			List<String> result = new List<String>();
-			result.AddRange(GameCenter.Korabli.Paths);
+			result.AddRange(TalritraGameCenter.Korabli.Paths);
 			result.AddRange(Steam.Korabli.Paths);
 			result.AddRange(Custom.Paths);
 			return result;
@@ -102,7 +102,7 @@ namespace Talritra
 				Client client = null;
 				try
 				{
-					client = Storage.Korabli.Custom.Load(Launcher.Name, path);
+					client = Storage.Game.Custom.Load(PlatformType.Custom, path);
 					Add(client);
 				}
 				catch (System.Exception exception)
@@ -132,7 +132,7 @@ namespace Talritra
 		public static Client Add(String path)
 		{
 			// An already detected client at this path is reused instead of loaded again.
-			Client client = Clients[path];
+			Client client = Clients[Factory.Path.Normalize(path)];
 			if (client == null)
 			{
 				client = Custom.Add(path);

@@ -8,7 +8,7 @@ using Talritra.Model;
 
 namespace Talritra.Storage
 {
-    public static class Korabli
+    public static class Game
     {
         public const string Abbreviation = "\"Мир Кораблей\"";
 
@@ -88,6 +88,12 @@ namespace Talritra.Storage
             }
 
             /// <exception cref="CannotDetectVersion"></exception>
+            public static Talritra.Model.Executables ExpectedOrMaximumVersion(string path, System.Version expectedVersion, PlatformType platform, int expectedBuild = 0)
+            {
+                return ExpectedOrMaximumVersion(path, expectedVersion, expectedBuild);
+            }
+
+            /// <exception cref="CannotDetectVersion"></exception>
             public static Talritra.Model.Executables ExpectedOrMaximumVersion(string path, System.Version expectedVersion, int expectedBuild)
             {
                 Talritra.Model.Executables executables = null;
@@ -101,10 +107,10 @@ namespace Talritra.Storage
                         Talritra.Model.Executables tempExecutables = Load(binaryPath);
                         files.Add(Path.GetFileName(binaryPath));
                         System.Version version = Talritra.Version.Generate(tempExecutables?.Version);
-                        // The build number is the last comma-separated part of the product
-                        // version, for example "0, 9, 23, 7666" gives 7666. A missing or
-                        // non-numeric value throws, and that folder is skipped.
-                        int build = int.Parse(tempExecutables.VersionInfo?.ProductVersion.Split(',').Last());
+                        // The build number is the last comma- or dot-separated part of the
+                        // product version, for example "0, 9, 23, 7666" or "0.9.23.7666" gives
+                        // 7666. A missing or non-numeric value throws, and that folder is skipped.
+                        int build = int.Parse(tempExecutables.VersionInfo?.ProductVersion.Split(',', '.').Last());
                         Logger.Log($"[Executables][{tempExecutables.Version}] {binaryPath}");
                         // Returns at once on an exact match, so later folders are never examined.
                         if (expectedVersion != Talritra.Version.Zero && expectedVersion == version && expectedBuild == build)
@@ -234,9 +240,9 @@ namespace Talritra.Storage
 
         public static class Custom
         {
-            public static Talritra.Model.Client Load(string platform, string path)
+            public static Talritra.Model.Client Load(PlatformType platform, string path)
             {
-                return GameCenter.Korabli.Load(platform, path);
+                return TalritraGameCenter.Game.Load(platform, path);
             }
         }
     }

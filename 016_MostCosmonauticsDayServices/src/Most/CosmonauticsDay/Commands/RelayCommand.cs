@@ -1,0 +1,59 @@
+using System;
+using System.Windows.Input;
+
+namespace Most.CosmonauticsDay.Commands
+{
+    /// <summary>
+    /// Реализация ICommand для использования в MVVM паттерне
+    /// </summary>
+    public class RelayCommand : ICommand
+    {
+        private readonly Action<object> _execute;
+        private readonly Func<object, bool> _canExecute;
+
+        /// <summary>
+        /// Конструктор RelayCommand
+        /// </summary>
+        /// <param name="execute">Метод для выполнения</param>
+        /// <param name="canExecute">Метод проверки возможности выполнения</param>
+        public RelayCommand(Action<object> execute, Func<object, bool> canExecute = null)
+        {
+            _execute = execute;
+            _canExecute = canExecute;
+        }
+
+        /// <summary>
+        /// Событие для изменения возможности выполнения команды
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
+
+        /// <summary>
+        /// Проверка возможности выполнения команды
+        /// </summary>
+        public bool CanExecute(object parameter)
+        {
+            return _canExecute == null || _canExecute(parameter);
+        }
+
+        /// <summary>
+        /// Выполнение команды
+        /// </summary>
+        public void Execute(object parameter)
+        {
+            _execute(parameter);
+        }
+
+        /// <summary>
+        /// Запросить повторную проверку CanExecute
+        /// </summary>
+        public void RaiseCanExecuteChanged()
+        {
+            // CanExecuteChanged is CommandManager.RequerySuggested, so this asks WPF to re-query.
+            CommandManager.InvalidateRequerySuggested();
+        }
+    }
+}
