@@ -92,7 +92,7 @@ namespace Most.Background
             long downloaded = 0;
             var tasks = new List<Task>();
             // At most twice the processor count run at once. The continuation releases the slot
-            // whether the download succeeded or faulted.
+            // whether the download succeeded or faulted, then passes a fault on.
             using (var semaphore = new SemaphoreSlim(Environment.ProcessorCount * 2))
             {
                 foreach (Most.Engine.Model.Transaction transaction in loadTransactions)
@@ -112,6 +112,8 @@ namespace Most.Background
                         Interlocked.Add(ref processed, transaction.Size);
                         Interlocked.Add(ref downloaded, transaction.DownloadSize);
                         semaphore.Release();
+                        // A failed download fails the whole bulk download.
+                        t.GetAwaiter().GetResult();
                     }));
                 }
                 await Task.WhenAll(tasks)

@@ -206,7 +206,7 @@ namespace Most.Background.Modifications
         {
             // Priority order: access denied, then cancellation, then connection errors, then a
             // failed result.
-            if (Model.Error is AccessDenied)
+            if (AccessDeniedIn(Model.Error) != null)
             {
                 return States.AccessDenied;
             }
@@ -229,9 +229,23 @@ namespace Most.Background.Modifications
             return States.Installed;
         }
 
+        /// <summary>
+        /// Install wraps the error (CannotInstall, AggregateException), so access denied is looked
+        /// for along the inner exceptions.
+        /// </summary>
+        private static AccessDenied AccessDeniedIn(System.Exception error)
+        {
+            while (error != null && !(error is AccessDenied))
+            {
+                error = error.InnerException;
+            }
+
+            return error as AccessDenied;
+        }
+
         private string CorruptedModification(Model model)
         {
-            var accessDeniedException = model.Error as AccessDenied;
+            var accessDeniedException = AccessDeniedIn(model.Error);
             if (accessDeniedException != null)
             {
                 return accessDeniedException.Path;

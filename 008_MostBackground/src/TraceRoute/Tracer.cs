@@ -16,6 +16,11 @@ namespace Most.Background.TraceRoute
         /// </summary>
         private const string PingData = "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa";
 
+        /// <summary>
+        /// The trace stops after this many hops, as tracert does.
+        /// </summary>
+        private const int MaxHops = 30;
+
         protected Model Route;
 
         public Tracer() : base("TraceRoute")
@@ -61,9 +66,9 @@ namespace Most.Background.TraceRoute
         }
 
         /// <summary>
-        /// Pings with the given TTL and recurses with TTL + 1, one hop per call. TtlExpired adds
-        /// the hop's address and continues. TimedOut adds nothing but continues. Success adds the
-        /// target and stops. Any other status throws.
+        /// Pings with the given TTL and recurses with TTL + 1, one hop per call, up to MaxHops.
+        /// TtlExpired adds the hop's address and continues. TimedOut adds nothing but continues.
+        /// Success adds the target and stops. Any other status throws.
         /// </summary>
         private List<IPAddress> Resolve(string hostNameOrAddress, int ttl)
         { 
@@ -88,9 +93,12 @@ namespace Most.Background.TraceRoute
                     result.Add(reply.Address);
                 }
 
-                var next_result = Resolve(hostNameOrAddress, ttl + 1);
+                if (ttl < MaxHops)
+                {
+                    var next_result = Resolve(hostNameOrAddress, ttl + 1);
 
-                result.AddRange(next_result);
+                    result.AddRange(next_result);
+                }
             }
             else
             {

@@ -20,6 +20,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using UriBuilder = System.UriBuilder;
+using Process = System.Diagnostics.Process;
 
 namespace Most.Common.Services.AuthenticationService
 {
@@ -49,7 +50,11 @@ namespace Most.Common.Services.AuthenticationService
         private const string RefreshLogFormat = "[Auth][Refresh]:{0}";
         private const string RefreshTimerLogFormat = "[Auth][RefreshTimer]:{0}";
         private const string CopyCookiesLogFormat = "[Auth][Copy cookies]:{0}";
-        private const string _baseUrl = "https://talritra.ru/id";
+        /// <summary>
+        /// Setting: root address of the sign-in service.
+        /// </summary>
+        public static string BaseUrl { get; set; } = "https://talritra.ru/id";
+        private static string _baseUrl => BaseUrl;
         private const string _tokenEndpoint = "/api/v2/account/credentials/create/oauth/token/";
         private const string _logoutEndpoint = "/api/v2/account/credentials/revoke/oauth/token/";
         private const string _challengeEndpoint = "/api/v2/account/credentials/create/oauth/token/challenge/create/";
@@ -469,7 +474,7 @@ namespace Most.Common.Services.AuthenticationService
             }
             catch (Exception ex)
             {
-                Logger.Log(string.Format(AuthLogFormat, "Неизвестная ошибка при аутентификации", ex));
+                Logger.Log(string.Format(AuthLogFormat, "Неизвестная ошибка при аутентификации"), ex);
                 AuthState = AuthenticationState.None;
                 return null;
             }
@@ -514,7 +519,7 @@ namespace Most.Common.Services.AuthenticationService
             }
             catch (Exception ex)
             {
-                Logger.Log(string.Format(AuthLogFormat, "Неизвестная ошибка при аутентификации", ex));
+                Logger.Log(string.Format(AuthLogFormat, "Неизвестная ошибка при аутентификации"), ex);
                 AuthState = AuthenticationState.None;
                 return null;
             }
@@ -634,13 +639,13 @@ namespace Most.Common.Services.AuthenticationService
             }
             catch (HttpRequestException ex)
             {
-                Logger.Log(string.Format(AuthLogFormat, "Exception сети при получении данных пользователя", ex));
+                Logger.Log(string.Format(AuthLogFormat, "Exception сети при получении данных пользователя"), ex);
                 AuthState = AuthenticationState.Failed;
                 return null;
             }
             catch (Exception ex)
             {
-                Logger.Log(string.Format(AuthLogFormat, "Exception при получении данных пользователя", ex));
+                Logger.Log(string.Format(AuthLogFormat, "Exception при получении данных пользователя"), ex);
                 AuthState = AuthenticationState.Failed;
                 return null;
             }
@@ -654,13 +659,13 @@ namespace Most.Common.Services.AuthenticationService
             }
             catch (HttpRequestException ex)
             {
-                Logger.Log(string.Format(AuthExternalLogFormat, "Ошибка сети при аутентификации", ex));
+                Logger.Log(string.Format(AuthExternalLogFormat, "Ошибка сети при аутентификации"), ex);
                 AuthState = AuthenticationState.Failed;
                 return null;
             }
             catch (Exception ex)
             {
-                Logger.Log(string.Format(AuthExternalLogFormat, "Ошибка при аутентификации", ex));
+                Logger.Log(string.Format(AuthExternalLogFormat, "Ошибка при аутентификации"), ex);
                 AuthState = AuthenticationState.Failed;
                 return null;
             }
@@ -828,7 +833,7 @@ namespace Most.Common.Services.AuthenticationService
             }
             catch (Exception ex)
             {
-                Logger.Log(string.Format(AuthLogFormat, $"Exception при проверке ошибки запроса", ex));
+                Logger.Log(string.Format(AuthLogFormat, $"Exception при проверке ошибки запроса"), ex);
                 AuthState = AuthenticationState.Failed;
                 return null;
             }
@@ -1026,7 +1031,7 @@ namespace Most.Common.Services.AuthenticationService
             }
             catch (Exception ex)
             {
-                Logger.Log(string.Format(AuthExternalLogFormat, $"Неизвестная ошибка при запуске сервера", ex));
+                Logger.Log(string.Format(AuthExternalLogFormat, $"Неизвестная ошибка при запуске сервера"), ex);
             }
         }
         private void StopHttpServer()
@@ -1037,7 +1042,7 @@ namespace Most.Common.Services.AuthenticationService
             }
             catch (Exception ex)
             {
-                Logger.Log(string.Format(AuthExternalLogFormat, $"Неизвестная ошибка при остановке сервера", ex));
+                Logger.Log(string.Format(AuthExternalLogFormat, $"Неизвестная ошибка при остановке сервера"), ex);
             }
         }
         private async Task<UserSession?> StartPollGameTicket()
@@ -1167,7 +1172,7 @@ namespace Most.Common.Services.AuthenticationService
             }
             catch (Exception ex)
             {
-                Logger.Log(string.Format(AuthLogFormat, "Неизвестная ошибка при аутентификации", ex));
+                Logger.Log(string.Format(AuthLogFormat, "Неизвестная ошибка при аутентификации"), ex);
                 AuthState = AuthenticationState.Failed;
                 return null;
             }
@@ -1229,12 +1234,10 @@ namespace Most.Common.Services.AuthenticationService
                 { "remember", "1" }
             };
 
-            // The phone and Talritra account flows use port 50000 and remember=0 and send no external
-            // parameter. The listener still starts on _httpServerPort, so these values do not
-            // match it.
+            // The phone and Talritra account flows use remember=0 and send no external parameter;
+            // game_port stays the port the listener runs on.
             if (ExternalType == ExternalServiceType.PhoneNumber || ExternalType == ExternalServiceType.TalritraAccount)
             {
-                parameters["game_port"] = "50000";
                 parameters["remember"] = "0";
                 parameters.Remove("external");
             }
@@ -1244,9 +1247,9 @@ namespace Most.Common.Services.AuthenticationService
         private void UpdateChallengeKey(HttpResponseMessage challengeResponse)
         {
             string? challengeKey = null;
-            // The header name is read as written here, which is different from the request header
-            // name _challengeHeaderName. If it is missing, ChallengeKey is set to null.
-            if (challengeResponse.Headers.TryGetValues("HTTP_X_WG_CHALLENGE_KEY", out var values))
+            // The key comes back under the same header name it is sent with. If it is missing,
+            // ChallengeKey is set to null.
+            if (challengeResponse.Headers.TryGetValues(_challengeHeaderName, out var values))
             {
                 challengeKey = values.FirstOrDefault();
             }
@@ -1432,7 +1435,7 @@ namespace Most.Common.Services.AuthenticationService
             }
             catch (Exception ex)
             {
-                Logger.Log(string.Format(AuthLogFormat, $"Ошибка при декодировании JWT", ex));
+                Logger.Log(string.Format(AuthLogFormat, $"Ошибка при декодировании JWT"), ex);
             }
         }
         /// <summary>

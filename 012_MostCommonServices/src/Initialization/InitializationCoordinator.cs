@@ -20,17 +20,9 @@ namespace Most.Common.Services.Initialization
             if (_sessionRestoreTcs.Task.IsCompleted)
                 return Task.CompletedTask;
 
-            // A token that can never be cancelled needs no registration; the caller simply awaits
-            // the shared task.
-            if (cancellationToken.CanBeCanceled)
-            {
-                cancellationToken.Register(() =>
-                {
-                    _sessionRestoreTcs.TrySetCanceled();
-                });
-            }
-
-            return _sessionRestoreTcs.Task;
+            // A cancelled token ends only this caller's wait; the shared task stays pending for
+            // the other waiters.
+            return _sessionRestoreTcs.Task.WaitAsync(cancellationToken);
         }
 
         /// <inheritdoc/>

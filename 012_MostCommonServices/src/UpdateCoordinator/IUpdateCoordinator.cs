@@ -14,7 +14,7 @@ namespace Most.Common.Services.UpdateCoordinator
     public enum UpdatePriority
     {
         Low = 0,
-        Medium = 1,
+        Normal = 1,
         High = 2
     }
 }

@@ -26,6 +26,11 @@ public class UpdateTask
     public Func<CancellationToken, Task> Action { get; }
 
     /// <summary>
+    /// Time in milliseconds the task waits in the queue before it may run. Default: none.
+    /// </summary>
+    public int DelayMs { get; }
+
+    /// <summary>
     /// Timeout for this task in milliseconds. Default: 5 minutes.
     /// </summary>
     public int TimeoutMs { get; }
@@ -35,15 +40,17 @@ public class UpdateTask
     /// given.
     /// </summary>
     public UpdateTask(
-        string id,
+        string taskId,
         UpdatePriority priority,
-        Func<CancellationToken, Task> action,
+        Func<CancellationToken, Task> updateFunction,
+        int delayMs = 0,
         int timeoutMs = 300000)
     {
         // Id and action must be non-null. The id is not checked for uniqueness here.
-        Id = id ?? throw new ArgumentNullException(nameof(id));
+        Id = taskId ?? throw new ArgumentNullException(nameof(taskId));
         Priority = priority;
-        Action = action ?? throw new ArgumentNullException(nameof(action));
+        Action = updateFunction ?? throw new ArgumentNullException(nameof(updateFunction));
+        DelayMs = delayMs;
         TimeoutMs = timeoutMs;
     }
 }

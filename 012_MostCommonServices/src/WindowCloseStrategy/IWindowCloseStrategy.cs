@@ -4,7 +4,7 @@ namespace Most.Common.Services.WindowCloseStrategy
 {
     public interface IWindowCloseStrategy
     {
-        WindowCloseActionResult DetermineCloseAction(bool isSystemShutdown, bool forceClose = false);
+        WindowCloseActionResult DetermineCloseAction(bool trayIconEnabled, bool closeButtonClicked = false);
         void MinimizeToTray(Window window);
         void MinimizeToTaskbar(Window window);
         void RestoreFromTray(Window window);
@@ -15,7 +15,7 @@ namespace Most.Common.Services.WindowCloseStrategy
     /// </summary>
     public enum WindowCloseActionResult
     {
-        Close,
+        Exit,
         MinimizeToTray,
         Cancel
     }

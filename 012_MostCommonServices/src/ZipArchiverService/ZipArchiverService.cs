@@ -48,6 +48,9 @@ namespace Most.Common.Services.ZipArchiverService
 
                 cancellationToken.ThrowIfCancellationRequested();
 
+                // DotNetZip encodes entry names with code page 437, which is not built in.
+                Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
                 using (ZipFile zip = new ZipFile())
                 {
                     zip.CompressionLevel = compressionLevel;

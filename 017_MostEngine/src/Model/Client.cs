@@ -150,14 +150,14 @@ namespace Most.Engine.Model
 
             /// <summary>
             /// Возвращает назначение транзакции в виде элемента перечисления TransactionDestination.
-            /// Если транзакция отсутствует - вернет Res_Mods_Version.
+            /// Если транзакция отсутствует - вернет res_mods_version_folder.
             /// </summary>
             /// <param name="path">Нормализованный путь к объекту транзакции.</param>
-            /// <returns>Назначение транзакции или Res_Mods_Version.</returns>
+            /// <returns>Назначение транзакции или res_mods_version_folder.</returns>
             public Most.Modification.Model.TransactionDestination DestinationOf(string path)
             {
                 // TryGetValue sets destination to null on a miss. Missing and unknown values both
-                // decode to Res_Mods_Version.
+                // decode to res_mods_version_folder.
                 string destination = "";
                 if (!string.IsNullOrEmpty(path))
                     destinations.TryGetValue(path, out destination);
@@ -199,24 +199,24 @@ namespace Most.Engine.Model
             /// <returns>Элемент перечисления TransactionDestination.</returns>
             private static Most.Modification.Model.TransactionDestination DecodeTransactionDestination(string destination)
             {
-                // Matching ignores case, so "mods\\version" gives Mods_Version. "MODS/VERSION" or
-                // any other unknown string falls back to Res_Mods_Version.
+                // Matching ignores case, so "mods\\version" gives mods_version_folder. "MODS/VERSION" or
+                // any other unknown string falls back to res_mods_version_folder.
                 if (string.IsNullOrEmpty(destination))
-                    return Most.Modification.Model.TransactionDestination.Res_Mods_Version;
+                    return Most.Modification.Model.TransactionDestination.res_mods_version_folder;
 
                 // Сравниваем с константами вместо хардкоднутых строк
                 switch (destination.ToUpperInvariant())
                 {
                     case DestinationConstants.ModsVersion:
-                        return Most.Modification.Model.TransactionDestination.Mods_Version;
+                        return Most.Modification.Model.TransactionDestination.mods_version_folder;
                     case DestinationConstants.Mods:
-                        return Most.Modification.Model.TransactionDestination.Mods;
+                        return Most.Modification.Model.TransactionDestination.mods_outside_version_folder;
                     case DestinationConstants.ResModsVersion:
-                        return Most.Modification.Model.TransactionDestination.Res_Mods_Version;
+                        return Most.Modification.Model.TransactionDestination.res_mods_version_folder;
                     case DestinationConstants.ResMods:
-                        return Most.Modification.Model.TransactionDestination.Res_Mods;
+                        return Most.Modification.Model.TransactionDestination.res_mods_outside_version_folder;
                     default:
-                        return Most.Modification.Model.TransactionDestination.Res_Mods_Version;
+                        return Most.Modification.Model.TransactionDestination.res_mods_version_folder;
                 }
             }
         }
@@ -253,7 +253,7 @@ namespace Most.Engine.Model
         #region Launcher
 
         // Проверяем наличие лаунчера
-        public bool HasLauncher => Platform != PlatformType.None;
+        public bool HasLauncher => Platform != PlatformType.Custom;
 
         // Получаем путь к лаунчеру    
         public string LauncherPath
@@ -263,7 +263,7 @@ namespace Most.Engine.Model
                 // Returns null for None and for any platform not listed.
                 switch (Platform)
                 {
-                    case PlatformType.Talritra:
+                    case PlatformType.TalritraGameCenter:
                         return TalritraGameCenter.Executable.FullPath;
                     case PlatformType.BASE:
                         return BASEGameCenter.Executable.FullPath;

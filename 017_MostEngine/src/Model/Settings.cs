@@ -26,6 +26,7 @@ namespace Most.Engine.Model
         /// about 24.8 days.
         /// </summary>
         private int _autoUpdateInterval = 30 * 60_000;
+        private Guid _appliedPreset = Guid.Empty;
         #endregion
   
         public bool AutoUpdateMods
@@ -119,6 +120,21 @@ namespace Most.Engine.Model
             }
         }
 
+        /// <summary>
+        /// Id of the preset the user applied last; Guid.Empty when none is applied.
+        /// </summary>
+        public Guid AppliedPreset
+        {
+            get => _appliedPreset;
+            set
+            {
+                if (_appliedPreset != value)
+                {
+                    _appliedPreset = value;
+                    OnPropertyChanged();
+                }
+            }
+        }
 
         #region Secure Properties
 
@@ -224,7 +240,8 @@ namespace Most.Engine.Model
                 EncryptedReportPasswordJson = this.EncryptedReportPasswordJson,
                 AutoUpdateInterval = this.AutoUpdateInterval,
                 EnableStartup = this.EnableStartup,
-                ShowHolidayDecorations = this.ShowHolidayDecorations
+                ShowHolidayDecorations = this.ShowHolidayDecorations,
+                AppliedPreset = this.AppliedPreset
             };
         }
 

@@ -41,7 +41,7 @@ namespace Most.Engine.Model
                         Logger.Log(message);
                         Talritra.Storage.File.CreateDirectory(Path);
                         using (var inputStream = System.IO.File.OpenRead(From))
-                        using (var outputStream = System.IO.File.OpenWrite(Path))
+                        using (var outputStream = System.IO.File.Create(Path))
                         {
                             byte[] buffer = new byte[BufferSize];
                             long totalRead = 0;

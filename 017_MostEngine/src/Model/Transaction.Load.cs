@@ -1,5 +1,5 @@
 using Talritra;
-using Most.Configuration.Storage.Raw.Storage.Cache;
+using static Most.Configuration.Storage.Raw.Storage.Cache;
 using System;
 using System.Threading.Tasks;
 

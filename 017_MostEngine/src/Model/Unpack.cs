@@ -20,7 +20,7 @@ namespace Most.Engine.Model
 
 		public override Task Execute()
 		{
-			Storage.Cache.Folder.Create(To);
+			Configuration.Storage.Raw.Storage.Cache.Folder.Create(To);
 			return Task.Run(() =>
 			{
 				try

@@ -1,10 +1,7 @@
 using Talritra.Factory;
-using Talritra.Security;
 using Talritra.Storage;
-using Talritra.Xml;
 using System;
 using System.Xml.Serialization;
-using Most.Engine.Client;
 using Most.Configuration.Model;
 
 namespace Most.Engine.Services
@@ -12,6 +9,11 @@ namespace Most.Engine.Services
   public interface ISettingsService 
   {
     Model.Settings CurrentSettings { get; }
+
+    /// <summary>
+    /// The folder the settings file is kept in.
+    /// </summary>
+    string SettingsDirectory { get; }
 
     /// <summary>
     /// When specificClient is null, the settings presumably apply to all clients.
@@ -23,5 +25,11 @@ namespace Most.Engine.Services
     event EventHandler<Model.Settings> SettingsChanged;
 
     void UpdateClientsSettings(Model.Settings settings, Model.Client specificClient = null);
+
+    /// <summary>
+    /// Removes the embedded browser's data folder (cookies of the site sessions) unless a user is
+    /// signed in.
+    /// </summary>
+    void DeleteUserDataFolder(bool isUserAuthenticated);
   }
 }

@@ -16,10 +16,22 @@ namespace Most.Engine.Services
     public class SettingsService : ISettingsService, IDisposable
     {
         /// <summary>
-        /// Fixed at construction to LocalApplicationData\Most\settings_mk.json and never changed
-        /// afterwards.
+        /// Fixed at construction to Folder\settings_mk.json and never changed afterwards.
         /// </summary>
         private readonly string _settingsFilePath;
+
+        /// <summary>
+        /// Setting: the folder settings_mk.json is kept in (LocalApplicationData\Most); a service
+        /// made afterwards uses the new folder.
+        /// </summary>
+        public static string Folder { get; set; } = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            "Most");
+
+        /// <summary>
+        /// The folder of the settings file.
+        /// </summary>
+        public string SettingsDirectory => Path.GetDirectoryName(_settingsFilePath);
         private Settings _currentSettings;
         private bool _disposed;
         private static readonly byte[] DPAPIEntropy = Encoding.UTF8.GetBytes("DPAPI_ENTROPY_PLACEHOLDER");
@@ -55,8 +67,7 @@ namespace Most.Engine.Services
             try
             {
                 _settingsFilePath = Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                    "Most",
+                    Folder,
                     "settings_mk.json");
 
                 // Создаем директорию, если она не существует
@@ -316,6 +327,34 @@ namespace Most.Engine.Services
             {
                 Logger.Log($"[SettingsService] Ошибка дешифровки данных DPAPI: {ex.Message}");
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// The embedded browser's data folder, beside the settings file.
+        /// </summary>
+        public string UserDataFolder => Path.Combine(SettingsDirectory, "WebView2");
+
+        /// <summary>
+        /// A signed-in user keeps the folder; otherwise it is removed. A folder still in use by a
+        /// running browser is only logged.
+        /// </summary>
+        public void DeleteUserDataFolder(bool isUserAuthenticated)
+        {
+            if (isUserAuthenticated)
+                return;
+
+            try
+            {
+                if (Directory.Exists(UserDataFolder))
+                {
+                    Directory.Delete(UserDataFolder, true);
+                    Logger.Log($"[SettingsService] Папка данных браузера удалена: {UserDataFolder}");
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Log($"[SettingsService] Не удалось удалить папку данных браузера {UserDataFolder}", ex);
             }
         }
         #endregion

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Process = System.Diagnostics.Process;
 
 namespace Most.Common.Services.ReportServices.LogCollectors
 {
@@ -80,6 +81,9 @@ namespace Most.Common.Services.ReportServices.LogCollectors
                 using (Process process = new Process())
                 {
                     cancellationToken.ThrowIfCancellationRequested();
+
+                    // Code page 866 is not built in.
+                    Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
                     // UseShellExecute must stay false, or the output streams cannot be redirected.
                     // Only standard output is decoded with code page 866. Standard error uses the

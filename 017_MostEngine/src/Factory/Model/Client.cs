@@ -128,7 +128,7 @@ namespace Most.Engine.Factory.Model
 					{
 						Expected = Modification.Factory.Model.Modifications.Generate(modifications),
 						Selected = Modification.Factory.Model.Modifications.Generate(),
-						Actual = Modification.Storage.Modifications.Deserialize(rawClient.Extensions.ResModsPath, rawClient.Extensions.ModsPath)
+						Actual = Modification.Storage.Modifications.Deserialize(rawClient.Extensions.PathResMods, rawClient.Extensions.PathMods)
 					};
 					client.Settings = Settings.Generate(settings);
 					client.Modifications.Client = client;

@@ -14,7 +14,7 @@ namespace Most.Engine.Factory.Model
 			var files = new Engine.Model.Files();
 			// Recursively lists every file under the cache subfolder with normalised paths; throws
 			// when the folder is missing.
-			CollectFiles(Storage.Cache.Combine(subPath), files);
+			CollectFiles(Configuration.Storage.Raw.Storage.Cache.Combine(subPath), files);
 
 			return files;
 		}

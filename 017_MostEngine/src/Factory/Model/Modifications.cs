@@ -6,6 +6,7 @@ using Talritra.Model;
 using Most.Configuration.Storage.Raw;
 
 using TalritraLogger = Talritra.Logger;
+using CannotRemovePath = Talritra.CannotRemovePath;
 
 namespace Most.Engine.Factory.Model
 {
@@ -150,7 +151,7 @@ namespace Most.Engine.Factory.Model
 						Actual.UpdateModificationFiles(selected, client);
 					}
 
-					var actual = Actual.Generate(selected, client.Extensions.ResModsPath, client.Extensions.ModsPath);
+					var actual = Actual.Generate(selected, client.Extensions.PathResMods, client.Extensions.PathMods);
 					// Three separate clones, so editing one set never changes the others.
 					modifications.Expected = (Modification.Model.Modifications)actual.Clone();
 					modifications.Actual = (Modification.Model.Modifications)actual.Clone();
@@ -225,8 +226,8 @@ namespace Most.Engine.Factory.Model
 
 			public static void Uninstall(Engine.Model.Client client)
 			{
-				UninstallFromFolder(client?.Extensions.ResModsPath);
-				UninstallFromFolder(client?.Extensions.ModsPath);
+				UninstallFromFolder(client?.Extensions.PathResMods);
+				UninstallFromFolder(client?.Extensions.PathMods);
 				// Selected is reset after the folders are cleared, then applied, so all three sets
 				// record the now-empty state.
 				client.Modifications.Selected.Reset();

@@ -71,7 +71,7 @@ namespace Most.Engine.Factory.Model
 
 						// Expects the Path elements under the second-level node; a file with
 						// another layout is skipped.
-						var configPaths = document?.FirstChild?.FirstChild;
+						var configPaths = document?.DocumentElement?.FirstChild;
 						if (configPaths is null)
 						{
 							continue;

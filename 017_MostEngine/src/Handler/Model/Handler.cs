@@ -12,6 +12,7 @@ using Talritra.Storage;
 
 using Most.Engine.Factory.Model;
 using TalritraLogger = Talritra.Logger;
+using CannotRemovePath = Talritra.CannotRemovePath;
 using TalritraProcess = Talritra.Process;
 
 namespace Most.Engine.Handler.Model
@@ -178,10 +179,10 @@ namespace Most.Engine.Handler.Model
 
 		protected void Remove(Engine.Model.Client client)
 		{
-			// The local names are crossed: modsPath holds ResModsPath and resModsPath holds
-			// ModsPath. Both folders are cleared, so the order has no effect.
-			var modsPath = client?.Extensions?.ResModsPath;
-			var resModsPath = client?.Extensions?.ModsPath;
+			// The local names are crossed: modsPath holds PathResMods and resModsPath holds
+			// PathMods. Both folders are cleared, so the order has no effect.
+			var modsPath = client?.Extensions?.PathResMods;
+			var resModsPath = client?.Extensions?.PathMods;
 
 			try
 			{
@@ -299,7 +300,7 @@ namespace Most.Engine.Handler.Model
 				{
 					// GameCenter clients start through the API path; other launcher clients start
 					// through LauncherPath.
-					path = client.Platform == Talritra.Model.PlatformType.GameCenter ? client.Runner.GameCenterAPIPath : client.LauncherPath;
+					path = client.Platform == Talritra.Model.PlatformType.TalritraGameCenter ? client.Runner.GameCenterAPIPath : client.LauncherPath;
 				}
 				else
 				{

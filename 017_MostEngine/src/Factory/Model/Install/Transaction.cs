@@ -8,7 +8,7 @@ using System.Linq;
 using System.Threading;
 using Most.Configuration.Factory;
 using Most.Engine.Factory.Model;
-using Talritra.AppLogger;
+using static Talritra.AppLogger;
 using Talritra;
 using Most.Modification.Model;
 using Most.Engine.Model;
@@ -98,17 +98,17 @@ namespace Most.Engine.Factory.Model.Install
 
       private static string GetDestinationPath(TransactionDestination destination, string modsPath, string resModsPath)
       {
-        // GameRoot is the parent of the mods folder and ResMods is the parent of the res mods
-        // folder. Any other value falls back to the res mods folder itself.
+        // Outside the version folder means the parent of the mods or res mods folder. Any other
+        // value falls back to the res mods folder itself.
         switch (destination)
         {
-          case TransactionDestination.GameRoot:
+          case TransactionDestination.mods_outside_version_folder:
             return GetNormalizedParentPath(modsPath);
-          case TransactionDestination.Mods:
+          case TransactionDestination.mods_version_folder:
             return NormalizePath(modsPath);
-          case TransactionDestination.ResMods:
+          case TransactionDestination.res_mods_outside_version_folder:
             return GetNormalizedParentPath(resModsPath);
-          case TransactionDestination.OffsetResMods:
+          case TransactionDestination.res_mods_version_folder:
             return NormalizePath(resModsPath);
           default:
             return NormalizePath(resModsPath);

@@ -1,5 +1,5 @@
 using Talritra;
-using Talritra.AppLogger;
+using static Talritra.AppLogger;
 using Talritra.Factory;
 using Most.Configuration.Model;
 using Most.Engine.Model;
@@ -23,8 +23,8 @@ namespace Most.Engine.Factory.Model.Install
       var url = Host.Combine(client.Version);
       var cachePath = Configuration.Storage.Raw.Storage.Cache.Combine(client.Version);
       var clientPath = client.Extensions.Path;
-      var resModsPath = client.Extensions.ResModsPath;
-      var modsPath = client.Extensions.ModsPath;
+      var resModsPath = client.Extensions.PathResMods;
+      var modsPath = client.Extensions.PathMods;
       var transactions = new Engine.Model.Transactions();
       if (client?.Configuration != null)
       {

@@ -1,5 +1,6 @@
 using Most.Configuration.Model;
 using Most.Configuration.Model.Raw;
+using Configurations = Most.Configuration.Model.Configurations;
 using Most.Engine.Model;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,19 @@
+namespace Most.Common.Enums.States
+{
+	/// <summary>
+	/// State of the selected game client as shown on the play panel.
+	/// </summary>
+	public enum ClientPlayStatus
+	{
+		Unknown,
+		EmptyConfig,
+		ConfigIsOlder,
+		ConfigIsNewer,
+		Normal,
+		NoSuitable,
+		Obsolete,
+		Play,
+		ReadyForPlay,
+		UPDATEMOST
+	}
+}
