@@ -53,5 +53,13 @@ namespace Most.NewYearAnimation.Commands
         {
             _execute(parameter);
         }
+
+        /// <summary>
+        /// Asks WPF to query CanExecute again.
+        /// </summary>
+        public void RaiseCanExecuteChanged()
+        {
+            CommandManager.InvalidateRequerySuggested();
+        }
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using Most.CosmonauticsDay.Commands;
+using Most.NewYearAnimation.Commands;
 using Most.CosmonauticsDay.Config;
 using Most.CosmonauticsDay.Services.Core.DTO;
 using Most.CosmonauticsDay.Services.Core.Interfaces;

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using Most.VictoryDayAnimation.Commands;
+using Most.NewYearAnimation.Commands;
 using Most.VictoryDayAnimation.Config;
 using Most.VictoryDayAnimation.Services;
 using Most.VictoryDayAnimation.Services.Core.Interfaces;

@@ -7,7 +7,7 @@ using System;
 using System.Windows.Input;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Most.WomensDayAnimation.Commands;
+using Most.NewYearAnimation.Commands;
 
 namespace Most.WomensDayAnimation.ViewModels
 {
