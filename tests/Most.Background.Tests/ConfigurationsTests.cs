@@ -1,0 +1,105 @@
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Xunit;
+
+namespace Most.Background.Tests
+{
+    /// <summary>
+    /// Configurations.Downloader, Updater, Shared and Loader run these steps inside their worker.
+    /// </summary>
+    public class ConfigurationsTests
+    {
+        private static void LoadRoot()
+        {
+            using (var client = new WebClient())
+            {
+                Web.Host.Load(client);
+            }
+        }
+
+        /// <summary>
+        /// Downloader.Download: clear the cache, fetch the index and each version's entries, plan
+        /// and run them.
+        /// </summary>
+        private static void Download()
+        {
+            LoadRoot();
+            Configuration.Storage.Raw.Storage.Cache.Clear();
+            Web.Configurations.DownloadAsync(CancellationToken.None).Wait();
+            var configurations = Configuration.Storage.Raw.Configurations.Deserialize();
+            var transactions = Web.Transactions.DownloadAsync(configurations, CancellationToken.None).Result;
+            Server.Execute(Engine.Factory.Model.Download.Transactions.Generate(transactions, CancellationToken.None));
+        }
+
+        [Fact]
+        public void Download_fills_the_cache_from_the_root_document_and_Loader_reads_it()
+        {
+            using (var server = new Server())
+            {
+                server.Write("data/.Cache/stale.txt", "stale");
+
+                Download();
+
+                Assert.False(File.Exists(Path.Combine(server.Cache, "stale.txt")));
+                Assert.True(File.Exists(Path.Combine(server.Cache, Server.Version, ".Localizations")));
+                Assert.False(File.Exists(Path.Combine(server.Cache, Server.Version, "mods/x.zip")));
+                Assert.False(Configuration.Storage.Raw.Storage.Cache.Locker.IsLocked);
+                var configuration = Configuration.Storage.Configurations.Deserialize()[Server.Version];
+                Assert.Equal(5, configuration.Transactions.Count);
+                Assert.NotNull(configuration.Find("ModX"));
+            }
+        }
+
+        [Fact]
+        public void Update_loads_only_the_new_entries_of_a_newer_server_configuration()
+        {
+            using (var server = new Server())
+            {
+                server.CopyCache();
+                LoadRoot();
+                var local = Configuration.Storage.Configurations.Deserialize();
+                server.WriteVersion("<Load Timestamp=\"2024-01-02T00:00:00Z\" Id=\"6\" IsRequired=\"true\">news.txt</Load>");
+                server.Write("server/cache/" + Server.Version + "/news.txt", "news");
+
+                using (var host = new WebClient())
+                {
+                    var configurations = Web.Configurations.Load(host);
+                    Assert.True(local.IsDifferent(configurations));
+                    var raw = Web.Transactions.Load(host, configurations);
+                    Server.Execute(Engine.Factory.Model.Update.Transactions.Generate(local, raw, CancellationToken.None));
+                }
+
+                Assert.Equal("news", File.ReadAllText(Path.Combine(server.Cache, Server.Version, "news.txt")));
+                Assert.DoesNotContain(server.Requests, request => request.EndsWith("/.Localizations"));
+                Assert.Equal(6, Configuration.Storage.Configurations.Deserialize()[Server.Version].Transactions.Count);
+            }
+        }
+
+        [Fact]
+        public void Share_downloads_the_shared_files_but_not_the_technical_ones()
+        {
+            using (var server = new Server())
+            {
+                LoadRoot();
+                server.Write("data/.Cache/Shared/.Transactions",
+                    "<Configuration Version=\"Shared\"><Transactions>" +
+                    "<Load Timestamp=\"2024-01-01T00:00:00Z\" Id=\"1\" IsRequired=\"true\">Video/MK.mp4</Load>" +
+                    "<Load Timestamp=\"2024-01-01T00:00:00Z\" Id=\"2\" IsRequired=\"true\">.Configurations</Load></Transactions></Configuration>");
+                server.Write("server/cache/Shared/Video/MK.mp4", "video");
+
+                // Shared.Check; its filter is private and its worker cannot be built here.
+                var raw = Configuration.Storage.Raw.Transactions.Deserialize("Shared");
+                raw = (Configuration.Model.Raw.Transactions)typeof(Configurations.Shared)
+                    .GetMethod("RemoveTechnicalFiles", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(RuntimeHelpers.GetUninitializedObject(typeof(Configurations.Shared)), new object[] { raw });
+                Server.Execute(Engine.Factory.Model.Shared.Transactions.Generate(raw, CancellationToken.None));
+
+                Assert.Equal("video", File.ReadAllText(Configuration.Storage.Raw.Storage.Cache.Shared.Video.OpenerVideoPath));
+                Assert.DoesNotContain(server.Requests, request => request.EndsWith("/.Configurations"));
+            }
+        }
+    }
+}
