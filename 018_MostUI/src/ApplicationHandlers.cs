@@ -11,9 +11,7 @@ namespace Most.UI
         /// </summary>
         public ApplicationHandlers(MainView view)
         {
-            Talritra.Hole.Context.Handler = Talritra.Hole.Factory.Context.Handler();
             Talritra.CAT.Context.Handler = Talritra.CAT.Factory.Context.Handler();
-            Most.CAT.Context.Handler = Most.CAT.Factory.Context.Handler();
 
             view.Clients.Handler = global::Most.UI.Factories.ClientsFactory.Handler();
             view.Application.Handler = global::Most.UI.Factories.ApplicationFactory.Handler(view.Application);

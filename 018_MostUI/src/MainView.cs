@@ -2,7 +2,7 @@ using System;
 using Talritra;
 using Talritra.Application;
 using Talritra.Application.Model;
-using Most.Background.Application.Model;
+using static Most.Background.Application.Model;
 using Most.Common.Services.AutoupdateServise;
 using Most.Common.Services.AutostartService;
 using Most.Engine.Services;
@@ -73,7 +73,6 @@ namespace Most.UI
             // Handlers are created only here, after every view exists, because ApplicationHandlers
             // reads them all.
             Handler = new ApplicationHandlers(this);
-            AppContext.SetView(this);
 
             UpdateAppIcon();
             MainWindow.Show();
@@ -83,7 +82,7 @@ namespace Most.UI
             MainWindow.Topmost = true;
             MainWindow.Topmost = false;
             MainWindow.Focus();
-            Application.State = States.Linked;
+            Application.State = States.Repair;
 
             SettingsMenuCommands.Initialize();
             ISettingsService settingsService = ServiceLocator.GetService<ISettingsService>();

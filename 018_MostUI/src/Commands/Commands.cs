@@ -6,6 +6,7 @@ using Talritra;
 using Most.UI.Helpers;
 using Talritra.Application;
 using Most.UI.Helpers.Infrastructure;
+using RelayCommand = Most.UI.Helpers.Infrastructure.RelayCommand;
 using Most.UI.View;
 using Most.Common.Helpers;
 using System.Windows;
@@ -41,7 +42,7 @@ namespace Most.UI.Commands
             if (Context.MainView?.Application == null)
                 return false;
 
-            if (Context.MainView.Application.State != Background.Application.Model.States.Ready)
+            if (Context.MainView.Application.State != Background.Application.Model.States.Done)
                 return false;
 
             return true;

@@ -1,7 +1,6 @@
 using Most.UI.Handlers.Application;
 
 using Most.UI.View.Application;
-using Most.UI.ViewModel.Application;
 
 namespace Most.UI.Factories
 {
@@ -16,11 +15,13 @@ namespace Most.UI.Factories
             return view;
         }
 
-        public static ApplicationHandlers Handler(ApplicationView view)
+        public static Handlers.Application.ApplicationHandlers Handler(ApplicationView view)
         {
-            return new ApplicationHandlers
+            return new Handlers.Application.ApplicationHandlers
             {
-                StateProcessor = new ApplicationStateProcessor { View = view }
+                // The registered processor already drives this view (MainView set its View); a second
+                // one on the same view would run every step twice.
+                StateProcessor = Talritra.ServiceLocator.GetService<ApplicationStateProcessor>()
             };
         }
     }

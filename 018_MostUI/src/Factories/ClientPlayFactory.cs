@@ -20,7 +20,7 @@ namespace Most.UI.Factories
       }
 
       /// <summary>
-      /// Unknown is the result when there is no model, when configurations are not Steady, or when
+      /// Unknown is the result when there is no model, when configurations are not Done, or when
       /// either version is missing. A missing Configurations view counts as NotLoaded.
       /// </summary>
       static Common.Enums.States.ClientPlayStatus Status(Engine.Model.Client model)
@@ -28,8 +28,8 @@ namespace Most.UI.Factories
          Common.Enums.States.ClientPlayStatus status = Common.Enums.States.ClientPlayStatus.Unknown;
          if(model != null)
          {
-            Background.Configurations.Model.States config = Context.MainView.Configurations?.State ?? Background.Configurations.Model.States.NotLoaded;
-            if (model != null && config == Background.Configurations.Model.States.Steady)
+            Background.Configurations.Model.States config = Context.MainView.Configurations?.State ?? Background.Configurations.Model.States.Unknown;
+            if (model != null && config == Background.Configurations.Model.States.Done)
             {
                // EmptyConfig wins before any version comparison is made.
                if (model.IsEmpty)

@@ -17,7 +17,7 @@ namespace Most.UI.Factories
          return new ClientsHandlers
          {
             ActivateClient = new ActivateClient(),
-            AppendClient = new Handlers.Clients.AppendClient { Model = Context.MainView.Clients.Model },
+            AppendClient = new AppendClient { Model = Context.MainView.Clients.Model },
             ExcludeClient = new Handlers.Clients.ExcludeClient { Model = Context.MainView.Clients.Model },
             RunClient = new Handlers.Clients.RunClient { Model = Context.MainView.Clients.Model },
             ConfigurationSelector = new Handlers.Clients.ConfigurationSelector
@@ -34,7 +34,7 @@ namespace Most.UI.Factories
          };
       }
 
-		public static ClientsView View( List<Client> rawModel)
+		public static ClientsView View( List<Most.Game.Model.Raw.Client> rawModel)
 		{
 			return new ClientsView { Model = Clients.Generate(rawModel)};
 		}

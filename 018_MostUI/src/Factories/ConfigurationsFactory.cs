@@ -6,13 +6,14 @@ using Most.Background;
 
 using Most.Engine.Model;
 
-using Configuration = Most.Configuration.Model.Configuration;
 
 using Most.UI.View;
 using Most.UI.Handlers.Configurations;
 
 namespace Most.UI.Factories
 {
+   using Configuration = Most.Configuration.Model.Configuration;
+
    public static class ConfigurationsFactory
    {
 

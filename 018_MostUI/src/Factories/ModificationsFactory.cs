@@ -10,14 +10,15 @@ using Most.Game.Model;
 using Most.Game.Model.Raw;
 
 using Most.Background.Modifications;
-using Model = Most.Modification.Install.Model;
-using Factory = Most.Modification.Install.Factory;
 
 using Most.UI.Handlers.Modifications;
 using Most.UI.View;
 
 namespace Most.UI.Factories
 {
+	using Model = Most.Modification.Install.Model;
+	using Factory = Most.Modification.Install.Factory;
+
 
 	public static class ModificationsFactory
 	{
@@ -55,7 +56,7 @@ namespace Most.UI.Factories
       /// </summary>
       public static States State(Engine.Model.Modifications model, HashSet<string> names, HashCodeRules hashCodeRules, out Model metrics)
       {
-        return CheckMetrics(model, names, Storage.Cache.Combine(model?.Client.Version), hashCodeRules, out metrics);
+        return CheckMetrics(model, names, Most.Configuration.Storage.Raw.Storage.Cache.Combine(model?.Client.Version), hashCodeRules, out metrics);
       }
 
       static States CheckMetrics(Engine.Model.Modifications model, HashSet<string> names, string cachePath, HashCodeRules hashCodeRules, out Model metrics)
@@ -79,9 +80,9 @@ namespace Most.UI.Factories
         }
 
         Model metricsInModsFolder = isReadOnly ? Default : Factory.State(model?.Selected, model?.Actual, hashCodeRules, names, cachePath, isCheckModFiles: false);
-        // The second pass runs with isCheckModFiles false. If the first pass says Missed but the
+        // The second pass runs with isCheckModFiles false. If the first pass says Unknown but the
         // second does not, the second pass's state is used.
-        if (metricsCollected.State == Model.States.Missed && metricsInModsFolder.State != Model.States.Missed)
+        if (metricsCollected.State == Model.States.Unknown && metricsInModsFolder.State != Model.States.Unknown)
         {
           metricsCollected.State = metricsInModsFolder.State;
         }
@@ -91,14 +92,14 @@ namespace Most.UI.Factories
       }
 
       /// <summary>
-      /// Missed maps to Checked. Every other metrics state maps to Interrupted.
+      /// Unknown maps to Ready. Every other metrics state maps to Changed.
       /// </summary>
       static States GetStatesFromMetrics(Model metrics)
       {
-        if (metrics.State == Model.States.Missed)
-          return States.Checked;
+        if (metrics.State == Model.States.Unknown)
+          return States.Ready;
 
-        return States.Interrupted;
+        return States.Changed;
       }
 
       /// <summary>
@@ -113,7 +114,7 @@ namespace Most.UI.Factories
                                     let transition = package.Transaction
                                     select model.Client?.Transactions?.PathFromIndex(transition);
 
-        IEnumerable<string> onlyModspacksPaths = paths.Where(path => model.Client.Transactions.DestinationOf(path) == Modification.Model.TransactionDestination.ModsFolder)
+        IEnumerable<string> onlyModspacksPaths = paths.Where(path => model.Client.Transactions.DestinationOf(path) == Modification.Model.TransactionDestination.mods_version_folder)
                                                              .Select(path => Path.GetFileNameWithoutExtension(path))
                                                              .Distinct();
         return onlyModspacksPaths;

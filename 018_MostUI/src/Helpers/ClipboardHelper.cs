@@ -18,5 +18,20 @@ namespace Most.UI.Helpers
             Clipboard.SetText(text);
             Console.WriteLine(text);
         }
+
+        /// <summary>
+        /// The clipboard can be held by another program; a failed copy is logged instead of thrown.
+        /// </summary>
+        public static void SetTextSafe(string text)
+        {
+            try
+            {
+                Clipboard.SetText(text ?? string.Empty);
+            }
+            catch (Exception e)
+            {
+                Talritra.Logger.Log("Не удалось скопировать текст в буфер обмена", e);
+            }
+        }
     }
 }

@@ -5,7 +5,6 @@ namespace Most.UI.Helpers
     using System.Collections.ObjectModel;
     using System.Linq;
 
-    using Common.Extensions;
 
     using Talritra;
     using Talritra.Application;
@@ -219,7 +218,7 @@ namespace Most.UI.Helpers
                     continue;
                 }
 
-                plainList.AddRange(GetPlainList((IEnumerable<T>)parent.SelectMany(it => it)));
+                plainList.AddRange(GetPlainList(item.Cast<T>()));
             }
 
             return plainList.Distinct().ToList();

@@ -24,8 +24,8 @@ namespace Most.UI.Helpers
     using NewYearAnimation.Config;
     using NewYearAnimation.Services;
 
-    using ProtectorsDayAnimation.Config;
-    using ProtectorsDayAnimation.Services;
+    using VictoryDayAnimation.Config;
+    using VictoryDayAnimation.Services;
 
     using Services.AutoUpdateService;
     using Services.ConflictResolver;
@@ -45,7 +45,7 @@ namespace Most.UI.Helpers
 
     public static class ServiceLocatorExtension
     {
-        public static void ConfigureServices(ServiceCollection services)
+        public static void ConfigureServices(this ServiceCollection services)
         {
             var isCurrentConfigForTanks = true;
 #if CPL_Tanks
@@ -68,7 +68,7 @@ namespace Most.UI.Helpers
             
             services.AddSingleton<ISnowAnimationService>(_ => 
             {
-                var vehicleType = isCurrentConfigForTanks ? SnowPlowVehicleType.Tank : SnowPlowVehicleType.FormularOne;
+                var vehicleType = isCurrentConfigForTanks ? SnowPlowVehicleType.Tank : SnowPlowVehicleType.Ship;
                 return new SnowAnimationServiceFinal(new SnowAnimationConfig(vehicleType));
             }
             );
@@ -77,15 +77,15 @@ namespace Most.UI.Helpers
 
                 new Most.NewYearAnimation.Services.Animation.WireBasedGarlandService(new GarlandConfig())
             );
-            services.AddSingleton<ProtectorsDayAnimation.Services.IAnimationService>(_ =>
+            services.AddSingleton<VictoryDayAnimation.Services.IAnimationService>(_ =>
             {
-                var vehicleType = isCurrentConfigForTanks ? VehicleTypeEnum.Tank : VehicleTypeEnum.FormularOne;
-                return new ProtectorsDayAnimation.Services.AnimationService(new ProtectorsDayAnimation.Config.AnimationConfig(vehicleType));
+                var vehicleType = isCurrentConfigForTanks ? VehicleTypeEnum.Tank : VehicleTypeEnum.Ship;
+                return new VictoryDayAnimation.Services.AnimationService(new VictoryDayAnimation.Config.AnimationConfig(vehicleType));
             }
             );
             services.AddSingleton<WomensDayAnimation.Services.IAnimationService>(_ =>
             {
-                var vehicleType = isCurrentConfigForTanks ? WomensDayVehicleTypeEnum.Tank : WomensDayVehicleTypeEnum.FormulaOne;
+                var vehicleType = isCurrentConfigForTanks ? WomensDayVehicleTypeEnum.Tank : WomensDayVehicleTypeEnum.Ship;
 
                 return new WomensDayAnimation.Services.AnimationService(new WomensDayAnimation.Config.AnimationConfig(vehicleType));
             }

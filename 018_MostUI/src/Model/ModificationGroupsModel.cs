@@ -9,7 +9,7 @@ namespace Most.UI.Model
 	/// Top-level groups built from the configuration. Only groups with at least one installed
 	/// modification are kept, and counts include leaves only.
 	/// </summary>
-	public class ModificationGroupsModel : ObservableCollection<ModificationGroupModel>
+	public class ModificationGroupsModel : ObservableCollection<ModificationGroupModel>, IGroupsCollection
 	{
 		/// <summary>
 		/// Added per nesting level: children of a top group sit at 0, their children at 50, then
@@ -269,17 +269,17 @@ namespace Most.UI.Model
 				}
 				else
 				{
-					// Files the expected set does not know are listed unless their rule is Ignore
+					// Files the expected set does not know are listed unless their rule is Exclude
 					// or they sit in an excluded folder.
-					if (hashCodeRules[name] != Game.Model.HashCodeSaveRule.Ignore && !Game.Model.Files.FileFromExcludedFolder(pair.Key, hashCodeRules))
+					if (hashCodeRules[name] != Game.Model.HashCodeRules.Action.Exclude && !Game.Model.Files.FileFromExcludedFolder(pair.Key, hashCodeRules))
 					{
 						UnidentifiedFiles.Add(name, actualSize, folderPath);
 
 						if (!HasUnidentifiedFiles)
 						{
-							// DontTouch files are listed but do not raise the flag by themselves;
+							// ExcludeButShowAsUnidentified files are listed but do not raise the flag by themselves;
 							// once set, it stays true.
-							HasUnidentifiedFiles = hashCodeRules[name] != Game.Model.HashCodeSaveRule.DontTouch;
+							HasUnidentifiedFiles = hashCodeRules[name] != Game.Model.HashCodeRules.Action.ExcludeButShowAsUnidentified;
 						}
 					}
 				}

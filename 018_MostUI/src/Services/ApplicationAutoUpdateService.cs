@@ -1,7 +1,5 @@
 using Talritra.Interfaces;
-using Most.Common.Constants;
 using Most.Common.Enums.States;
-using Most.Common.helpers.Logging;
 using Most.Common.Services.AutoupdateServise;
 using Most.Common.Services.TrayService;
 using Most.UI.View;
@@ -67,7 +65,7 @@ namespace Most.UI.Services {
                 }
 
                 // The period is in milliseconds: a 6-hour interval becomes 21,600,000.
-                _timer = new Timer(TriggerUpdateCheck, null, Timeout.Infinite, (long) checkInterval.TotalMilliseconds);
+                _timer = new Timer(TriggerUpdateCheck, null, (long) checkInterval.TotalMilliseconds, (long) checkInterval.TotalMilliseconds);
                 // Logs TotalHours, so a 30-minute interval is shown as 0.5.
                 _logger.Log($"Периодическая проверка обновлений приложения запущена с интервалом {checkInterval.TotalHours} часов.");
             }
@@ -148,7 +146,7 @@ namespace Most.UI.Services {
                         "Доступно обновление МОСТ",
                         $"Доступна новая версия {_currentApp.Upgrade.Version}. Нажмите кнопку для обновления.",
                         System.Windows.Forms.ToolTipIcon.Info
-                        , true, 2000, false
+                        , true, 2000
                         );
                 } else {
                     _logger.Log("Обновления приложения не обнаружены.");

@@ -4,12 +4,9 @@ using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using Talritra;
-using Talritra.Modules;
 using Newtonsoft.Json;
-using Most.Engine.Json;
 using Most.UI.Interfaces;
 using Most.UI.Model;
-using Most.Game.Common;
 
 namespace Most.UI.Services
 {

@@ -12,7 +12,6 @@ using Newtonsoft.Json.Linq;
 using Most.Common.Services;
 using Most.Common.Utilites;
 using Most.Configuration;
-using Most.Configuration.Models;
 using Most.Engine.Services;
 using Most.UI.Services;
 using Most.UI.Services.Calendar;
@@ -200,7 +199,7 @@ namespace Most.UI.View {
     /// in OnUnloaded.
     /// </summary>
     private async void OnLoaded(object sender, RoutedEventArgs e) {
-      Window mainWindow = Application.Current.MainWindow;
+      Window mainWindow = System.Windows.Application.Current.MainWindow;
 
       if(!_coreWebView2Ready) {
         webView.CoreWebView2InitializationCompleted += OnCoreWebView2InitializationCompleted;
@@ -250,7 +249,7 @@ namespace Most.UI.View {
         webView.CoreWebView2.WebMessageReceived -= OnWebMessageReceived;
       }
 
-      Window mainWindow = Application.Current.MainWindow;
+      Window mainWindow = System.Windows.Application.Current.MainWindow;
       if(mainWindow != null) {
         mainWindow.KeyDown -= OnWindowKeyDown;
         mainWindow.SizeChanged -= OnMainWindowSizeChanged;
@@ -399,7 +398,7 @@ namespace Most.UI.View {
           return;
         }
 
-        Window mainWindow = Application.Current.MainWindow;
+        Window mainWindow = System.Windows.Application.Current.MainWindow;
         if(mainWindow == null)
           return;
 
@@ -474,7 +473,7 @@ namespace Most.UI.View {
       webView.PreviewMouseRightButtonDown -= WebView_PreviewMouseRightButtonDown;
       webView.ContextMenuOpening -= WebView_ContextMenuOpening;
 
-      Window mainWindow = Application.Current.MainWindow;
+      Window mainWindow = System.Windows.Application.Current.MainWindow;
       if(mainWindow != null) {
         mainWindow.KeyDown -= OnWindowKeyDown;
         mainWindow.SizeChanged -= OnMainWindowSizeChanged;

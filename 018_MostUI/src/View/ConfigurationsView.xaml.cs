@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Most.Background.Configurations.Model;
+using static Most.Background.Configurations.Model;
 using Most.Configuration.Model;
 using Most.UI.Handlers.Configurations;
 using Most.UI.View.Configurations;

@@ -14,14 +14,14 @@ using Most.Common.Services.TrayService;
 using Most.Engine.Services;
 
 using Most.NewYearAnimation.Services;
-using Most.ProtectorsDayAnimation.Services;
+using Most.VictoryDayAnimation.Services;
 using Most.UI.Handlers.Modifications;
 using Most.UI.Helpers.Holiday;
 using Most.UI.View.Application;
 using Most.UI.ViewModel;
 using Most.WomensDayAnimation.Services;
 
-using IAnimationService = Most.ProtectorsDayAnimation.Services.IAnimationService;
+using IAnimationService = Most.VictoryDayAnimation.Services.IAnimationService;
 using IWomensAnimationService = Most.WomensDayAnimation.Services.IAnimationService;
 
 namespace Most.UI.View
@@ -228,7 +228,7 @@ namespace Most.UI.View
 
 		#region IHasDecoratorPanel
 
-		public DecorationType DecorationType => DecorationType.Window;
+		public DecorationType DecorationType => DecorationType.MainWindow;
 
 		public System.Windows.Controls.Panel DecoratorPanel => Decorator;
 

@@ -1,12 +1,10 @@
 using System;
 using Talritra.Application;
-using Talritra.Application.ViewModel.Infrastructure.MVVM;
 using Most.Common.Enums.States;
 using Most.Common.Utilites;
-using Most.Engine.Controller;
 using Most.Engine.Model;
-using Most.Game.Controller;
 using Talritra.Application.ViewModel;
+using Language = Talritra.Application.Language;
 using Most.Game.Model;
 using Talritra.Model;
 
@@ -30,14 +28,14 @@ namespace Most.UI.ViewModel
         /// any link in the chain is null.
         /// </summary>
         public string ExpectedDate =>
-            Model?.Configuration?.Releases?.ExpectedDate((Model as Talritra.Model.Client)?.Realm)?.ToLocalTime().ToString(
+            Model?.Configuration?.Releases?.ExpectedDate((Model as Talritra.Model.Client)?.Realm).ToLocalTime().ToString(
                 Language.Culture.DateTimeFormat.LongDatePattern, Language.Culture);
         /// <summary>
         /// Repeats the ExpectedDate lookup with the short time pattern. Each binding read runs its
         /// own lookup.
         /// </summary>
         public string ExpectedTime =>
-            Model?.Configuration?.Releases?.ExpectedDate((Model as Talritra.Model.Client)?.Realm)?.ToLocalTime().ToString(
+            Model?.Configuration?.Releases?.ExpectedDate((Model as Talritra.Model.Client)?.Realm).ToLocalTime().ToString(
                 Language.Culture.DateTimeFormat.ShortTimePattern, Language.Culture);
     }
 }

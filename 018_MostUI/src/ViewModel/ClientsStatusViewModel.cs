@@ -1,14 +1,11 @@
 using System.Windows.Input;
-using Talritra.Application.ViewModel.Infrastructure.MVVM;
 using Microsoft.Xaml.Behaviors.Core;
 using Most.Common.Enums.States;
 using Most.Common.Utilites;
-using Most.Engine.Controller;
 using Most.Engine.Model;
 using Most.UI.Commands;
 using Most.UI.Helpers.Infrastructure;
 using Talritra.Application.ViewModel;
-using Most.Game.Controller;
 using Most.Game.Model;
 
 namespace Most.UI.ViewModel

@@ -23,6 +23,9 @@ namespace Most.UI.ViewModel
         }
 
         /// <inheritdoc />
+        public bool IsThemeChangeVisible { get; set; }
+
+        /// <inheritdoc />
         public override void ActivateItem(IViewModelBase item)
         {
             // Only IClosableDialog items are subscribed; other items cannot request a close.

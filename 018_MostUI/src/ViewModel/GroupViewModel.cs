@@ -64,7 +64,7 @@ namespace Most.UI.ViewModel
                 else
                 {
                     mods.AddRange(
-                        GetPlainList(parent.SelectMany<T, ModificationsItemViewModel>(it => it).Cast<T>())
+                        GetPlainList(m.Cast<T>())
                         );
                 }
             }

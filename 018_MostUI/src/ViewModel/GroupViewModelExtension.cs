@@ -28,7 +28,7 @@ namespace Most.UI.ViewModel
                 ConfigurationsFactory.Select(activeClient);
             // Mods is null when the client has no modifications; it is still passed on to
             // FillGroup.
-            Modifications mods = activeClient.Modifications?.Actual;
+            Most.Modification.Model.Modifications mods = activeClient.Modifications?.Actual;
 
             group.FillGroup(
                 configuration,
@@ -64,7 +64,7 @@ namespace Most.UI.ViewModel
                 ConfigurationsFactory.Select(activeClient);
             // Mods is null when the client has no modifications; it is still passed on to
             // FillGroup.
-            Modifications mods = activeClient.Modifications?.Selected;
+            Most.Modification.Model.Modifications mods = activeClient.Modifications?.Selected;
 
             group.FillGroup(
                 configuration,

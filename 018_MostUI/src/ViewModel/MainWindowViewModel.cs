@@ -6,9 +6,9 @@ using System.Windows.Threading;
 using Most.UI.Commands;
 using Most.UI.Handlers.Modifications;
 using Most.UI.Helpers.Infrastructure;
+using RelayCommand = Most.UI.Helpers.Infrastructure.RelayCommand;
 using Talritra;
 using Talritra.Application;
-using Talritra.Application.Service;
 using Talritra.Application.ViewModel;
 using Talritra.Interfaces;
 using Most.Engine.Services;
@@ -16,7 +16,6 @@ using Most.Engine.Model;
 using Most.Common.Services.TrayService;
 using Talritra.Application.Model;
 using Most.Common.Services.AutoupdateServise;
-using Talritra.Logging;
 using System;
 using Most.Common.Services.NavigationService;
 using Most.Common.Services.ReportServices;
@@ -113,6 +112,23 @@ namespace Most.UI.ViewModel
             _settingsService.CurrentSettings.ShowHolidayDecorations;
 
         public ILoadingProgressViewModel LoadingProgress { get; set; }
+
+        /// <summary>
+        /// Set by ApplicationAutoUpdateService when a newer build of the application is found.
+        /// </summary>
+        private bool _isAppUpdateAvailable;
+        public bool IsAppUpdateAvailable
+        {
+            get => _isAppUpdateAvailable;
+            set => SetAndNotify(ref _isAppUpdateAvailable, value);
+        }
+
+        private string _appUpdateVersion;
+        public string AppUpdateVersion
+        {
+            get => _appUpdateVersion;
+            set => SetAndNotify(ref _appUpdateVersion, value);
+        }
         #endregion
 
         public MainWindowViewModel(
@@ -209,7 +225,7 @@ namespace Most.UI.ViewModel
                 return;
             _isClosing = true;
 
-            _decorationService.SetDecorationsState(disable: false);
+            _decorationService.SetDecorationsState(enabledState: true);
 
             // WindowOptions must be set before this runs. SaveOptions and LoadOptions both
             // dereference it.
@@ -265,7 +281,7 @@ namespace Most.UI.ViewModel
         {
             try
             {
-                _modAutoUpdateService.RunUpdateCheck(silentMode: true);
+                _modAutoUpdateService.RunUpdateCheck(isManualCheck: true);
             }
             catch (Exception ex)
             {
@@ -275,8 +291,8 @@ namespace Most.UI.ViewModel
 
         private async void ExecuteInformationMenu()
         {
-            // Up to 3 attempts. Before attempts 2 and 3, it waits CalculateExponentialBackoff(1)
-            // and then (2) ms.
+            // Up to 3 attempts. Before attempts 2 and 3, it waits CalculateExponentialBackoff(1, 1000, 8000)
+            // and then (2, 1000, 8000) ms: about 1 s, then 2 s.
             int maxRetries = 3;
             int retryCount = 0;
 
@@ -286,7 +302,7 @@ namespace Most.UI.ViewModel
                 {
                     if (retryCount > 0)
                     {
-                        int delay = UtiPuti.CalculateExponentialBackoff(retryCount);
+                        int delay = UtiPuti.CalculateExponentialBackoff(retryCount, 1000, 8000);
                         Talritra.Logger.Log($"[ExecuteInformationMenu] Повторная попытка {retryCount}/{maxRetries} через {delay}мс...");
                         await Task.Delay(delay);
                     }
@@ -360,7 +376,7 @@ namespace Most.UI.ViewModel
             }
         }
 
-        private void OnSettingsChanged(object sender, Settings newSettings)
+        private void OnSettingsChanged(object sender, Engine.Model.Settings newSettings)
         {
             _trayService.UpdateTrayBehavior(newSettings.MinimizeToTrayInsteadClosing);
             // ShowHolidayButtons reads settings directly, so it has to be re-notified here.

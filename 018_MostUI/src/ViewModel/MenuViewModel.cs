@@ -36,7 +36,7 @@ namespace Most.UI.ViewModel
         {
             if (model != null)
             {
-                foreach (var item in model)
+                foreach (Model.MenuItemModel item in model)
                 {
                     Add(Factories.MenuItemFactory.ViewModel(item));
                 }

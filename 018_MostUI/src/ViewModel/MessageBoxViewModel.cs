@@ -6,11 +6,13 @@ using System.Windows.Input;
 using Talritra;
 using Most.UI.Helpers.Classes;
 using Most.UI.Helpers.Infrastructure;
+using RelayCommand = Most.UI.Helpers.Infrastructure.RelayCommand;
 using Most.UI.Helpers.Infrastructure.MVVM;
+using Most.UI.ViewModel.Base;
 
 namespace Most.UI.ViewModel
 {
-    public class MessageBoxViewModel : ViewModelBase, IMessageBoxViewModel, IHasClosedEvent
+    public class MessageBoxViewModel : ClosableDialogContentViewModel, IMessageBoxViewModel, IHasClosedEvent
     {
         public event EventHandler<MessageBoxResult> OnClosed;
         /// <summary>
@@ -51,7 +53,14 @@ namespace Most.UI.ViewModel
             SetUp(message, title, buttons, image, defaultResult, cancelResult, buttonLabels);
         }
 
-        private void SetUp(string message, string title, 
+        /// <summary>
+        /// For derived alerts that call SetUp themselves with their own labels.
+        /// </summary>
+        protected MessageBoxViewModel()
+        {
+        }
+
+        protected void SetUp(string message, string title, 
             MessageBoxButton buttons = MessageBoxButton.OK, MessageBoxImage image = MessageBoxImage.Exclamation, 
             MessageBoxResult defaultResult = MessageBoxResult.None, MessageBoxResult cancelResult = MessageBoxResult.None,
             IDictionary<MessageBoxResult, string> buttonLabels = null)
@@ -125,7 +134,7 @@ namespace Most.UI.ViewModel
 
         public ICommand ButtonClickedCommand => new RelayCommand<MessageBoxResult>(ButtonClicked);
 
-        public void ButtonClicked(MessageBoxResult button)
+        public virtual void ButtonClicked(MessageBoxResult button)
         {
             // ClickedButton is set before OnClosed fires, so handlers can read it.
             ClickedButton = button;

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using Talritra;
 using Talritra.Application;
-using Talritra.Application.Helpers;
 using Talritra.Extensions;
 using Most.Common.Services.ConflictResolver;
 using Most.Common.Services.NavigationService;
@@ -315,9 +314,9 @@ namespace Most.UI.ViewModel
         }
 
         /// <summary>
-        /// Select children form a one-of set: the first enabled Select child becomes Checked and
+        /// OR children form a one-of set: the first enabled OR child becomes Checked and
         /// the later ones Unchecked, while other children all become Checked. Disabled children are
-        /// left as they are. For example, with Select children A, B (disabled) and C, A is checked,
+        /// left as they are. For example, with OR children A, B (disabled) and C, A is checked,
         /// B is skipped and C is unchecked.
         /// </summary>
         private void CheckChildren()
@@ -333,7 +332,7 @@ namespace Most.UI.ViewModel
 
                 ItemStatus oldStatus = item.Status;
 
-                if (item.Kind == FormKind.Select)
+                if (item.Kind == FormKind.OR)
                 {
                     if (item.IsEnabled)
                     {
@@ -382,14 +381,14 @@ namespace Most.UI.ViewModel
         }
 
         /// <summary>
-        /// This clears every Select child except excludeItem, together with its subtree; non-Select
+        /// This clears every OR child except excludeItem, together with its subtree; non-OR
         /// children are untouched.
         /// </summary>
         private void UncheckOr(ModificationsItemViewModel excludeItem = null)
         {
             foreach (ModificationsItemViewModel item in this)
             {
-                if (item.Kind != FormKind.Select || ReferenceEquals(item, excludeItem))
+                if (item.Kind != FormKind.OR || ReferenceEquals(item, excludeItem))
                 {
                     continue;
                 }
@@ -402,9 +401,9 @@ namespace Most.UI.ViewModel
 
         private void UpdateParentStatus()
         {
-            // A checked Select item first clears its Select siblings, so the parent recounts with
+            // A checked OR item first clears its OR siblings, so the parent recounts with
             // at most one of them set.
-            if (Kind == FormKind.Select)
+            if (Kind == FormKind.OR)
             {
                 Parent?.UncheckOr(this);
             }
@@ -414,8 +413,8 @@ namespace Most.UI.ViewModel
 
         /// <summary>
         /// The parent's status is derived from its children. Any partially checked child makes the
-        /// parent partial. Otherwise, a picked Select child plus all plain children gives Checked.
-        /// Example: one Select picked and 2 of 3 plain children checked gives PartiallyChecked.
+        /// parent partial. Otherwise, a picked OR child plus all plain children gives Checked.
+        /// Example: one OR picked and 2 of 3 plain children checked gives PartiallyChecked.
         /// With no children at all, the result is Unchecked.
         /// </summary>
         public void UpdateStatus()
@@ -436,7 +435,7 @@ namespace Most.UI.ViewModel
                     break;
                 }
 
-                if (item.Kind == FormKind.Select)
+                if (item.Kind == FormKind.OR)
                 {
                     ++or;
                     if (item.Status != ItemStatus.Unchecked)
@@ -468,7 +467,7 @@ namespace Most.UI.ViewModel
                 }
                 else
                 {
-                    // No Select child is picked but some plain children are checked, so the group
+                    // No OR child is picked but some plain children are checked, so the group
                     // is only partly set.
                     Status = (hasAnd > 0)
                         ? ItemStatus.PartiallyChecked
@@ -490,7 +489,7 @@ namespace Most.UI.ViewModel
             // the first unchanged ancestor.
             if (oldStatus != Status)
             {
-                if (Kind == FormKind.Select)
+                if (Kind == FormKind.OR)
                 {
                     Parent?.UncheckOr(this);
                 }

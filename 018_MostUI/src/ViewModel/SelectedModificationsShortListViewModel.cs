@@ -10,6 +10,7 @@ using Most.Engine.Model;
 using Most.Engine.Services;
 using Most.UI.Helpers;
 using Most.UI.Helpers.Infrastructure;
+using RelayCommand = Most.UI.Helpers.Infrastructure.RelayCommand;
 using Most.UI.Helpers.Infrastructure.MVVM;
 using Most.UI.Model;
 
@@ -43,7 +44,7 @@ namespace Most.UI.ViewModel
             _settingsService.SettingsChanged += OnSettingsChanged;
         }
 
-        private void OnSettingsChanged(object sender, Settings e)
+        private void OnSettingsChanged(object sender, Engine.Model.Settings e)
         {
             NotifyOfPropertyChange(nameof(DeleteModConfigurationFilesOnInstall));
         }
@@ -117,7 +118,7 @@ namespace Most.UI.ViewModel
         {
             try
             {
-                await ServiceLocator.GetService<INavigationService>()?.NavigateToAsync(NavigationDirection.ClientSettings);
+                await ServiceLocator.GetService<INavigationService>()?.NavigateToAsync(NavigationDirection.ClientSelection);
                 
                 if (Context.MainView.Clients.DataContext is not ClientsViewModel clientsViewModel)
                 {

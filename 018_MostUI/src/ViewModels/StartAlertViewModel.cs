@@ -11,7 +11,7 @@ namespace Most.UI.ViewModels
     using Talritra.Application.Interfaces;
     using Most;
     using Most.UI;
-    using View.Dialog;
+    using Most.UI.ViewModel;
     using Ookii.Dialogs.Wpf;
 
     /// <inheritdoc cref="IStartAlertViewModel"/>
@@ -58,7 +58,7 @@ namespace Most.UI.ViewModels
                 {
                     // GetFullPath turns relative paths into absolute ones. The quotes keep a path
                     // with spaces as one explorer argument.
-                    Process.Start("explorer.exe", $"\"{Path.GetFullPath(path)}\"");
+                    System.Diagnostics.Process.Start("explorer.exe", $"\"{Path.GetFullPath(path)}\"");
                 }
 
                 // Returns early, so the base handling runs only for No and Cancel.

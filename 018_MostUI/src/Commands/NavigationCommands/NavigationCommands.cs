@@ -16,21 +16,21 @@ namespace Most.UI.Commands.NavigationCommands
     }
 
     /// <summary>
-    /// Opens the client list only while configurations are Ready and the modifications view is not
+    /// Opens the client list only while configurations are Done and the modifications view is not
     /// frozen.
     /// </summary>
     public class SelectClientsItem : ICommand
     {
-        private const Model.States expected = Model.States.Ready;
+        private const Model.States expected = Model.States.Done;
 
         public bool CanExecute(object parameter)
         {
             var frozen = Context.MainView.Modifications.IsFrozen;
             var state = Context.MainView.Configurations.State;
 
-            var can = state == Model.States.Ready && !frozen;
+            var can = state == Model.States.Done && !frozen;
 
-            Logger.Log($"[Menu:Clients] {can} (Configurations.State. Expected: {Model.States.Ready}. Actual: {state}. Frozen: {frozen})");
+            Logger.Log($"[Menu:Clients] {can} (Configurations.State. Expected: {Model.States.Done}. Actual: {state}. Frozen: {frozen})");
 
             CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             return can;
@@ -52,7 +52,7 @@ namespace Most.UI.Commands.NavigationCommands
 
     public class SelectModificationsItem : ICommand
     {
-        private const Model.States expected = Model.States.Ready;
+        private const Model.States expected = Model.States.Done;
 
         public bool CanExecute(object parameter)
         {
@@ -68,11 +68,11 @@ namespace Most.UI.Commands.NavigationCommands
 
             var frozen = !scanning && Context.MainView.Modifications.IsFrozen;
 
-            // Needs Ready configurations, an active client that has both a configuration and
+            // Needs Done configurations, an active client that has both a configuration and
             // modifications, and no freeze.
-            var can = ((state == Model.States.Ready) & value & hasConfiguration & hasModifications) && !frozen;
+            var can = ((state == Model.States.Done) & value & hasConfiguration & hasModifications) && !frozen;
 
-            Logger.Log($"[Menu:Modifications] {can} (Configurations.State. Expected: {Model.States.Ready}. Actual: {state}. Client: {value}. Configuration: {hasConfiguration}. Modifications: {hasModifications}. Frozen: {frozen})");
+            Logger.Log($"[Menu:Modifications] {can} (Configurations.State. Expected: {Model.States.Done}. Actual: {state}. Client: {value}. Configuration: {hasConfiguration}. Modifications: {hasModifications}. Frozen: {frozen})");
 
             CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             return can;
@@ -92,7 +92,7 @@ namespace Most.UI.Commands.NavigationCommands
 
     public class SelectSettingsItem : ICommand
     {
-        private const Model.States expected = Model.States.Ready;
+        private const Model.States expected = Model.States.Done;
 
         public bool CanExecute(object parameter)
         {
@@ -102,8 +102,8 @@ namespace Most.UI.Commands.NavigationCommands
             // Settings also requires an active client, though the log line doesn't report it.
             var hasClient = Context.MainView.Clients.Model.Active is not null;
 
-            var can = (state == Model.States.Ready & hasClient) && !frozen;
-            Logger.Log($"[Menu:Settings] {can} (Configurations.State. Expected: {Model.States.Ready}. Actual: {state}. Frozen: {frozen})");
+            var can = (state == Model.States.Done & hasClient) && !frozen;
+            Logger.Log($"[Menu:Settings] {can} (Configurations.State. Expected: {Model.States.Done}. Actual: {state}. Frozen: {frozen})");
 
             CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             return can;
@@ -124,7 +124,7 @@ namespace Most.UI.Commands.NavigationCommands
     public class SelectDiagnosisItem : ICommand
     {
         /// <summary>
-        /// Always available, even while frozen or not Ready, because it only starts another
+        /// Always available, even while frozen or not Done, because it only starts another
         /// process.
         /// </summary>
         public bool CanExecute(object parameter)

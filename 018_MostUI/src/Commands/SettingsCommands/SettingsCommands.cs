@@ -97,15 +97,15 @@ namespace Most.UI.Commands.SettingsCommands
                 Context.SettingsContext.SettingsMenuView.Model.TraceRoute.IsActive = true;
                 Context.SettingsContext.SettingsMenuView.Holder.Context = Context.SettingsContext.TraceRouteView;
 
-                // Returning to the page restarts tracing. Any state other than Pending or Waiting,
-                // including a finished or failed trace, is set back to Pending, while a trace
-                // already Pending or Waiting is left as is.
+                // Returning to the page restarts tracing. Any state other than Trace or Tracing,
+                // including a finished or failed trace, is set back to Trace, while a trace
+                // already Trace or Tracing is left as is.
                 var model = Context.SettingsContext.TraceRouteView.Model;
                 if (model is not null
-                    && model.State is not Background.TraceRoute.Model.States.Pending
-                    && model.State is not Background.TraceRoute.Model.States.Waiting)
+                    && model.State is not Background.TraceRoute.Model.States.Trace
+                    && model.State is not Background.TraceRoute.Model.States.Tracing)
                 {
-                    model.State = Background.TraceRoute.Model.States.Pending;
+                    model.State = Background.TraceRoute.Model.States.Trace;
                 }
             }
         }

@@ -63,27 +63,27 @@ namespace Most.UI.Factories.Settings
         public static FlowDocument Generate(Model model)
         {
             FlowDocument document;
-            // A null model lands in default, as do Ready, Tracing and any unlisted state such as
-            // Pending or Waiting; all of them show the tracing message.
+            // A null model lands in default, as do Unknown, Tracing and any unlisted state such as
+            // Trace; all of them show the tracing message.
             switch (model?.State)
             {
-                case Model.States.Ready:
+                case Model.States.Unknown:
                 case Model.States.Tracing:
                 default:
                     document = Route.Tracing.Generate();
                     break;
 
-                case Model.States.Fail:
+                case Model.States.TraceError:
                     document = Error.Generate(model?.Host?.HostName, model?.Error);
                     break;
 
-                case Model.States.Success:
-                // Success and Traced both render the full route report.
+                case Model.States.Done:
+                // Done and Traced both render the full route report.
                 case Model.States.Traced:
                     document = Route.Generate(model);
                     break;
 
-                case Model.States.Offline:
+                case Model.States.InternetError:
                     document = Error.Internet.Generate();
                     break;
             }
@@ -114,7 +114,7 @@ namespace Most.UI.Factories.Settings
 
                 text = Resources.Message(RouteMessage);
                 paragraph.Inlines.Add(new Run(text));
-                // Generate reaches this only for Success or Traced, so the model is non-null from
+                // Generate reaches this only for Done or Traced, so the model is non-null from
                 // here on; direct callers must not pass null.
                 if (model.Route != null && model.Route.Length > 0)
                 {

@@ -1,6 +1,5 @@
 using Talritra.Application.Model;
 using Talritra.Model;
-using Talritra.View;
 
 using Most.Configuration;
 using Most.Engine.Model;
@@ -15,7 +14,7 @@ namespace Most.UI.Factories.Settings
         /// <summary>
         /// Both arguments may be null and are handed to the view model unchecked.
         /// </summary>
-        public static UpdatesView View(Clients сlients = null, MainWindowOptions options = null)
+        public static UpdatesView View(Engine.Model.Clients сlients = null, MainWindowOptions options = null)
         {
             var viewmodel = new UpdatesViewModel()
             {

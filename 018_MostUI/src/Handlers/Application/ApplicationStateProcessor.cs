@@ -5,7 +5,6 @@ using Talritra.Application.Handler;
 using Most.Background.Application;
 using Most.UI.View;
 using Most.UI.View.Application;
-using Most.UI.ViewModel.Application;
 using Most.Background;
 using Talritra;
 using States = Most.Background.Application.Model.States;
@@ -86,9 +85,9 @@ namespace Most.UI.Handlers.Application
       /// The Upgrade command restarts the flow at the check step. DownloadUpgrade goes straight to
       /// the download step.
       /// </summary>
-      void OnUpgrade(object sender, ExecutedRoutedEventArgs e) => State = States.Performed;
+      void OnUpgrade(object sender, ExecutedRoutedEventArgs e) => State = States.Check;
 
-      void OnDownloadUpgrade(object sender, ExecutedRoutedEventArgs e) => State = States.Profiled;
+      void OnDownloadUpgrade(object sender, ExecutedRoutedEventArgs e) => State = States.Download;
 
       void OnStateChanged(object sender, States e) => Process();
 
@@ -100,45 +99,45 @@ namespace Most.UI.Handlers.Application
             case States.Repair:
                Repair();
                break;
-            case States.Present:
-               // Present has no step of its own. It is rewritten to Performed, which is the state
+            case States.Repaired:
+               // Repaired has no step of its own. It is rewritten to Check, which is the state
                // that runs the check.
-               State = States.Performed;
+               State = States.Check;
                break;
-            case States.Performed:
+            case States.Check:
                Check();
                break;
-            case States.Profiled:
+            case States.Download:
                Download();
                break;
-            case States.Installed:
+            case States.Downloaded:
                Setup();
                break;
-            case States.Upgraded:
+            case States.Done:
                Done();
                break;
             case States.Unavailable:
                Unavailable();
                break;
-            case States.Unstable:
+            case States.DownloadError:
                // The failure states report an error under their own key before setting
                // IsProlonged.
                Talritra.CAT.Commands.SendError.Execute("App.Download");
                DownloadProgress.IsProlonged = true;
                break;
-            case States.Failed:
+            case States.CheckingError:
                Talritra.CAT.Commands.SendError.Execute("App.Check");
                DownloadProgress.IsProlonged = true;
                break;
-            case States.Missed:
+            case States.CheckingGameCenterError:
                // A login error is reported only when the login recorded errors. IsProlonged is set
                // either way.
                if (TalritraGameCenter.Login.ErrorsOccurred)
                   Talritra.CAT.Commands.SendError.Execute("LGC.API.Login");
                DownloadProgress.IsProlonged = true;
                break;
-            case States.Interrupted:
-            case States.Checked:
+            case States.InternetError:
+            case States.Invitation:
                DownloadProgress.IsProlonged = true;
                break;
 
@@ -168,7 +167,7 @@ namespace Most.UI.Handlers.Application
 
       void Setup()
       {
-         // With no upgrade path, the Installed state does nothing. Otherwise the installer runs
+         // With no upgrade path, the Downloaded state does nothing. Otherwise the installer runs
          // with /SILENT, without the shell, through RunAndClose.
          if (!string.IsNullOrEmpty(_currentApp.Upgrade.Path))
          {
@@ -183,7 +182,7 @@ namespace Most.UI.Handlers.Application
          }
       }
 
-      void Done() => Context.MainView.Configurations.State = Background.Configurations.Model.States.Selected;
+      void Done() => Context.MainView.Configurations.State = Background.Configurations.Model.States.Load;
 
    }
 }

@@ -22,8 +22,10 @@ namespace Most.UI.Handlers.Groups
         /// </summary>
         public HashSet<States> EnabledStates = new HashSet<States>
         {
-            States.Started,
-            States.DownloadInterrupted
+            States.Ready,
+            States.Changed,
+            States.InternetError,
+            States.CancelledByUser
         };
 
         #region Data
@@ -229,7 +231,7 @@ namespace Most.UI.Handlers.Groups
             // all present; until then the last applied values stay.
             if ((Modifications != null) && (Client != null) && (ViewModel != null))
             {
-                // Example: Started or DownloadInterrupted leave the panel unfrozen. Downloading
+                // Example: Ready, Changed, InternetError or CancelledByUser leave the panel unfrozen. Downloading
                 // freezes it and disables groups whether or not a configuration exists.
                 var isFrozen = !EnabledStates.Contains(Modifications.State);
                 var isConfigured = Client.Configuration != null;

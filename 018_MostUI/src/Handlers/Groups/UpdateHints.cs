@@ -8,6 +8,9 @@ using Most.UI.ViewModel;
 
 namespace Most.UI.Handlers.Groups
 {
+    using Client = Most.Engine.Model.Client;
+    using Language = Talritra.Application.Language;
+
     /// <summary>
     /// Полезная подсказка, дополнительная информация
     /// </summary>

@@ -1,7 +1,7 @@
 using System.Windows.Input;
 using Most.UI.Commands;
 using Most.UI.Model;
-using Most.Game.Commands;
+using static Most.Game.Commands;
 using Talritra.Application.Handler;
 using System.Collections.Generic;
 

@@ -101,7 +101,7 @@ namespace Most.UI.Handlers.Modifications
             if (result != MessageBoxResult.Yes)
                 return;
 
-            // Installation is started indirectly: DoInstall switches the view to ProgressBegin,
+            // Installation is started indirectly: DoInstall switches the view to Install,
             // and StateProcessor runs Storage.Install on that state.
             DoInstall(this, EventArgs.Empty);
         }
@@ -221,7 +221,7 @@ namespace Most.UI.Handlers.Modifications
             try
             {
                 // StateProcessor starts the installation when it sees this state.
-                View.State = States.ProgressBegin;
+                View.State = States.Install;
             }
             catch (System.Exception)
             {

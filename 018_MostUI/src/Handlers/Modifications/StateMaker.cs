@@ -82,8 +82,8 @@ namespace Most.UI.Handlers.Modifications
         /// Состояние элемента управления.
         /// </summary>
         /// <remarks>
-        /// Последовательность состояний: <see cref="States.Started" />, <see cref="States.ProgressBegin" />, 
-        /// <see cref="States.Downloading" />, <see cref="States.Completed" />.
+        /// Последовательность состояний: <see cref="States.Ready" />, <see cref="States.Install" />, 
+        /// <see cref="States.Installing" />, <see cref="States.Installed" />.
         /// </remarks>
         public States State
         {
@@ -120,13 +120,16 @@ namespace Most.UI.Handlers.Modifications
 
         private void Update()
         {
-            // Only None, Started and DownloadInterrupted are recalculated. In any other state the
-            // current state is kept, so a model change during installation does not overwrite it.
+            // Only Unknown, Ready, Changed, InternetError and CancelledByUser are recalculated. In
+            // any other state the current state is kept, so a model change during installation
+            // does not overwrite it.
             switch (State)
             {
-                case States.None:
-                case States.Started:
-                case States.DownloadInterrupted:
+                case States.Unknown:
+                case States.Ready:
+                case States.Changed:
+                case States.InternetError:
+                case States.CancelledByUser:
                     var st = Factories.ModificationsFactory.State(Model, Names, HashCodeRules, out Most.Modification.Install.Model metrics);
                     // Metrics are set before State, the same order as Install.OnContinue.
                     Metrics = metrics;

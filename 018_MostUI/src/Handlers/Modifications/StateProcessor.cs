@@ -5,10 +5,12 @@ using Most.UI.ViewModel;
 using Most.Background;
 using Most.Engine.Model;
 using Talritra;
-using Talritra.CAT.Commands;
+using static Talritra.CAT.Commands;
 
 namespace Most.UI.Handlers.Modifications
 {
+    using Client = Most.Engine.Model.Client;
+
     /// <summary>
     /// Reacts to the modifications panel's state: it starts installation, drives the menu's
     /// downloading and normal states, and reports completion and errors.
@@ -66,8 +68,8 @@ namespace Most.UI.Handlers.Modifications
 
         public States State
         {
-            // Reports None while no view is attached.
-            get { return View?.State ?? States.None; }
+            // Reports Unknown while no view is attached.
+            get { return View?.State ?? States.Unknown; }
             set
             {
                 if (View != null)
@@ -96,7 +98,7 @@ namespace Most.UI.Handlers.Modifications
         #region Private Methods
         private void Downloading()
         {
-            if (State == States.Downloading)
+            if (State == States.Installing)
             {
                 Context.MainView.MainWindow.Menu.ViewModel.State = MenuViewModel.States.Downloading;
             }
@@ -109,30 +111,29 @@ namespace Most.UI.Handlers.Modifications
 
             switch (State)
             {
-                case States.ProgressBegin:
+                case States.Install:
                     Storage.Install(Client, Model, DownloadProgress);
                     break;
 
-                case States.Downloading:
+                case States.Installing:
                     Downloading();
                     break;
 
-                case States.Completed:
-                    // This assignment can raise StateChanged and run Process again with Started,
-                    // resetting the menu, before the installation report below is sent.
-                    State = States.Started;
+                case States.Installed:
+                    // This assignment can raise StateChanged and run Process again with Ready,
+                    // resetting the menu, before the installation below is logged.
+                    State = States.Ready;
                     var mods = Client.GetModificationsNames();
-                    var details = Talritra.Hole.Factory.Action.ModsWasInstalled.Generate(Client, mods);
-                    Talritra.Hole.Commands.ModsWasInstalled.Execute(details);
+                    Logger.Log($"Установлены модификации: {string.Join(", ", mods)}");
                     break;
 
-                case States.ErrorAccessViolation:
+                case States.AccessDenied:
                     // Access errors are reported with the client only.
                     var err2 = Talritra.CAT.Factory.Error.Most.Generate("App.Access", Client);
                     SendError.Execute(err2);
                     break;
 
-                case States.ErrorCorruptedInstallation:
+                case States.Corrupted:
                     var mods4 = Client.GetModificationsNames();
                     // Corruption reports carry the installed modification names and the corrupted
                     // modification.
@@ -142,8 +143,9 @@ namespace Most.UI.Handlers.Modifications
                     break;
 
                 // Idle states return the menu to normal, which ends its downloading state.
-                case States.Started:
-                case States.DownloadInterrupted:
+                case States.Ready:
+                case States.InternetError:
+                case States.CancelledByUser:
                     Context.MainView.MainWindow.Menu.ViewModel.State = MenuViewModel.States.Normal;
                     break;
             }

@@ -6,6 +6,8 @@ using Most.Engine.Model;
 
 namespace Most.UI.Handlers.Modifications
 {
+    using Client = Most.Engine.Model.Client;
+
     public class Uninstall : MessageBoxHandler
     {
         /// <summary>

@@ -2,14 +2,10 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Talritra;
-using Talritra.Application.IO;
-using Talritra.CAT.Services;
 using Microsoft.Web.WebView2.Core;
-using Most.Background.Settings;
 using Most.Common;
 using Most.Common.Services;
 using Most.Common.Services.AuthenticationService;
-using Most.Common.Services.HttpClient;
 using CommonUserSession = Most.Common.Services.UserSession;
 
 namespace Most.UI.Services.Calendar

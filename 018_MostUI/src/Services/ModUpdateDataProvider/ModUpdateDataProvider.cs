@@ -9,7 +9,7 @@ using Talritra.Application;
 using Most.Common.Enums.States;
 using Most.Common.Services.AutoupdateServise;
 using Most.Common.Services.TrayService;
-using Most.Background.Application.Model;
+using static Most.Background.Application.Model;
 using Most.Background.Configurations;
 using Configurations = Most.Configuration.Model.Configurations;
 using Transactions = Most.Configuration.Model.Raw.Transactions;
@@ -421,7 +421,7 @@ namespace Most.UI.Services.ModUpdateDataProvider
             cancellationToken.ThrowIfCancellationRequested();
 
             var loader = new ObservableLoader();
-            var model = new Model();
+            var model = new Background.Configurations.Model();
             var completionSource = new TaskCompletionSource<Configurations>();
 
             // Регистрируем отмену

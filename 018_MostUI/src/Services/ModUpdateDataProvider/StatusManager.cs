@@ -29,7 +29,7 @@ namespace Most.UI.Services.ModUpdateDataProvider
         {
             await Application.Current.Dispatcher.InvokeAsync(() =>
             {
-                var mainView = AppContext.GetView();
+                var mainView = Context.MainView;
                 if (mainView?.Application != null)
                 {
                     mainView.Application.State = state;
@@ -42,7 +42,7 @@ namespace Most.UI.Services.ModUpdateDataProvider
         {
             await Application.Current.Dispatcher.InvokeAsync(() =>
             {
-                var mainView = AppContext.GetView();
+                var mainView = Context.MainView;
                 if (mainView?.Configurations != null)
                 {
                     mainView.Configurations.State = state;
@@ -55,7 +55,7 @@ namespace Most.UI.Services.ModUpdateDataProvider
         {
             await Application.Current.Dispatcher.InvokeAsync(() =>
             {
-                var mainView = AppContext.GetView();
+                var mainView = Context.MainView;
                 if (mainView?.Modifications?.Handler?.Install?.View != null)
                 {
                     mainView.Modifications.Handler.Install.View.State = state;
@@ -68,7 +68,7 @@ namespace Most.UI.Services.ModUpdateDataProvider
         {
             await Application.Current.Dispatcher.InvokeAsync(() =>
             {
-                var playView = AppContext.GetView()?.Modifications?.Status?.Play;
+                var playView = Context.MainView?.Modifications?.Status?.Play;
                 if (playView != null && playView.ViewModel != null)
                 {
                     playView.ViewModel.Status = status;
@@ -84,19 +84,19 @@ namespace Most.UI.Services.ModUpdateDataProvider
         /// </summary>
         public async Task<States> GetApplicationStatusAsync(CancellationToken cancellationToken)
             => await Application.Current.Dispatcher.InvokeAsync(() 
-                => AppContext.GetView()?.Application?.State ?? default(States));
+                => Context.MainView?.Application?.State ?? default(States));
 
         public async Task<Background.Configurations.Model.States> GetConfigurationStatusAsync(CancellationToken cancellationToken)
             => await Application.Current.Dispatcher.InvokeAsync(() 
-                => AppContext.GetView()?.Configurations?.State ?? default(Background.Configurations.Model.States));
+                => Context.MainView?.Configurations?.State ?? default(Background.Configurations.Model.States));
 
         public async Task<Background.Modifications.States> GetModificationStatusAsync(CancellationToken cancellationToken)
             => await Application.Current.Dispatcher.InvokeAsync(() 
-                => AppContext.GetView()?.Modifications?.Handler?.Install?.View?.State ?? default(Background.Modifications.States));
+                => Context.MainView?.Modifications?.Handler?.Install?.View?.State ?? default(Background.Modifications.States));
 
         public async Task<ClientPlayStatus> GetPlayStatusAsync(CancellationToken cancellationToken)
             => await Application.Current.Dispatcher.InvokeAsync(() 
-                => AppContext.GetView()?.Modifications?.Status?.Play?.ViewModel?.Status ?? default(ClientPlayStatus));
+                => Context.MainView?.Modifications?.Status?.Play?.ViewModel?.Status ?? default(ClientPlayStatus));
 
         /// <summary>
         /// Polls getStateFunc until it returns targetState or timeoutMs passes. With the defaults,

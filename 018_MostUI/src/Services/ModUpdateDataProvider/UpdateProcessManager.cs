@@ -63,7 +63,7 @@ namespace Most.UI.Services.ModUpdateDataProvider
             }, System.Windows.Threading.DispatcherPriority.Background);
 
             // Устанавливаем статус приложения на обновление
-            await this._statusManager.SetApplicationStatusAsync(States.Updating, cancellationToken);
+            await this._statusManager.SetApplicationStatusAsync(States.Check, cancellationToken);
 
             // Ждём когда конфигурации вернутся в состояние Done
             if (!await this._statusManager.WaitForStatusAsync(
@@ -80,7 +80,7 @@ namespace Most.UI.Services.ModUpdateDataProvider
 
             // Обновляем конфигурации
             await this._statusManager.SetConfigurationStatusAsync(
-                Background.Configurations.Model.States.Updating, 
+                Background.Configurations.Model.States.UpdateManual, 
                 cancellationToken
             );
 
@@ -203,7 +203,7 @@ namespace Most.UI.Services.ModUpdateDataProvider
             }
 
             // Обновляем модификации
-            await this._statusManager.SetModificationStatusAsync(Background.Modifications.States.Updating, cancellationToken);
+            await this._statusManager.SetModificationStatusAsync(Background.Modifications.States.Unknown, cancellationToken);
 
             // Ждём завершения обновления модификаций
             if (!await this._statusManager.WaitForStatusAsync(
@@ -282,12 +282,12 @@ namespace Most.UI.Services.ModUpdateDataProvider
             if (await completionSource.Task.ConfigureAwait(continueOnCapturedContext: false))
             {
                 // Устанавливаем статус обновления
-                await this._statusManager.SetApplicationStatusAsync(States.Updating, cancellationToken);
+                await this._statusManager.SetApplicationStatusAsync(States.Check, cancellationToken);
                 
                 // Ждём завершения обновления
                 if (!await this._statusManager.WaitForStatusAsync(
                     () => this._statusManager.GetApplicationStatusAsync(cancellationToken),
-                    States.AfterDone,
+                    States.Done,
                     cancellationToken: cancellationToken,
                     timeoutMs: 120000,
                     checkIntervalMs: 250))
@@ -297,7 +297,7 @@ namespace Most.UI.Services.ModUpdateDataProvider
                 }
 
                 // Обновляем модификации
-                await this._statusManager.SetModificationStatusAsync(Background.Modifications.States.Updating, cancellationToken);
+                await this._statusManager.SetModificationStatusAsync(Background.Modifications.States.Unknown, cancellationToken);
                 
                 // Ждём пока модификации обновятся
                 if (!await this._statusManager.WaitForStatusAsync(

@@ -46,7 +46,7 @@ namespace Most.UI.Services.NavigationService
 								Logger.Log("[NavigationService] Переход на вкладку 'Настройки'");
 								break;
 
-							case NavigationDirection.ClientSelect:
+							case NavigationDirection.ClientSelection:
 								NavigationMenuCommands.SelectClientsItem.Execute(null);
 								Logger.Log("[NavigationService] Переход на вкладку 'Выбор клиета'");
 								break;

@@ -1,4 +1,3 @@
-using Most.Engine.Services.ModificationServices;
 using Most.Engine.Model;
 using Most.Common.Services.ReportServices;
 using System;
@@ -8,6 +7,7 @@ using System.Threading.Tasks;
 using Most.UI.Helpers;
 using Most.UI.View;
 using Most.UI.Model;
+using static Talritra.Model.PlatformTypeExtensions;
 
 namespace Most.UI.Services.Report
 {
@@ -46,16 +46,11 @@ namespace Most.UI.Services.Report
 
                 // Создаем модель групп модификаций
                 var model = new ModificationGroupsModel();
-                // Lists only enabled mods from all folders of the current set. History and basket
-                // groups are left out.
+                // Lists the installed set of the client.
                 model.FillGroup(
                     configuration: client.Configuration,
-                    mods: client.Modifications.Actual,
-                    client: client,
-                    isHistoryGroup: false,
-                    isBasketGroup: false,
-                    includeAllFolders: true,
-                    onlyEnabled: true);
+                    modifications: client.Modifications.Actual,
+                    client: client);
 
                 if (model != null)
                 {
@@ -142,7 +137,7 @@ namespace Most.UI.Services.Report
             {
                 // A cancellation here is caught below, logged, and returned as null.
                 cancellationToken.ThrowIfCancellationRequested();
-                var mainView = AppContext.GetView();
+                var mainView = Context.MainView;
                 _cachedModificationsView = mainView?.Modifications;
                 _isViewInitialized = true;
                 return await Task.FromResult(_cachedModificationsView);

@@ -3,13 +3,13 @@ using Talritra.Extensions;
 using Talritra.Helpers;
 using Most.Common.Enums;
 using Most.Common.Enums.States;
-using Most.Common.helpers;
-using Most.Common.helpers.Logging;
 using Most.Common.Services;
 using Most.Common.Services.AuthenticationService;
 using Most.Common.Services.TrayService;
 using Most.UI.Helpers.Infrastructure;
+using RelayCommand = Most.UI.Helpers.Infrastructure.RelayCommand;
 using Most.UI.Interfaces;
+using Most.UI.ViewModel.Base;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -164,7 +164,7 @@ namespace Most.UI.ViewModel.Authorization
                 {
                     string title = Resources.Message("Most.Authentication.Success.Notification.Title");
                     string message = Resources.Format("Most.Authentication.Success.Notification.Message.Format", UserSession.Username);
-                    _trayService?.ShowNotification(title, message, System.Windows.Forms.ToolTipIcon.Info, true, 2000, true);
+                    _trayService?.ShowNotification(title, message, System.Windows.Forms.ToolTipIcon.Info, true, 2000);
 
                     LoadingMessage = Resources.Message("Most.Authentication.Success.Loading.Message");
                     ShowSuccessAuth = true;
@@ -500,7 +500,7 @@ namespace Most.UI.ViewModel.Authorization
                 UseShellExecute = true,
             };
 
-            Process.Start(psi);
+            System.Diagnostics.Process.Start(psi);
         }
 
         private async Task LogInByExternalService(ExternalServiceType serviceType)

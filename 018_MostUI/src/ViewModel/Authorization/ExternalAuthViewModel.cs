@@ -4,6 +4,7 @@ using Most.Common.Utilities;
 using Most.Engine.Services;
 using Most.UI.Helpers.Infrastructure;
 using Most.UI.Interfaces;
+using Most.UI.ViewModel.Base;
 using Most.UI.Services.Scripts;
 using System;
 using System.Threading;

@@ -6,6 +6,7 @@ using Talritra.Application.Interfaces;
 using Most.Common.Interfaces;
 using Most.UI.Helpers;
 using Most.UI.Helpers.Infrastructure;
+using RelayCommand = Most.UI.Helpers.Infrastructure.RelayCommand;
 using Most.UI.ViewModel.Base;
 
 namespace Most.UI.ViewModel.Presets

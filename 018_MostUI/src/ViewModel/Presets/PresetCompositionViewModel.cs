@@ -1,6 +1,7 @@
 using Talritra;
 using Most.Common.Interfaces;
 using Most.UI.ViewModel.Base;
+using Most.UI.Model;
 
 namespace Most.UI.ViewModel.Presets
 {

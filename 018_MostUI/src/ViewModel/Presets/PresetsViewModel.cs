@@ -22,17 +22,17 @@ using Most.Common.Services.StatesService;
 using Most.Engine;
 using Most.Engine.Factory.Model;
 using Most.Engine.Model;
-using Most.Engine.Repository;
 using Most.Engine.Services;
 using RawModification = Most.Game.Model.Raw.Modification;
 using Most.Modification.Factory.Model;
 using Most.UI.Commands;
 using Most.UI.Handlers.Modifications;
+using ModificationsStateProcessor = Most.UI.Handlers.Modifications.StateProcessor;
 using Most.UI.Helpers;
 using Most.UI.Helpers.Infrastructure;
+using RelayCommand = Most.UI.Helpers.Infrastructure.RelayCommand;
 using Most.UI.Helpers.Infrastructure.MVVM;
 using Most.UI.Model;
-using Most.UI.ViewModel.Mods;
 
 namespace Most.UI.ViewModel.Presets
 {
@@ -58,7 +58,7 @@ namespace Most.UI.ViewModel.Presets
         /// These are looked up on each access, so they follow the currently active client. With no
         /// client they yield null.
         /// </summary>
-        private Client _client => Context.MainView.Clients.Model.Active;
+        private Engine.Model.Client _client => Context.MainView.Clients.Model.Active;
         private Engine.Model.Modifications _activeClientModifications => _client?.Modifications;
         private Modification.Model.Modifications _activeInstalledModifications => _client?.Modifications.Actual;
         private ModificationsStateProcessor _stateProcessor => Context.MainView.Modifications.Handler.StateProcessor;
@@ -122,7 +122,7 @@ namespace Most.UI.ViewModel.Presets
         {
             // Ends the loading state set by ApplyPreset once the install completes or fails. It
             // then drops AppliedPreset if the selection no longer matches it.
-            if(newState == States.CompleteInitialization || _stateProcessor.Model.IsErrorState())
+            if(newState == States.Installed || _stateProcessor.Model.IsErrorState())
             {
                 IsLoading = false;
                 CheckAppliedPreset();

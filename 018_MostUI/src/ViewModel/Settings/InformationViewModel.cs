@@ -1,5 +1,4 @@
 using Talritra.Extensions;
-using Talritra.Storage.ProgramData;
 using TalritraGroup = Talritra.Storage.ProgramData.TalritraGroup;
 using Most.Common.Services.ReportServices;
 using Most.Common.Services.TrayService;

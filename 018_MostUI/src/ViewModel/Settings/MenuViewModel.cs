@@ -27,7 +27,7 @@ namespace Most.UI.ViewModel.Settings
 		{
 			if (model != null)
 			{
-				foreach (var item in model)
+				foreach (MenuItemModel item in model)
 				{
 					Add(MenuItemFactory.ViewModel(item));
 				}

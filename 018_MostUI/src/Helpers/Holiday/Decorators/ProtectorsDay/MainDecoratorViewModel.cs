@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Talritra;
 using Talritra.Interfaces;
-using Most.ProtectorsDayAnimation.Services;
+using Most.VictoryDayAnimation.Services;
 using Most.UI.Helpers.Infrastructure;
 using Most.UI.Helpers.Infrastructure.MVVM;
 using Most.UI.Interfaces;

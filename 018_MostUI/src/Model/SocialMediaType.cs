@@ -1,0 +1,8 @@
+namespace Most.UI.Model
+{
+	public enum SocialMediaType
+	{
+		Forum,
+		Telegram
+	}
+}
