@@ -3,7 +3,6 @@ using Talritra.Application;
 using Talritra.Application.Interfaces;
 using Talritra.Application.Model;
 using Talritra.Interfaces;
-using Talritra.Most;
 using Talritra.Storage;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Win32;
@@ -27,6 +26,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Language = Talritra.Application.Language;
+using TalritraProcess = Talritra.Process;
 
 namespace Most;
 
@@ -34,6 +34,7 @@ public partial class App
 {
     private CurrentApplication _currentApp => ServiceLocator.GetService<CurrentApplication>();
     private Talritra.Interfaces.ILogger _logger;
+    private bool _stateSaved;
 
     protected override async void OnStartup(StartupEventArgs e)
     {
@@ -70,6 +71,8 @@ public partial class App
         // 1. ПРОВЕРКА ДУБЛИКАТОВ
         if (!SingleInstanceManager.IsFirstInstance())
         {
+            // InitServices never runs in a duplicate, so its logger is made here.
+            InitLogger(Talritra.Most.Data.Path);
             _logger?.Log("Приложение уже запущено - отправляем команду активации");
             SingleInstanceManager.ActivateRunningInstance();
             // A duplicate shuts down before InitServices, so it never configures services or
@@ -90,6 +93,8 @@ public partial class App
 
             var updateCoordinator = ServiceLocator.GetService<IUpdateCoordinator>();
             updateCoordinator?.Start();
+            // The app's own update check runs every 6 hours from start-up until exit.
+            ServiceLocator.GetService<IApplicationAutoUpdateService>()?.StartPeriodicCheck(TimeSpan.FromHours(6));
 
             // Created after InitServices because SplashShowTime reads the settings service.
             var splash = new Splash();
@@ -162,6 +167,13 @@ public partial class App
         // Set before the logger and the container so both work against the same data folder.
         Most.Configuration.Storage.Raw.Storage.Path = dataPath;
 
+        InitLogger(dataPath);
+
+        ServiceLocator.ConfigureServices(services => ConfigureServices(dataPath, services));
+    }
+
+    private void InitLogger(string dataPath)
+    {
         try
         {
             _logger = new AppLogger(dataPath);
@@ -173,8 +185,6 @@ public partial class App
             _logger = new FallbackLogger(dataPath, ex);
             Console.WriteLine($"[WARN] AppLogger не инициализирован: {ex.Message}");
         }
-
-        ServiceLocator.ConfigureServices(services => ConfigureServices(dataPath, services));
     }
 
     /// <summary>
@@ -228,6 +238,8 @@ public partial class App
         services.AddSingleton<CurrentApplication>();
         services.AddSingleton<IDialogService, DialogService>();
         services.AddSingleton<Talritra.Interfaces.IDecorationService, DecorationService>();
+        // Asked by OnSessionEnding and by the single-instance activation.
+        services.AddSingleton<IWindowCloseStrategy, Most.Common.Services.WindowCloseStrategy.WindowCloseStrategy>();
         // The factory reads _logger on first resolve, and InitServices assigns it before the
         // container is configured.
         services.AddSingleton(x => _logger);
@@ -242,17 +254,6 @@ public partial class App
             return new ApplicationAutoUpdateService(currentApp, logger, statusManager, trayService, updateCoordinator);
         });
 
-        services.AddSingleton<IUpdateCoordinator>(provider => new UpdateCoordinator(provider.GetService<Talritra.Interfaces.ILogger>()));
-        services.AddSingleton<IApplicationAutoUpdateService>(provider => 
-        {
-            var currentApp = provider.GetService<CurrentApplication>();
-            var logger = provider.GetService<Talritra.Interfaces.ILogger>();
-            var statusManager = provider.GetService<IStatusManager>();
-            var trayService = provider.GetService<ITrayService>();
-            var updateCoordinator = provider.GetService<IUpdateCoordinator>(); 
-            return new ApplicationAutoUpdateService(currentApp, logger, statusManager, trayService, updateCoordinator);
-        });
-        
         services.ConfigureServices();
     }
 
@@ -278,7 +279,7 @@ public partial class App
                 }
                 else
                 {
-                    MessageBox.Show(ex.Message);
+                    System.Windows.MessageBox.Show(ex.Message);
                 }
             }
         };
@@ -365,6 +366,14 @@ public partial class App
     /// </summary>
     private void SaveApplicationState()
     {
+        // On logoff OnSessionEnding saves and OnExit follows: the state is saved once.
+        if (_stateSaved)
+        {
+            return;
+        }
+
+        _stateSaved = true;
+
         try
         {
             // When the main view or its window configuration is missing, nothing is written, but
@@ -383,7 +392,7 @@ public partial class App
             }
 
             // Uninitialize runs only through this method, which OnExit and OnSessionEnding call
-            // for the first instance.
+            // for the first instance, and only once.
             Uninitialize();
         }
         catch (Exception ex)

@@ -1,3 +1,4 @@
+using Talritra.Application.Enums;
 using Talritra.Application.Interfaces;
 using Most.UI.Helpers.Infrastructure.MVVM;
 using Most.UI.Interfaces;
@@ -5,6 +6,7 @@ using Most.UI.View;
 using Most.UI.ViewModel;
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
@@ -35,6 +37,9 @@ public class DialogService : IDialogService
     private IHasProgressControl? ControlWithProgress
         => Owner.DataContext as IHasProgressControl;
 
+    private IHasDialogControl? ControlWithDialog
+        => Owner?.DataContext as IHasDialogControl;
+
     private Window SetUpMessageBox(
         string message,
         string title,
@@ -57,6 +62,12 @@ public class DialogService : IDialogService
         DialogView dialogView = new(){ DataContext = dialogViewModel, Owner = Owner };
 
         dialogViewModel.AttachView(dialogView);
+
+        // A message box reports its button through OnClosed, which closes its window.
+        if (viewModel is IHasClosedEvent hasClosedEvent)
+        {
+            hasClosedEvent.OnClosed += (sender, result) => dialogView.Close();
+        }
 
         return dialogView;
     }
@@ -134,6 +145,94 @@ public class DialogService : IDialogService
         ControlWithProgress?.HideProgress();
         ResetToner();
     }
+
+    public async Task<MessageBoxResult> ShowEmbeddedMessageBoxAsync(
+        string message,
+        string title,
+        MessageBoxButton buttons = MessageBoxButton.OK,
+        MessageBoxImage image = MessageBoxImage.Exclamation,
+        DialogSizePack size = DialogSizePack.Medium)
+    {
+        return await ShowControlAsEmbeddedDialogAsync(new MessageBoxViewModel(message, title, buttons, image), size);
+    }
+
+    /// <summary>
+    /// Shows the view model in the main window's dialog host and waits until it closes. Without a
+    /// host on the main window the view model gets a dialog window of its own.
+    /// </summary>
+    public async Task<MessageBoxResult> ShowControlAsEmbeddedDialogAsync(
+        IViewModelBase viewModel,
+        DialogSizePack size = DialogSizePack.Medium,
+        bool showTitlebar = false)
+    {
+        var host = ControlWithDialog;
+
+        if (host == null)
+        {
+            return await ShowDialogWindowAsync(viewModel, size, showTitlebar);
+        }
+
+        var dialogViewModel = new DialogControlViewModel
+        {
+            ActiveItem = viewModel,
+            Size = size,
+            CloseDialogSemaphore = new SemaphoreSlim(0, 1)
+        };
+
+        // A message box reports its button through OnClosed, other dialogs through RequestClose.
+        if (viewModel is IHasClosedEvent hasClosedEvent)
+        {
+            hasClosedEvent.OnClosed += (sender, result) => dialogViewModel.CloseDialog();
+        }
+
+        host.ShowDialog(dialogViewModel);
+        await dialogViewModel.CloseDialogSemaphore.WaitAsync();
+        host.HideDialog();
+        (viewModel as IClosableDialog)?.OnDialogClosed();
+
+        return ResultOf(viewModel);
+    }
+
+    /// <summary>
+    /// Opens the browser page in its own window owned by the main window and returns at once.
+    /// </summary>
+    public void ShowBrowserWindow(IViewModelBase viewModel)
+    {
+        _ = ShowDialogWindowAsync(viewModel, DialogSizePack.ExternalWebBrowser, canDrag: true);
+    }
+
+    private async Task<MessageBoxResult> ShowDialogWindowAsync(IViewModelBase viewModel, DialogSizePack size, bool canDrag)
+    {
+        var dialogViewModel = new DialogWindowViewModel { ActiveItem = viewModel, Size = size, CanDrag = canDrag };
+        DialogWindowView dialogView = new() { DataContext = dialogViewModel, Owner = Owner };
+        dialogViewModel.AttachView(dialogView);
+
+        var closed = new TaskCompletionSource<bool>();
+        // Closing the window by its frame counts as a close of the dialog as well.
+        dialogView.Closed += (sender, e) =>
+        {
+            (viewModel as IClosableDialog)?.OnDialogClosed();
+            closed.TrySetResult(true);
+        };
+
+        if (viewModel is IHasClosedEvent hasClosedEvent)
+        {
+            hasClosedEvent.OnClosed += (sender, result) => dialogView.Close();
+        }
+
+        dialogView.Show();
+        await closed.Task;
+
+        return ResultOf(viewModel);
+    }
+
+    private static MessageBoxResult ResultOf(IViewModelBase viewModel)
+        => viewModel switch
+        {
+            MessageBoxViewModel messageBox => messageBox.ClickedButton,
+            IClosableDialog closableDialog => closableDialog.DialogResult,
+            _ => MessageBoxResult.None
+        };
 
     private void CallDialog(Window dialogView, out MessageBoxResult result)
     {

@@ -13,7 +13,11 @@ namespace Most.Common.Enums.States
 		NoSuitable,
 		Obsolete,
 		Play,
-		ReadyForPlay,
-		UPDATEMOST
+		UPDATEMOST,
+
+		/// <summary>
+		/// The presets page's name for Normal: a client is chosen and its configuration matches it.
+		/// </summary>
+		ReadyForPlay = Normal
 	}
 }

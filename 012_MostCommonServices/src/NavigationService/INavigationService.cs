@@ -7,7 +7,11 @@ namespace Most.Common.Services.NavigationService
 		Modifications,
 		Settings,
 		Information,
-		ClientSelection
+		ClientSelection,
+		/// <summary>
+		/// The calendar page after a logout: shown again from the start.
+		/// </summary>
+		Forward
 	}
 	/// <summary>
 	/// Switches the shown section; forcedNavigate is optional and null by default.

@@ -54,9 +54,9 @@ namespace Most.Services
         {
             switch (panel.DecorationType)
             {
-                case DecorationType.Splash:
+                case DecorationType.SplashScreen:
                     return panel.Dispatcher.Invoke(() => AddSplashDecoration(panel, holidayData.SplashDecoratorGenerator?.Invoke()));
-                case DecorationType.Main:
+                case DecorationType.MainWindow:
                     return panel.Dispatcher.Invoke(() =>
                     {
                         // Only the main decoration is bound to the holiday view model.

@@ -32,7 +32,7 @@ namespace Most.Views
             _decorationService.Decorate(this);
         }
 
-        public DecorationType DecorationType => DecorationType.Splash;
+        public DecorationType DecorationType => DecorationType.SplashScreen;
 
         public Panel DecoratorPanel => Decorator;
 

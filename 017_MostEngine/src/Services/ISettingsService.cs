@@ -31,5 +31,10 @@ namespace Most.Engine.Services
     /// signed in.
     /// </summary>
     void DeleteUserDataFolder(bool isUserAuthenticated);
+
+    /// <summary>
+    /// The environment every embedded browser is started with, so they share one data folder.
+    /// </summary>
+    Microsoft.Web.WebView2.Core.CoreWebView2Environment WebViewSettingsEnvironment { get; }
   }
 }

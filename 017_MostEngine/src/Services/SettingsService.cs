@@ -335,6 +335,30 @@ namespace Most.Engine.Services
         /// </summary>
         public string UserDataFolder => Path.Combine(SettingsDirectory, "WebView2");
 
+        private Microsoft.Web.WebView2.Core.CoreWebView2Environment _webViewSettingsEnvironment;
+
+        /// <summary>
+        /// Made on first use, on the calling (UI) thread, with its data in UserDataFolder. The
+        /// creation completes through that thread's messages, so they keep being pumped while it
+        /// runs.
+        /// </summary>
+        public Microsoft.Web.WebView2.Core.CoreWebView2Environment WebViewSettingsEnvironment
+        {
+            get
+            {
+                if (_webViewSettingsEnvironment == null)
+                {
+                    var creation = Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync(null, UserDataFolder);
+                    var frame = new System.Windows.Threading.DispatcherFrame();
+                    creation.ContinueWith(_ => frame.Continue = false);
+                    System.Windows.Threading.Dispatcher.PushFrame(frame);
+                    _webViewSettingsEnvironment = creation.GetAwaiter().GetResult();
+                }
+
+                return _webViewSettingsEnvironment;
+            }
+        }
+
         /// <summary>
         /// A signed-in user keeps the folder; otherwise it is removed. A folder still in use by a
         /// running browser is only logged.

@@ -33,13 +33,15 @@ namespace Most.UI.Factories
 			public static NavigationMenuModel Empty() => new NavigationMenuModel();
 
 			/// <summary>
-			/// Normal lists Clients, then Modifications, in that order. Downloading offers only
-			/// Diagnosis.
+			/// Normal lists Clients, Modifications, Calendar and Presets, in that order (MenuItemType).
+			/// Downloading offers only Diagnosis.
 			/// </summary>
 			public static NavigationMenuModel Normal() => new NavigationMenuModel
 			{
 				new MenuItemModel { Name= "Menu.Item.Clients"},
 				new MenuItemModel { Name= "Menu.Item.Modifications"},
+				new MenuItemModel { Name= "Menu.Item.Calendar"},
+				new MenuItemModel { Name= "Menu.Item.Presets"},
 			};
 
 			public static NavigationMenuModel Downloading() => new NavigationMenuModel

@@ -174,6 +174,51 @@ namespace Most.UI.Helpers
         }
 
         /// <summary>
+        /// The active client's selected modifications, grouped for display (presets: the selection
+        /// a new preset would hold).
+        /// </summary>
+        public static ModificationGroupsModel GetSelectedOnlyModifications()
+        {
+            return GetSelectedOnlyModifications(Context.MainView?.Clients.Active?.Modifications?.Selected);
+        }
+
+        /// <summary>
+        /// The given modifications grouped under the active client's configuration, without
+        /// looking at the files on disk (they need not be installed). Null while there is no main
+        /// view or no active client.
+        /// </summary>
+        public static ModificationGroupsModel GetSelectedOnlyModifications(this global::Most.Modification.Model.Modifications modifications)
+        {
+            if (Context.MainView == null)
+            {
+                return null;
+            }
+
+            var activeClient = ActiveClient();
+            if (activeClient == null)
+            {
+                return null;
+            }
+
+            var group = new ModificationGroupsModel();
+            group.FillGroup(ConfigurationsFactory.Select(activeClient), modifications, activeClient, false, false, false, false);
+            return group;
+        }
+
+        private static Client ActiveClient()
+        {
+            return Context.MainView.Clients.Active;
+        }
+
+        /// <summary>
+        /// A preset's stored modifications as a selection model.
+        /// </summary>
+        public static global::Most.Modification.Model.Modifications Generate(this List<global::Most.Game.Model.Raw.Modification> modifications)
+        {
+            return global::Most.Modification.Factory.Model.Modifications.Generate(modifications);
+        }
+
+        /// <summary>
         /// Follows Parent links up to the root. A root item returns itself. The item must not be
         /// null.
         /// </summary>

@@ -143,6 +143,27 @@ namespace Most.UI.Helpers
             
             services.AddSingleton<IStatesService, StatesService>();
             services.AddTransient<MainWindowView>();
+
+            // Presets, sign-in, the calendar page and the theme.
+            services.AddSingleton<Common.Services.Presets.IPresetsProvider, Services.Presets.LocalPresetsProvider>();
+            services.AddSingleton<Common.Services.AuthenticationService.ISessionStorage>(_ => new Common.Services.AuthenticationService.SessionStorage());
+            services.AddSingleton<Common.Services.AuthenticationService.Challenge.IPowSolver, Common.Services.AuthenticationService.Challenge.PowSolver>();
+            services.AddSingleton<Common.Services.SystemInfo.IWindowsSystemInfoService, Common.Services.SystemInfo.WindowsSystemInfoService>();
+            services.AddSingleton<Common.Services.Initialization.IInitializationCoordinator, Common.Services.Initialization.InitializationCoordinator>();
+            services.AddSingleton<Common.Services.AuthenticationService.IAuthenticationService, Common.Services.AuthenticationService.AuthenticationService>();
+            services.AddSingleton<Services.Scripts.IScriptLoader, Services.Scripts.ResourceScriptLoader>();
+            services.AddSingleton<Services.Calendar.IWebViewProvider, Services.Calendar.LazyWebViewProvider>();
+            services.AddSingleton<Services.Calendar.ICalendarStateService, Services.Calendar.CalendarStateService>();
+            services.AddSingleton<Services.Calendar.ICalendarPageService, Services.Calendar.CalendarPageService>();
+            services.AddSingleton<Services.Calendar.ICalendarSessionService, Services.Calendar.CalendarSessionService>();
+            services.AddSingleton<Services.Calendar.ICalendarNavigationService, Services.Calendar.CalendarNavigationService>();
+            services.AddSingleton<Services.Calendar.ICalendarThemeService, Services.Calendar.CalendarThemeService>();
+            services.AddSingleton<Services.Calendar.ICalendarOrchestrator, Services.Calendar.CalendarOrchestrator>();
+            services.AddSingleton<ViewModels.ICalendarViewModel, ViewModels.CalendarViewModel>();
+            services.AddSingleton<CalendarView>();
+            services.AddSingleton<Interfaces.IThemeService, Services.ThemeService>();
+            services.AddSingleton<Services.IThemeConfigurationService, Services.ThemeConfigurationService>();
+            services.AddSingleton<Services.IThemeDebugWindowService, Services.ThemeDebugWindowService>();
         }
     }
 }

@@ -1,4 +1,5 @@
 using Talritra.Extensions;
+using Most.Common.Interfaces;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;

@@ -270,19 +270,30 @@ public class ModsPreset : PropertyChangedBase, IModsPreset
     
     public override int GetHashCode()
     {
-        // A null Name or UpdatedAt is replaced by int.MaxValue. Because the parts are combined
+        // A null Name or UpdatedAt is replaced by int.MaxValue; Name is hashed ignoring case, as
+        // Equals compares it. Because the parts are combined
         // with XOR, their order does not affect the result.
-        var baseHash = (Name?.GetHashCode() ?? int.MaxValue) ^ 
+        var baseHash = (Name == null ? int.MaxValue : StringComparer.InvariantCultureIgnoreCase.GetHashCode(Name)) ^ 
                        CreatedAt.GetHashCode() ^ 
                        (UpdatedAt?.GetHashCode() ?? int.MaxValue) ^ 
                        isPublic.GetHashCode();
         
         foreach (var modification in Modifications)
         {
-            baseHash ^= modification.GetHashCode();
+            baseHash ^= GetModificationHash(modification);
         }
         
         return baseHash;
+    }
+
+    /// <summary>
+    /// A stored modification is a plain record without equality of its own, so it counts by its
+    /// name: a preset read back from its file and the selection built anew hold other instances of
+    /// the same mods, and their files follow the configuration on apply.
+    /// </summary>
+    private static int GetModificationHash(Game.Model.Raw.Modification modification)
+    {
+        return modification.Name?.GetHashCode() ?? 0;
     }
 
     private int GetModificationsHash(IReadOnlyList<Game.Model.Raw.Modification> modifications)
@@ -291,7 +302,7 @@ public class ModsPreset : PropertyChangedBase, IModsPreset
         int result = 0;
         foreach (var modification in modifications)
         {
-            result ^= modification.GetHashCode();
+            result ^= GetModificationHash(modification);
         }
         return result;
     }  

@@ -264,5 +264,75 @@ namespace Most.UI.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
+
+        /// <summary>
+        ///   Ищет локализованный ресурс типа System.Byte[].
+        /// </summary>
+        internal static byte[] js_CheckState {
+            get {
+                object obj = ResourceManager.GetObject("js_CheckState", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Ищет локализованный ресурс типа System.Byte[].
+        /// </summary>
+        internal static byte[] js_ClickLogin {
+            get {
+                object obj = ResourceManager.GetObject("js_ClickLogin", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Ищет локализованный ресурс типа System.Byte[].
+        /// </summary>
+        internal static byte[] js_DisableBrowserShortcuts {
+            get {
+                object obj = ResourceManager.GetObject("js_DisableBrowserShortcuts", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Ищет локализованный ресурс типа System.Byte[].
+        /// </summary>
+        internal static byte[] js_HideElements {
+            get {
+                object obj = ResourceManager.GetObject("js_HideElements", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Ищет локализованный ресурс типа System.Byte[].
+        /// </summary>
+        internal static byte[] js_HideLoginPageElements {
+            get {
+                object obj = ResourceManager.GetObject("js_HideLoginPageElements", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Ищет локализованный ресурс типа System.Byte[].
+        /// </summary>
+        internal static byte[] js_reorganiseCalendar {
+            get {
+                object obj = ResourceManager.GetObject("js_reorganiseCalendar", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Ищет локализованный ресурс типа System.Byte[].
+        /// </summary>
+        internal static byte[] js_SetThemeBackground {
+            get {
+                object obj = ResourceManager.GetObject("js_SetThemeBackground", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
     }
 }

@@ -313,6 +313,7 @@ namespace Most.UI.View {
       await DisableBrowserRefreshAsync();
 
       webView.CoreWebView2.NavigationCompleted += OnCoreWebView2NavigationCompleted;
+      webView.CoreWebView2.WebMessageReceived += OnWebMessageReceived;
 
       if(_viewModel.InitializeCommand.CanExecute(null))
         _viewModel.InitializeCommand.Execute(null);

@@ -121,7 +121,10 @@ namespace Most.UI.View
 			// whether the window is minimized.
 			if (HolidayHelper.IsHolidayNow)
 			{
-				_decorationService.SetDecorationsState(true);
+				// Decorates only a bare panel that the toggle allows, so restoring the window neither
+				// stacks a second decorator nor overrides the toggle.
+				if (MainViewModel.IsHolidayAnimationEnabled && Decorator.Children.Count == 0)
+					_decorationService.Decorate(this);
 
 				ServiceLocator.GetService<ISnowAnimationService>()?.SetWindowVisibility(WindowState != WindowState.Minimized);
 				ServiceLocator.GetService<IAnimationService>()?.SetWindowVisibility(WindowState != WindowState.Minimized);

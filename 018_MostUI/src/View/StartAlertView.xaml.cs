@@ -4,6 +4,7 @@ using System.Windows.Controls;
 namespace Most.UI.View {
   public partial class StartAlertView: UserControl {
     public StartAlertView() {
+      InitializeComponent();
     }
   }
 }

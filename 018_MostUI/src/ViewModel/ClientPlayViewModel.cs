@@ -1,6 +1,7 @@
 using System;
 using Talritra.Application;
 using Most.Common.Enums.States;
+using Most.Common.Services.StatesService;
 using Most.Common.Utilites;
 using Most.Engine.Model;
 using Talritra.Application.ViewModel;
@@ -15,7 +16,21 @@ namespace Most.UI.ViewModel
         public Most.Engine.Model.Client Model { get; set; }
         
         private ClientPlayStatus status = ClientPlayStatus.Unknown;
-        public ClientPlayStatus Status { get => status; set => SetAndNotify(ref status, value); }
+        /// <summary>
+        /// Also handed to IStatesService, where the presets page reads whether the client is ready.
+        /// </summary>
+        public ClientPlayStatus Status
+        {
+            get => status;
+            set
+            {
+                SetAndNotify(ref status, value);
+                if (Talritra.ServiceLocator.Provider?.GetService(typeof(IStatesService)) is IStatesService states)
+                {
+                    states.PlayStatus = value;
+                }
+            }
+        }
 
         public string Title => Model?.Title;
         /// <summary>

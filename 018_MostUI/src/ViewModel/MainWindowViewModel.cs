@@ -61,6 +61,11 @@ namespace Most.UI.ViewModel
         private IReadOnlyList<HolidayButtonModel> _holidayButtons;
         #endregion
 
+        /// <summary>
+        /// The sign-in dialog's view model, handed to Commands.AuthorizeClickCommand by the title bar.
+        /// </summary>
+        public ViewModel.Authorization.IAuthenticationViewModel Authentication { get; } = new ViewModel.Authorization.AuthenticationViewModel();
+
         #region CommandProperties
         public ICommand ExitCommand { get; }
         public ICommand ToggleWindowCommand { get; }

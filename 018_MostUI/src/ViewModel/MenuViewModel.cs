@@ -116,7 +116,7 @@ namespace Most.UI.ViewModel
                             Model = Normal;
                             break;
                         case States.Downloading:
-                            Model = Empty;
+                            Model = Downloading;
                             break;
                         default: Model = null; break;
                     }

@@ -188,13 +188,21 @@ namespace Most.Engine.Factory.Model
 
 		public static class Actual
 		{
-			public static void UpdateModificationFiles(Modification.Model.Modifications modifications, Engine.Model.Client client)
+			/// <summary>
+			/// With updateEnabled the enabled flag is taken from the configuration too, as Build does:
+			/// names the configuration no longer holds come out disabled.
+			/// </summary>
+			public static void UpdateModificationFiles(Modification.Model.Modifications modifications, Engine.Model.Client client, bool updateEnabled = false)
 			{
 				var realm = client.Realm;
 				var configuration = client.Configuration;
 				var clientTransactions = client.Transactions;
 				foreach (var modification in modifications)
 				{
+					if (updateEnabled)
+					{
+						modification.Enabled = configuration.Find(modification.Name)?.Enabled == true;
+					}
 					modification.Package = Files.Generate(configuration.Path(realm, modification.Name), clientTransactions);
 					modification.Patch = File.Generate(configuration.Patch(realm, modification.Name), clientTransactions);
 				}

@@ -9,13 +9,14 @@ namespace Most.UI.Factories.Settings
    public static class SettingsMenuFactory
    {
       /// <summary>
-      /// The menu shows items in this order: Settings, Updates, Information.
+      /// The menu shows items in this order: Settings, Updates, Information, TraceRoute.
       /// </summary>
       public static SettingsMenuModel Model() => new SettingsMenuModel
       {
          new MenuItemModel { Name= "Settings.Menu.Item.Settings" },
          new MenuItemModel { Name= "Settings.Menu.Item.Updates"},
-         new MenuItemModel { Name= "Settings.Menu.Item.Information"}
+         new MenuItemModel { Name= "Settings.Menu.Item.Information"},
+         new MenuItemModel { Name= SettingsMenuModel.Names.TraceRoute }
       };
 
       /// <summary>

@@ -90,6 +90,10 @@ namespace Most.UI.Handlers.Configurations
             {
                 case States.Load:
                 case States.LoadManual:
+                    // At start-up the window goes on from the application status to the download
+                    // status; a later reload (an update) leaves the page shown as it is.
+                    if (Context.MainView.MainWindow.Context == Context.MainView.Application)
+                        Context.MainView.MainWindow.Context = View;
                     Storage.Load(Model);
                     break;
                 case States.Loaded:
@@ -122,6 +126,16 @@ namespace Most.UI.Handlers.Configurations
                 case States.Shared:
                     IsFirstStart = false;
                     State = States.Done;
+                    break;
+                case States.Done:
+                    // The status page is left for the active client's modifications, or for the
+                    // client list when they cannot be shown (no client or no configuration yet).
+                    if (Context.MainView.MainWindow.Context != View)
+                        break;
+                    if (Commands.NavigationMenuCommands.SelectModificationsItem.CanExecute(null))
+                        Commands.NavigationMenuCommands.SelectModificationsItem.Execute(null);
+                    else
+                        Commands.NavigationMenuCommands.SelectClientsItem.Execute(null);
                     break;
                 case States.DownloadError:
                     Talritra.CAT.Commands.SendError.Execute("Configurations.Download");

@@ -4,6 +4,10 @@ using Most.UI.Model;
 using static Most.Game.Commands;
 using Talritra.Application.Handler;
 using System.Collections.Generic;
+using Talritra;
+using Most.UI.View;
+using Most.UI.ViewModel.Presets;
+using Most.UI.Helpers.Infrastructure.MVVM;
 
 namespace Most.UI.Handlers.Menu
 {
@@ -26,6 +30,8 @@ namespace Most.UI.Handlers.Menu
             };
         }
         #endregion
+
+        private PresetsViewModel presets;
 
         #region Event Handlers
         private void OnItemMenuSelected(object sender, ExecutedRoutedEventArgs e)
@@ -55,6 +61,17 @@ namespace Most.UI.Handlers.Menu
                     case "Menu.Item.Modifications":
 
                         NavigationMenuCommands.SelectModificationsItem.Execute(null);
+                        break;
+
+                    case "Menu.Item.Calendar":
+
+                        Context.MainView.MainWindow.Menu.Calendar.IsActive = true;
+                        Context.MainView.MainWindow.Context = ServiceLocator.GetService<CalendarView>();
+                        break;
+
+                    case "Menu.Item.Presets":
+
+                        Context.MainView.MainWindow.Context = ServiceLocator.GetService<IViewManager>().CreateAndBindViewForModel(presets ??= new PresetsViewModel());
                         break;
 
                     case "Menu.Item.Settings":

@@ -37,12 +37,9 @@ namespace Most.UI.Services.Calendar
                 throw new ObjectDisposedException(nameof(LazyWebViewProvider));
             }
 
-            // The registration is disposed when the await ends. TrySetCanceled has no effect once
-            // the task already holds a WebView.
-            using (cancellationToken.Register(() => _webViewTcs.TrySetCanceled(cancellationToken)))
-            {
-                return await _webViewTcs.Task;
-            }
+            // A cancelled token ends only this caller's wait; the shared task stays pending for the
+            // WebView that registers later.
+            return await _webViewTcs.Task.WaitAsync(cancellationToken);
         }
 
         /// <summary>

@@ -51,6 +51,12 @@ namespace Most.UI.Services.NavigationService
 								Logger.Log("[NavigationService] Переход на вкладку 'Выбор клиета'");
 								break;
 
+							case NavigationDirection.Forward:
+								// The calendar page, after a logout, is loaded again from the start.
+								_ = ServiceLocator.GetService<ViewModels.ICalendarViewModel>().RefreshAsync();
+								Logger.Log("[NavigationService] Повторная загрузка календаря");
+								break;
+
 							default:
 								Logger.Log($"[NavigationService] Неизвестный раздел для навигации: {section}");
 								break;

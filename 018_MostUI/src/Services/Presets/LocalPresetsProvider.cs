@@ -90,7 +90,7 @@ namespace Most.UI.Services.Presets
             }
             catch (Exception e)
             {
-                Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось загрузить пресеты по пути {_workDirectory}", e));
+                Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось загрузить пресеты по пути {_workDirectory}"), e);
                 return Array.Empty<IModsPreset>();
             }
         }
@@ -123,7 +123,7 @@ namespace Most.UI.Services.Presets
                 }
                 catch (Exception e)
                 {
-                    Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось загрузить пресет по пути {file}", e));
+                    Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось загрузить пресет по пути {file}"), e);
                 }
             }
             Logger.Log(string.Format(PresetsProviderLogFormat, $"Загружено {presets.Count} сборок"));
@@ -157,7 +157,7 @@ namespace Most.UI.Services.Presets
             }
             catch (Exception e)
             {
-                Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось сохранить пресет {preset.Name}", e));
+                Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось сохранить пресет {preset.Name}"), e);
             }
         }
 
@@ -173,7 +173,7 @@ namespace Most.UI.Services.Presets
             }
             catch (Exception e)
             {
-                Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось записать данные пресета {preset.Name} по пути {path}", e));
+                Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось записать данные пресета {preset.Name} по пути {path}"), e);
             }
         }
 
@@ -205,7 +205,7 @@ namespace Most.UI.Services.Presets
             }
             catch (Exception e)
             {
-                Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось удалить пресет {preset.Name}", e));
+                Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось удалить пресет {preset.Name}"), e);
             }
         }
 
@@ -238,7 +238,7 @@ namespace Most.UI.Services.Presets
             }
             catch (Exception e)
             {
-                Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось поделиться пресетом {preset.Name}", e));
+                Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось поделиться пресетом {preset.Name}"), e);
             }
         }
 
@@ -305,7 +305,7 @@ namespace Most.UI.Services.Presets
                         }
                         catch (Exception e)
                         {
-                            Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось перенести пресет {preset.Name} из файла", e));
+                            Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось перенести пресет {preset.Name} из файла"), e);
                         }
                     }
 
@@ -320,7 +320,7 @@ namespace Most.UI.Services.Presets
             }
             catch (Exception e)
             {
-                Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось загрузить пресет из файла", e));
+                Logger.Log(string.Format(PresetsProviderLogFormat, $"Не удалось загрузить пресет из файла"), e);
                 return Array.Empty<ModsPreset>();
             }
         }

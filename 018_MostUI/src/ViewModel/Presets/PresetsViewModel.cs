@@ -157,7 +157,7 @@ namespace Most.UI.ViewModel.Presets
             }
             catch(Exception ex)
             {
-                Logger.Log(string.Format(PresetsLogFormat, "Ошибка при восстановлении пресетов при загрузке ViewModel", ex));
+                Logger.Log(string.Format(PresetsLogFormat, "Ошибка при восстановлении пресетов при загрузке ViewModel"), ex);
             }
         }
 
@@ -225,15 +225,15 @@ namespace Most.UI.ViewModel.Presets
             try
             {
                 // Отображаемые в окне настроек модификации (моды + реплейсы) на DTO
-                ActualModifications = Modification.Factory.Model.Modification.Generate(mods.ToList()).ToList();
+                ActualModifications = mods.Select(m => Modification.Factory.Model.Modification.Generate(m)).ToList();
                 ActualSelectedModsGrouped = SelectedModificationsHelper.GetSelectedOnlyModifications();
                 
                 // Установленные в игре модификации на DTO
-                _installedModifications = Modification.Factory.Model.Modification.Generate(_activeInstalledModifications.ToList()).ToList();
+                _installedModifications = _activeInstalledModifications.Select(m => Modification.Factory.Model.Modification.Generate(m)).ToList();
             }
             catch(Exception ex)
             {
-                Logger.Log(string.Format(PresetsLogFormat, "Не удалось обновить данные о текущих модификациях", ex));
+                Logger.Log(string.Format(PresetsLogFormat, "Не удалось обновить данные о текущих модификациях"), ex);
             }
         }
 
@@ -599,7 +599,7 @@ namespace Most.UI.ViewModel.Presets
             }
             catch(Exception ex)
             {
-                Logger.Log(string.Format(PresetsLogFormat, $"Не удалось применить пресет {preset.Name}", ex));
+                Logger.Log(string.Format(PresetsLogFormat, $"Не удалось применить пресет {preset.Name}"), ex);
                 IsLoading = false;
             }
         }
@@ -814,7 +814,7 @@ namespace Most.UI.ViewModel.Presets
             }
             catch(Exception ex)
             {
-                Logger.Log(string.Format(PresetsLogFormat, $"Не удалось сохранить пресет {preset.Name} в настройки", ex));
+                Logger.Log(string.Format(PresetsLogFormat, $"Не удалось сохранить пресет {preset.Name} в настройки"), ex);
             }
         }
 
@@ -827,7 +827,7 @@ namespace Most.UI.ViewModel.Presets
             }
             catch(Exception ex)
             {
-                Logger.Log(string.Format(PresetsLogFormat, $"Не удалось сбросить пресет в настройках", ex));
+                Logger.Log(string.Format(PresetsLogFormat, $"Не удалось сбросить пресет в настройках"), ex);
             }
         }
 
@@ -835,7 +835,7 @@ namespace Most.UI.ViewModel.Presets
         {
             // CurrentSettings is not modified here. A clone with the new Id is passed to
             // SaveSettings together with the active client.
-            Settings settings = _settingsService.CurrentSettings.Clone();
+            Engine.Model.Settings settings = _settingsService.CurrentSettings.Clone();
             settings.AppliedPreset = guid;
 
             _settingsService.SaveSettings(settings, _client);

@@ -164,9 +164,9 @@ public class MainDecoratorViewModel : ViewModelBase, IDecoratorWithAnimationView
     {
         if (obj is not Panel garlandPanel)
             return;
-        // The garland is redrawn only when the resolved service is a GarlandCoordinator. Any other
-        // implementation skips the redraw.
-        if (IsGarlandRunning && _garlandService is Most.NewYearAnimation.Services.GarlandCoordinator)
+        // The garland is redrawn only when the resolved service is the registered
+        // WireBasedGarlandService. Any other implementation skips the redraw.
+        if (IsGarlandRunning && _garlandService is Most.NewYearAnimation.Services.Animation.WireBasedGarlandService)
         {
             try
             {
