@@ -13,7 +13,7 @@ namespace Talritra.Helpers
         /// <summary>
         /// Read once: the command line does not change while the program runs.
         /// </summary>
-        public static bool IsTraceEnabled { get; set; } = Contains(TraceArgument);
+        public static bool IsTraceEnabled { get; } = Contains(TraceArgument);
 
         public static bool Contains(string argument)
         {

@@ -57,7 +57,7 @@ namespace Talritra.CAT.Web
 			{
 				return new MultipartFormDataContent
 				{
-					{new StringContent(sessionId ?? string.Empty), Host.SessionId},
+					{new StringContent(sessionId), Host.SessionId},
 					{new StringContent(hardwareId ?? string.Empty), Host.HardwareId},
 					{new StringContent(Talritra.Factory.HashCode.Generate(hashCode).ToLower()), Host.FileHash},
 					{stream, Host.ArtifactsFile, artifactsFile}

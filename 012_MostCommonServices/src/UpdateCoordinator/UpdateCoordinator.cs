@@ -30,11 +30,6 @@ namespace Most.Common.Services.UpdateCoordinator
 
         public void RegisterUpdateTask(UpdateTask task)
         {
-            if (task == null)
-            {
-                throw new ArgumentNullException(nameof(task));
-            }
-
             lock (_lock)
             {
                 _queue.RemoveAll(queued => queued.Task.Id == task.Id);

@@ -32,7 +32,7 @@ namespace Most.UI.Commands
         }
 
         /// <summary>
-        /// Execution is allowed only while the main view's application is in the Ready state.
+        /// Execution is allowed only while the main view's application is in the Done state.
         /// </summary>
         public static RelayCommand<IAuthenticationViewModel> AuthorizeClickCommand => new RelayCommand<IAuthenticationViewModel>(async vm => await AuthorizeAsync(vm),  vm => CanAuthorize(vm));
 

@@ -21,7 +21,7 @@ namespace Most.UI.Factories
 
       /// <summary>
       /// Unknown is the result when there is no model, when configurations are not Done, or when
-      /// either version is missing. A missing Configurations view counts as NotLoaded.
+      /// either version is missing. A missing Configurations view counts as Unknown.
       /// </summary>
       static Common.Enums.States.ClientPlayStatus Status(Engine.Model.Client model)
       {

@@ -25,10 +25,7 @@ namespace Most.UI.ViewModel
             set
             {
                 SetAndNotify(ref status, value);
-                if (Talritra.ServiceLocator.Provider?.GetService(typeof(IStatesService)) is IStatesService states)
-                {
-                    states.PlayStatus = value;
-                }
+                Talritra.ServiceLocator.GetService<IStatesService>().PlayStatus = value;
             }
         }
 

@@ -30,7 +30,7 @@ namespace Most.UI.ViewModel
     /// Main window state. Tray events are routed into the same commands the UI uses, so both take
     /// one path.
     /// </summary>
-    public class MainWindowViewModel : PropertyChangedBase, IHasToner, IHasProgressControl
+    public class MainWindowViewModel : PropertyChangedBase, IHasToner, IHasDialogControl, IHasProgressControl
     {
         #region Fields
 
@@ -555,6 +555,34 @@ namespace Most.UI.ViewModel
         {
             IsTonerVisible = false;
         }
+        #endregion
+
+        #region IHasDialogControl
+        private IDialogViewModelBase dialog;
+        /// <summary>
+        /// Dialog shown inside the main window over the toner; null when none is open.
+        /// </summary>
+        public IDialogViewModelBase Dialog
+        {
+            get => dialog;
+            set => SetAndNotify(ref dialog, value);
+        }
+
+        public void ShowDialog(IDialogViewModelBase dialogViewModel)
+        {
+            IsTonerVisible = true;
+            Dialog = dialogViewModel;
+        }
+
+        public void HideDialog()
+        {
+            Dialog = null;
+            IsTonerVisible = false;
+        }
+
+        void IHasDialogControl.ShowToner() => IsTonerVisible = true;
+
+        void IHasDialogControl.HideToner() => IsTonerVisible = false;
         #endregion
     }
 }

@@ -451,10 +451,6 @@ namespace Most.UI.ViewModels
             this._cts?.Cancel();
             this._cts?.Dispose();
             this._orchestrator.StateChanged -= this.OnOrchestratorStateChanged;
-            if (this._authService != null)
-            {
-                this._authService.OnLogout -= this.OnAuthServiceLogout;
-            }
             // Passes whether the user is still signed in to DeleteUserDataFolder.
             this._settingsService.DeleteUserDataFolder(this._authService.IsAuthenticated);
         }

@@ -32,7 +32,6 @@ namespace Most.UI.Services.AutoUpdateService
         {
             _dataProvider = dataProvider ?? throw new ArgumentNullException(nameof(dataProvider));
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
-            if (updateIntervalMs <= 0) throw new ArgumentOutOfRangeException(nameof(updateIntervalMs));
             _updateIntervalMs = updateIntervalMs;
         }
 
