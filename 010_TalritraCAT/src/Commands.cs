@@ -11,6 +11,7 @@ namespace Talritra.CAT
 		/// </summary>
 		public static ICommand SendLog { get; } = new SendLogCommand();
 		public static ICommand SendError { get; } = new SendErrorCommand();
+		public static ICommand ModsWasInstalled { get; } = new ModsWasInstalledCommand();
 		public static ICommand LogWasSent { get; } = new LogWasSentCommand();
 	}
 }

@@ -9,6 +9,7 @@ namespace Talritra.CAT
 	{
 		public Handler.SendLog SendLog;
 		public Handler.SendError SendError;
+		public Handler.ModsWasInstalled ModsWasInstalled;
 	}
 
 	public class Sender : Worker
@@ -18,6 +19,11 @@ namespace Talritra.CAT
 		public bool WasSentSuccessfully;
 
 		public bool DoShowResultMessageBox = true;
+
+		/// <summary>
+		/// Off for events that are only registered, without packing and uploading the log.
+		/// </summary>
+		public bool DoUpload = true;
 
 		public Sender()
 			: base("CAT.Sender")
@@ -58,6 +64,13 @@ namespace Talritra.CAT
 
 			try
 			{
+				if (!DoUpload)
+				{
+					Register();
+
+					return true;
+				}
+
 				var path = Pack();
 				// Pack must run first because it sets event_hash, which Register serializes into
 				// the request.

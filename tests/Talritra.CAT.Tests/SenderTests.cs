@@ -5,6 +5,8 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Threading;
+using Microsoft.Extensions.DependencyInjection;
+using Talritra.Application;
 using Talritra.Application.Background;
 using Xunit;
 
@@ -33,9 +35,10 @@ namespace Talritra.CAT.Tests
 			Directory.Delete(folder, true);
 		}
 
-		private static bool Send(Model.Registration model)
+		private static bool Send(Model.Registration model, bool upload = true)
 		{
 			var sender = (Sender)RuntimeHelpers.GetUninitializedObject(typeof(Sender));
+			sender.DoUpload = upload;
 			typeof(Worker).GetField("cancellation", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sender, new CancellationTokenSource());
 			typeof(Sender).GetField("Model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sender, model);
 
@@ -74,6 +77,26 @@ namespace Talritra.CAT.Tests
 			Assert.False(Send(Error()));
 			Assert.True(server.Upload.ContainsKey(Web.Host.FileHash));
 			Assert.True(File.Exists(Path.Combine(folder, "most.zip")));
+		}
+
+		[Fact]
+		public void ModsWasInstalled_RegistersTheModNamesWithoutUpload()
+		{
+			// Initialize also builds WPF window models, so only Executable is set.
+			var application = new CurrentApplication();
+			typeof(CurrentApplication).GetProperty(nameof(CurrentApplication.Executable))
+				.SetValue(application, new Talritra.Model.Executable {Path = "most", Version = "1.2.3"});
+			ServiceLocator.ConfigureServices(services => services.AddSingleton(application));
+
+			var client = new Talritra.Model.Client {Path = "game"};
+			Assert.True(Send(Factory.Action.ModsWasInstalled.Generate(client, new[] {"mod-a", "mod-b"}), false));
+
+			var registration = Assert.Single(server.Registrations);
+			Assert.Contains("\"event_type\":\"Action\"", registration);
+			Assert.Contains("\"event_subtype\":\"ModsWasInstalled\"", registration);
+			Assert.Contains("\"mods\":[\"mod-a\",\"mod-b\"]", registration);
+			Assert.Contains("\"path\":\"game\"", registration);
+			Assert.Empty(server.Upload);
 		}
 	}
 }

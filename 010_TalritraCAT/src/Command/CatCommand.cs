@@ -25,4 +25,12 @@ namespace Talritra.CAT.Command
 		{
 		}
 	}
+
+	public class ModsWasInstalledCommand : RoutedCommand
+	{
+		public ModsWasInstalledCommand()
+			: base("ModsWasInstalled", typeof(Window))
+		{
+		}
+	}
 }

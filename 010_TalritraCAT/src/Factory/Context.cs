@@ -5,14 +5,15 @@ namespace Talritra.CAT.Factory
 	public static class Context
 	{
 		/// <summary>
-		/// Creates both handlers, and so both command bindings, together.
+		/// Creates all handlers, and so all command bindings, together.
 		/// </summary>
 		public static Handlers Handler()
 		{
 			return new Handlers
 			{
 				SendLog = new Handler.SendLog(),
-				SendError = new Handler.SendError()
+				SendError = new Handler.SendError(),
+				ModsWasInstalled = new Handler.ModsWasInstalled()
 			};
 		}
 	}

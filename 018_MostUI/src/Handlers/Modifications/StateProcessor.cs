@@ -121,10 +121,11 @@ namespace Most.UI.Handlers.Modifications
 
                 case States.Installed:
                     // This assignment can raise StateChanged and run Process again with Ready,
-                    // resetting the menu, before the installation below is logged.
+                    // resetting the menu, before the installation report below is sent.
                     State = States.Ready;
                     var mods = Client.GetModificationsNames();
-                    Logger.Log($"Установлены модификации: {string.Join(", ", mods)}");
+                    var details = Talritra.CAT.Factory.Action.ModsWasInstalled.Generate(Client, mods);
+                    Talritra.CAT.Commands.ModsWasInstalled.Execute(details);
                     break;
 
                 case States.AccessDenied:
