@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Threading;
 using Microsoft.Extensions.DependencyInjection;
+using Stubs;
 using Talritra.Application;
 using Talritra.Application.Background;
 using Xunit;

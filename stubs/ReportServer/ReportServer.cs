@@ -1,5 +1,5 @@
 // Stand-in for the report server (register + artifact upload) on 127.0.0.1, started and stopped by
-// the tests. Register answers {"session_id": ...}; upload stores the multipart fields and the file.
+// the tests; 010's Talritra.CAT.Web.Host.Url is pointed at it. Register answers {"session_id": ...}; upload stores the multipart fields and the file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,7 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace Talritra.CAT.Tests
+namespace Stubs
 {
 	public sealed class ReportServer : IDisposable
 	{
