@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Most.Common.Services.ReportServices;
+using Most.Common.Services.ReportServices.Security;
+using Most.Engine.Services;
 using Xunit;
 
 namespace Most.Common.Tests
@@ -18,12 +20,15 @@ namespace Most.Common.Tests
         }
 
         [Fact]
-        public async Task FullReport_IsOneZipWithAFilePerCollectorAndTheModsList()
+        public async Task FullReport_IsOneZipWithAFilePerCollectorAndTheModsList_ProtectedWithTheSettingsPassword()
         {
             var directory = Path.Combine(Path.GetTempPath(), "most-report-" + Path.GetRandomFileName());
+            var settingsFolder = SettingsService.Folder;
             try
             {
-                var service = new ReportService(new LogCollectorService(new ModsProvider()), new Services.ZipArchiverService.ZipArchiverService());
+                SettingsService.Folder = Path.Combine(directory, "settings");
+                var settings = new SettingsService();
+                var service = new ReportService(new LogCollectorService(new ModsProvider()), new Services.ZipArchiverService.ZipArchiverService(), null, new ReportSecurityProvider(settings));
 
                 Assert.True(await service.CreateFullReportAsync(directory));
 
@@ -35,12 +40,18 @@ namespace Most.Common.Tests
                     "InstalledPrograms.txt", "IpConfig.txt", "Presets/presets.log", "Sensors.txt",
                     "StartupLog.txt", "SystemFilesInfo.txt", "WindowsEvents.log", "installedMods.txt"
                 }.OrderBy(n => n), names.OrderBy(n => n));
-                // A collector that can't read this system still writes why into its file.
-                using var reader = new StreamReader(zip.GetEntry("Presets/presets.log").Open());
-                Assert.Contains("PresetsProvider", reader.ReadToEnd());
+                // The entries open only with the settings' password. A collector that can't read
+                // this system still writes why into its file.
+                using var secured = Ionic.Zip.ZipFile.Read(archive);
+                var entry = secured["Presets/presets.log"];
+                Assert.Throws<Ionic.Zip.BadPasswordException>(() => entry.Extract(Stream.Null));
+                var content = new MemoryStream();
+                entry.ExtractWithPassword(content, settings.CurrentSettings.DefaultReportArchivePassword);
+                Assert.Contains("PresetsProvider", System.Text.Encoding.UTF8.GetString(content.ToArray()));
             }
             finally
             {
+                SettingsService.Folder = settingsFolder;
                 if (Directory.Exists(directory))
                 {
                     Directory.Delete(directory, true);

@@ -124,6 +124,11 @@ namespace Most.Engine.Tests
             Assert.False(File.Exists(stray));
             var values = XDocument.Load(paths).Root.Element("Paths").Elements("Path").Select(element => element.Value);
             Assert.Equal(new[] { "..\\res_mods", "../res" }, values);
+
+            // The next start repairs again: a correct file stays as it is.
+            var repaired = File.ReadAllBytes(paths);
+            ClientsFactory.Repair(new Engine.Model.Clients { GameClientFolder.Detect(path) });
+            Assert.Equal(repaired, File.ReadAllBytes(paths));
         }
     }
 }

@@ -21,9 +21,9 @@ namespace Most.Tests
             Assert.Equal("2.0", Host.Root.PreferredVersion);
             Assert.Equal("http://127.0.0.1/configuration/root.xml", Host.Root.Url);
 
-            // Cache mode: any other argument is the cache URL, the last one wins, and the root
+            // Cache mode: any other argument but /TRACE is the cache URL, the last one wins, and the root
             // keeps what it had.
-            ArgsParserHelper.Parse(new[] { "http://127.0.0.1:1/old", "/VERSION:3.0", "http://127.0.0.1:1/cache" }, out cacheUrl, out preferredVersion);
+            ArgsParserHelper.Parse(new[] { "http://127.0.0.1:1/old", "/VERSION:3.0", "http://127.0.0.1:1/cache", "/trace" }, out cacheUrl, out preferredVersion);
             Host.Initialize(cacheUrl, ConfigurationHelper.GetConfiguration(ConfigurationType.Test), preferredVersion);
 
             Assert.Equal("3.0", preferredVersion);

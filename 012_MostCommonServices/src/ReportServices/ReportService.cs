@@ -30,9 +30,30 @@ namespace Most.Common.Services.ReportServices
 		}
 
 		/// <summary>
-		/// Same folder the information page opens.
+		/// Same folder the information page opens. Prefers a MostReports folder under the first game
+		/// path. If no path is available or the lookup throws, it falls back to Most\MostReports under
+		/// local application data.
 		/// </summary>
-		public static string DefaultReportsDirectory => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Most", "MostReports");
+		public static string DefaultReportsDirectory
+		{
+			get
+			{
+				try
+				{
+					var paths = Talritra.Storage.ProgramData.TalritraGroup.GameCenter.apps.game.GetPaths;
+					if (paths != null && paths.Length > 0)
+					{
+						return System.IO.Path.Combine(paths[0], "MostReports");
+					}
+				}
+				catch (Exception ex)
+				{
+					Talritra.Logger.Log($"Ошибка получения пути из Talritra: {ex.Message}");
+				}
+
+				return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Most", "MostReports");
+			}
+		}
 
 		public async Task<bool> CreateFullReportAsync(string outputDirectory = null, CompressionLevel compressionLevel = CompressionLevel.BestCompression, IProgress<ReportProgressInfo> progress = null, CancellationToken cancellationToken = default)
 		{

@@ -5,8 +5,8 @@ namespace Most.Helpers
     public static class ArgsParserHelper
     {
         /// <summary>
-        /// The prefix match ignores case, e.g. "/version:1.2" gives "1.2". Any other argument
-        /// becomes cacheUrl, and the last one wins.
+        /// The prefix match ignores case, e.g. "/version:1.2" gives "1.2". The /TRACE switch is left
+        /// to CommandLineHelper. Any other argument becomes cacheUrl, and the last one wins.
         /// </summary>
         public static void Parse(string[] arguments, out string cacheUrl, out string preferredVersion)
         {
@@ -16,7 +16,7 @@ namespace Most.Helpers
             {
                 if(argument.ToUpper().StartsWith(PreferredVersionFormat))
                     preferredVersion = argument.Substring(PreferredVersionFormat.Length);
-                else
+                else if (!string.Equals(argument, Talritra.Helpers.CommandLineHelper.TraceArgument, StringComparison.OrdinalIgnoreCase))
                     cacheUrl = argument;
             }
         }

@@ -132,6 +132,7 @@ namespace Most.UI.Helpers
             services.AddSingleton<IModificationsDataProvider>(_ => new ModificationsDataProvider(null));
             services.AddSingleton<ILogCollectorService>(provider => new LogCollectorService(provider.GetService<IModificationsDataProvider>()));
             services.AddSingleton<IZipArchiverService, ZipArchiverService>();
+            services.AddSingleton<Common.Services.ReportServices.Security.IReportSecurityProvider, Common.Services.ReportServices.Security.ReportSecurityProvider>();
             services.AddSingleton<IReportService, ReportService>();
             services.AddSingleton<IReportRunnerService>(provider =>
             {

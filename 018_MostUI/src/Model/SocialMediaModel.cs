@@ -42,9 +42,8 @@ namespace Most.UI.Model
 				return;
 			}
 
-			// On .NET Framework this goes through the shell, which opens the link in the default
-			// browser or app.
-			System.Diagnostics.Process.Start(url);
+			// Goes through the shell, which opens the link in the default browser or app.
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
 		}
 
 		private string GetUrlForSocialMediaType(SocialMediaType type) => 

@@ -662,7 +662,7 @@ namespace Most.UI.View
                 try
                 {
                     // Errors opening the link are logged, not rethrown.
-                    Process.Start(item.Url);
+                    Process.Start(new ProcessStartInfo(item.Url) { UseShellExecute = true });
                 }
                 catch (Exception exception)
                 {
@@ -675,7 +675,7 @@ namespace Most.UI.View
         {
             try
             {
-                Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+                Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
                 // Marked handled only when the browser was started.
                 e.Handled = true;
             }

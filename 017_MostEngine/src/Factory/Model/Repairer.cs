@@ -91,10 +91,10 @@ namespace Most.Engine.Factory.Model
 								TalritraLogger.Log($"[{Name}]: Repair '{path}': Replace '{configPath.InnerText}' to '{ExpectedPath}'");
 								configPath.InnerText = ExpectedPath;
 								document.Save(path);
-								// Only the first plain Path is checked; once fixed and saved,
-								// later entries are not examined.
-								break;
 							}
+
+							// Only the first plain Path is checked; later entries are not examined.
+							break;
 						}
 					}
 				}

@@ -272,7 +272,7 @@ namespace Most.Engine.Handler.Model
 					return;
 				}
 
-				System.Diagnostics.Process.Start(@"https://game-portal.example/ru/content/game/");
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(@"https://game-portal.example/ru/content/game/") { UseShellExecute = true });
 			}
 			catch (Exception exception)
 			{

@@ -431,25 +431,8 @@ namespace Most.UI.ViewModel.Settings
         }
 
         /// <summary>
-        /// Prefers a MostReports folder under the first game path. If no path is available or the
-        /// lookup throws, it falls back to Most\MostReports under local application data.
+        /// The folder the report service writes to.
         /// </summary>
-        private string GetReportsDirectory()
-        {
-            try
-            {
-                var paths = TalritraGroup.GameCenter.apps.game.GetPaths;
-                if (paths != null && paths.Length > 0)
-                {
-                    return System.IO.Path.Combine(paths[0], "MostReports");
-                }
-            }
-            catch (Exception ex)
-            {
-                Talritra.Logger.Log($"Ошибка получения пути из Talritra: {ex.Message}");
-            }
-            
-            return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Most", "MostReports");
-        }
+        private string GetReportsDirectory() => global::Most.Common.Services.ReportServices.ReportService.DefaultReportsDirectory;
     }
 }
