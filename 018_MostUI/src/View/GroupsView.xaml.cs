@@ -135,7 +135,8 @@ namespace Most.UI.View
                 return;
             }
 
-            modifications.ViewModel = ModificationsItemFactory.Generate(Talritra.Application.Language.Name, group.Key, client);
+            // The installed (selected) mods start checked, which also records their conflicts.
+            modifications.ViewModel = ModificationsItemFactory.Build(ModificationsItemFactory.Generate(Talritra.Application.Language.Name, group.Key, client), client.Modifications.Selected);
         }
     }
 }

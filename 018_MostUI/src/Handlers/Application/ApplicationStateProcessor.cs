@@ -107,6 +107,7 @@ namespace Most.UI.Handlers.Application
             case States.Check:
                Check();
                break;
+            case States.Upgrade:
             case States.Download:
                Download();
                break;

@@ -73,7 +73,7 @@ namespace Most.UI.Helpers.Infrastructure
 
     /// <summary>
     /// Command over an async action. It reports itself not executable while the action runs, so a
-    /// second click does not start it again.
+    /// second click does not start it again; canExecute is asked again whenever WPF requery runs.
     /// </summary>
     public class RelayCommandAsync : ICommand
     {
@@ -87,7 +87,11 @@ namespace Most.UI.Helpers.Infrastructure
             _canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add => CommandManager.RequerySuggested += value;
+            remove => CommandManager.RequerySuggested -= value;
+        }
 
         public bool CanExecute(object parameter)
         {
@@ -121,7 +125,7 @@ namespace Most.UI.Helpers.Infrastructure
 
         public void RaiseCanExecuteChanged()
         {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            CommandManager.InvalidateRequerySuggested();
         }
     }
 }

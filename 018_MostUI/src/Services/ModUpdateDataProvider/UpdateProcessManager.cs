@@ -203,7 +203,7 @@ namespace Most.UI.Services.ModUpdateDataProvider
             }
 
             // Обновляем модификации
-            await this._statusManager.SetModificationStatusAsync(Background.Modifications.States.Unknown, cancellationToken);
+            await this._statusManager.SetModificationStatusAsync(Background.Modifications.States.Install, cancellationToken);
 
             // Ждём завершения обновления модификаций
             if (!await this._statusManager.WaitForStatusAsync(
@@ -297,7 +297,7 @@ namespace Most.UI.Services.ModUpdateDataProvider
                 }
 
                 // Обновляем модификации
-                await this._statusManager.SetModificationStatusAsync(Background.Modifications.States.Unknown, cancellationToken);
+                await this._statusManager.SetModificationStatusAsync(Background.Modifications.States.Install, cancellationToken);
                 
                 // Ждём пока модификации обновятся
                 if (!await this._statusManager.WaitForStatusAsync(
