@@ -5,7 +5,6 @@ namespace LGCApiCSharp
     public enum LGC_API_RESULT
     {
         LGC_S_OK = 0,
-        LGC_E_FAIL = 1,
         LGC_E_NOT_RUNNING = 2
     }
 
@@ -28,7 +27,6 @@ namespace LGCApiCSharp
         {
             public enum RequirementType
             {
-                None = 0,
                 UserLoggedIn = 1
             }
 

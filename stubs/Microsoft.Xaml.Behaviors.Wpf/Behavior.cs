@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Behavior / Behavior<T> (package Microsoft.Xaml.Behaviors.Wpf,
-// not served here): a behavior attached to one DependencyObject through Interaction.Behaviors.
+// not served here): the base 018's behavior classes derive from; nothing attaches them, so AssociatedObject stays null.
 using System;
 using System.Windows;
 using System.Windows.Media.Animation;
@@ -8,34 +8,7 @@ namespace Microsoft.Xaml.Behaviors
 {
     public abstract class Behavior : Animatable
     {
-        private readonly Type _associatedType;
-        private DependencyObject _associatedObject;
-
-        protected Behavior(Type associatedType)
-        {
-            _associatedType = associatedType;
-        }
-
-        protected DependencyObject AssociatedObject => _associatedObject;
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            if (dependencyObject == _associatedObject)
-                return;
-            if (_associatedObject != null)
-                throw new InvalidOperationException("The behavior is already attached to another object.");
-            if (dependencyObject != null && !_associatedType.IsInstanceOfType(dependencyObject))
-                throw new InvalidOperationException($"The behavior cannot be attached to {dependencyObject.GetType()}.");
-
-            _associatedObject = dependencyObject;
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            OnDetaching();
-            _associatedObject = null;
-        }
+        protected DependencyObject AssociatedObject { get; }
 
         protected virtual void OnAttached()
         {
@@ -53,10 +26,6 @@ namespace Microsoft.Xaml.Behaviors
 
     public abstract class Behavior<T> : Behavior where T : DependencyObject
     {
-        protected Behavior() : base(typeof(T))
-        {
-        }
-
         protected new T AssociatedObject => (T)base.AssociatedObject;
     }
 }

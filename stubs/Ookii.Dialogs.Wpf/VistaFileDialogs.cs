@@ -1,6 +1,5 @@
 // Stand-in for Ookii.Dialogs.Wpf.VistaOpenFileDialog / VistaSaveFileDialog (package Ookii.Dialogs.Wpf,
 // not served here): the members LocalPresetsProvider sets and reads, handed on to Microsoft.Win32's dialogs.
-using System.Windows;
 using Microsoft.Win32;
 
 namespace Ookii.Dialogs.Wpf
@@ -25,11 +24,6 @@ namespace Ookii.Dialogs.Wpf
 
         public bool? ShowDialog()
         {
-            return ShowDialog(null);
-        }
-
-        public bool? ShowDialog(Window owner)
-        {
             var dialog = CreateDialog();
             dialog.Title = Title;
             dialog.Filter = Filter;
@@ -38,7 +32,7 @@ namespace Ookii.Dialogs.Wpf
             dialog.DefaultExt = DefaultExt;
             dialog.FileName = FileName;
 
-            var result = owner == null ? dialog.ShowDialog() : dialog.ShowDialog(owner);
+            var result = dialog.ShowDialog();
             if (result == true)
             {
                 FileName = dialog.FileName;

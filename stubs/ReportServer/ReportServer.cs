@@ -1,5 +1,6 @@
 // Stand-in for the report server (register + artifact upload) on 127.0.0.1, started and stopped by
-// the tests; 010's Talritra.CAT.Web.Host.Url is pointed at it. Register answers {"session_id": ...}; upload stores the multipart fields and the file.
+// the tests; 010's Talritra.CAT.Web.Host.Url is pointed at it. Register answers {"session_id": ...}, a new id for each
+// registration; upload stores the multipart fields and the file, and is refused (403) when its session_id was not registered.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,13 +13,12 @@ namespace Stubs
 {
 	public sealed class ReportServer : IDisposable
 	{
-		public const string SessionId = "session-1";
-
 		private readonly HttpListener listener = new HttpListener();
 
 		public string Url { get; }
 		public int UploadStatus = 200;
 		public readonly List<string> Registrations = new List<string>();
+		public readonly List<string> Sessions = new List<string>();
 		public readonly Dictionary<string, byte[]> Upload = new Dictionary<string, byte[]>();
 
 		public ReportServer()
@@ -49,13 +49,21 @@ namespace Stubs
 
 				if (path == "/api/2/event/register/")
 				{
-					lock (this) Registrations.Add(Encoding.UTF8.GetString(body.ToArray()));
-					answer = $"{{\"session_id\":\"{SessionId}\"}}";
+					lock (this)
+					{
+						Registrations.Add(Encoding.UTF8.GetString(body.ToArray()));
+						Sessions.Add("session-" + (Sessions.Count + 1));
+						answer = $"{{\"session_id\":\"{Sessions[Sessions.Count - 1]}\"}}";
+					}
 				}
 				else if (path == "/api/2/artifact/upload/")
 				{
-					lock (this) Parse(context.Request.ContentType, body.ToArray());
-					context.Response.StatusCode = UploadStatus;
+					lock (this)
+					{
+						Parse(context.Request.ContentType, body.ToArray());
+						var registered = Upload.TryGetValue("session_id", out var session) && Sessions.Contains(Encoding.UTF8.GetString(session));
+						context.Response.StatusCode = registered ? UploadStatus : 403;
+					}
 				}
 				else context.Response.StatusCode = 404;
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Threading;
+using Stubs;
 using Xunit;
 
 namespace Most.Background.Tests
@@ -11,8 +12,9 @@ namespace Most.Background.Tests
         [Fact]
         public void Checker_finds_a_newer_setup_and_Downloader_fetches_it_into_Upgrade()
         {
-            using (var server = new Server())
+            using (var server = new ConfigurationServer())
             {
+                var application = Steps.Start(server);
                 // This test assembly (1.0.0.0) stands for the running application. Initialize,
                 // which sets Executable, also builds WPF window models, so only Executable is set.
                 // The path is absolute and Talritra.Factory.Path.Normalize trims the leading '/', so
@@ -22,7 +24,7 @@ namespace Most.Background.Tests
                 try
                 {
                     typeof(Talritra.Application.CurrentApplication).GetProperty(nameof(Talritra.Application.CurrentApplication.Executable))
-                        .SetValue(server.Application, Talritra.Factory.Executable.Generate(typeof(Server).Assembly));
+                        .SetValue(application, Talritra.Factory.Executable.Generate(typeof(ApplicationTests).Assembly));
                 }
                 finally
                 {
@@ -36,12 +38,12 @@ namespace Most.Background.Tests
                 }
                 Configuration.Storage.Raw.Storage.Upgrade.Clear();
 
-                Assert.True(server.Application.Available);
-                Assert.True(server.Application.Upgrade.IsRequired);
+                Assert.True(application.Available);
+                Assert.True(application.Upgrade.IsRequired);
 
                 // Application.Downloader.Download
                 Configuration.Storage.Raw.Storage.Upgrade.Clear();
-                Server.Execute(Engine.Factory.Model.Upgrade.Transactions.Generate(server.Application.Upgrade, CancellationToken.None), false);
+                Steps.Execute(Engine.Factory.Model.Upgrade.Transactions.Generate(application.Upgrade, CancellationToken.None), false);
 
                 Assert.Equal("setup", File.ReadAllText(Path.Combine(server.Data, ".Upgrade", "Most.Setup.exe")));
             }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using Stubs;
 using Xunit;
 
 namespace Most.Background.Tests
@@ -10,8 +11,9 @@ namespace Most.Background.Tests
         [Fact]
         public void Install_unpacks_patches_and_records_the_selected_modification()
         {
-            using (var server = new Server())
+            using (var server = new ConfigurationServer())
             {
+                Steps.Start(server);
                 // A client of the server's version (bin/1 holds res/engine_config.xml, res_mods and
                 // mods) with the cache a full download leaves.
                 server.CopyCache();
@@ -25,7 +27,7 @@ namespace Most.Background.Tests
                 var client = new Engine.Model.Client(new Talritra.Model.Client
                 {
                     Path = Path.Combine(server.Root, "client"),
-                    Version = Server.Version,
+                    Version = ConfigurationServer.Version,
                     Realm = "RU",
                     Executables = new Talritra.Model.Executables(),
                     Runner = new Talritra.Model.Executable(),
@@ -48,7 +50,7 @@ namespace Most.Background.Tests
 
                 // Modifications.Installer.Install; Selected.Apply ends in Actual.Generate.
                 Assert.Empty(Engine.Storage.Modifications.CleanUpFolder(client, CancellationToken.None));
-                Server.Execute(Engine.Factory.Model.Install.Transactions.Generate(client, CancellationToken.None));
+                Steps.Execute(Engine.Factory.Model.Install.Transactions.Generate(client, CancellationToken.None));
                 var actual = Engine.Factory.Model.Modifications.Actual.Generate(selected, client.Extensions.PathResMods, client.Extensions.PathMods);
 
                 Assert.False(File.Exists(Path.Combine(client.Extensions.PathResMods, "old.txt")));

@@ -2,6 +2,7 @@ using System.Net;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Linq;
+using Stubs;
 using Xunit;
 
 using States = Most.Background.TraceRoute.Model.States;
@@ -13,8 +14,9 @@ namespace Most.Background.Tests
         [Fact]
         public void Trace_reads_the_CDN_information_the_file_headers_and_the_route_to_the_cache_host()
         {
-            using (var server = new Server())
+            using (var server = new ConfigurationServer())
             {
+                Steps.Start(server);
                 Web.CDN.Information.Url = server.Url + "info";
                 server.Write("server/info", "edge: local\n\nclient: 127.0.0.1\n");
                 var route = new TraceRoute.Model();

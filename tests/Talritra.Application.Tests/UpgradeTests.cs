@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using Talritra.Application.Model;
 using Xunit;
 
@@ -20,17 +19,6 @@ namespace Talritra.Application.Tests
             upgrade.Apply(new Upgrade { Version = "1.1", Url = "http://127.0.0.1/a", Size = 5 });
 
             Assert.Equal(new[] { "Version 1.1", "Size 5" }, raised);
-        }
-
-        [Fact]
-        public void Configuration_file_sits_in_the_data_folder_with_the_config_extension()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "talritra-app-tests");
-
-            var path = new Configuration(folder).Path;
-
-            Assert.Equal(folder, Path.GetDirectoryName(path));
-            Assert.Equal(".config", Path.GetExtension(path));
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Talritra.CAT.Tests
 			Assert.Contains($"\"event_hash\":\"{Logger.Exceptions.HashCode}\"", registration);
 
 			var zip = server.Upload[Web.Host.ArtifactsFile];
-			Assert.Equal(ReportServer.SessionId, System.Text.Encoding.UTF8.GetString(server.Upload[Web.Host.SessionId]));
+			Assert.Equal(Assert.Single(server.Sessions), System.Text.Encoding.UTF8.GetString(server.Upload[Web.Host.SessionId]));
 			Assert.Equal(Convert.ToHexString(SHA1.HashData(zip)).ToLower(), System.Text.Encoding.UTF8.GetString(server.Upload[Web.Host.FileHash]));
 			using (var archive = new ZipArchive(new MemoryStream(zip)))
 				Assert.Equal("most.log", Assert.Single(archive.Entries).Name);

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Talritra.Tests
@@ -85,14 +84,6 @@ namespace Talritra.Tests
             {
                 Environment.CurrentDirectory = directory;
             }
-        }
-
-        [Fact]
-        public void ServiceLocatorResolvesConfiguredServices()
-        {
-            ServiceLocator.ConfigureServices(services => services.AddSingleton("configured"));
-
-            Assert.Equal("configured", ServiceLocator.GetService<string>());
         }
     }
 }

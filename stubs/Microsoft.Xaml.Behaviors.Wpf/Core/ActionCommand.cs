@@ -8,16 +8,10 @@ namespace Microsoft.Xaml.Behaviors.Core
     public sealed class ActionCommand : ICommand
     {
         private readonly Action _action;
-        private readonly Action<object> _objectAction;
 
         public ActionCommand(Action action)
         {
             _action = action;
-        }
-
-        public ActionCommand(Action<object> objectAction)
-        {
-            _objectAction = objectAction;
         }
 
         public event EventHandler CanExecuteChanged
@@ -33,10 +27,7 @@ namespace Microsoft.Xaml.Behaviors.Core
 
         public void Execute(object parameter)
         {
-            if (_objectAction != null)
-                _objectAction(parameter);
-            else
-                _action?.Invoke();
+            _action?.Invoke();
         }
     }
 }

@@ -9,7 +9,6 @@ namespace Wpf.Ui.Animations
     public enum Transition
     {
         None,
-        FadeIn,
         FadeInWithSlide,
     }
 

@@ -1,30 +1,27 @@
+// Stand-in for the configuration server: a hand-made server folder served on 127.0.0.1 — the root
+// document, a setup file and the cache: its index (.Configurations) lists Shared and one version.
+// Shared holds the opener video Video/MK.mp4 and the meta files every listed version needs to load
+// (.Configuration, .Localizations, .Additions), all in its .Transactions. The version holds the meta
+// files, two modifications (ModX: mods/x.zip and patches/x.xml; ModY: mods/y.zip) and .Transactions.
+// The tests start and stop it; run as a program it prints the cache URL to give 015 as its argument
+// and serves until stopped.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.Extensions.DependencyInjection;
-using Talritra;
-using Talritra.Application;
-using Xunit;
 
-// The parts under test keep static state (data folder, hosts, locator).
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-namespace Most.Background.Tests
+namespace Stubs
 {
     /// <summary>
-    /// The configuration server stand-in: a hand-made server folder (root document, cache index,
-    /// one version with a mod package, a patch and a setup file) served on 127.0.0.1, a data folder
-    /// set as Storage.Path and the CurrentApplication the parts read from the service locator.
-    /// The 008 workers (013 Worker, ValueQueue, Background.Model) touch WPF types and do not run
-    /// here; the tests call the steps they run, in their order.
+    /// The server folder and the data and client folders a test adds sit under one temp Root.
     /// </summary>
-    public sealed class Server : IDisposable
+    public sealed class ConfigurationServer : IDisposable
     {
         public const string Version = "0.13.0.0";
         public const string SetupVersion = "9.0.0.0";
@@ -40,9 +37,8 @@ namespace Most.Background.Tests
         public string Data => Path.Combine(Root, "data");
         public string Cache => Path.Combine(Data, ".Cache");
         public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
-        public CurrentApplication Application { get; } = new CurrentApplication { Upgrade = new Talritra.Application.Model.Upgrade() };
 
-        public Server()
+        public ConfigurationServer()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -53,11 +49,20 @@ namespace Most.Background.Tests
             listener.Prefixes.Add(Url);
             listener.Start();
             Task.Run(Serve);
+        }
 
-            Configuration.Storage.Raw.Storage.Path = Data;
-            Web.Host.Cache.Url = string.Empty;
-            Web.Host.Initialize(null, Url + "root.xml", null);
-            ServiceLocator.ConfigureServices(services => services.AddSingleton(Application));
+        public static void Main()
+        {
+            using (var server = new ConfigurationServer())
+            using (var stop = new ManualResetEventSlim())
+            using (PosixSignalRegistration.Create(PosixSignal.SIGINT, context => { context.Cancel = true; stop.Set(); }))
+            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => { context.Cancel = true; stop.Set(); }))
+            {
+                Console.WriteLine($"Configuration server stand-in on {server.Url} (root document {server.Url}root.xml)");
+                Console.WriteLine($"Cache URL: {server.Url}cache");
+                Console.WriteLine("Ctrl+C (or SIGTERM) stops it and deletes its folder.");
+                stop.Wait();
+            }
         }
 
         public string Write(string relativePath, string text)
@@ -69,7 +74,8 @@ namespace Most.Background.Tests
         }
 
         /// <summary>
-        /// Version entries: the three meta files, ModX's package and patch, and whatever a test adds.
+        /// Version entries: the three meta files, ModX's package and patch, ModY's package, and
+        /// whatever a test adds. The index lists Shared first, without releases.
         /// </summary>
         public void WriteVersion(params string[] extraLoads)
         {
@@ -80,10 +86,12 @@ namespace Most.Background.Tests
                 "<Load Timestamp=\"2024-01-01T00:00:00Z\" Id=\"3\" IsRequired=\"true\">.Additions</Load>",
                 "<Load Timestamp=\"2024-01-01T00:00:01Z\" Id=\"4\" Size=\"200\" Destination=\"RES_MODS\\VERSION\">mods/x.zip</Load>",
                 "<Load Timestamp=\"2024-01-01T00:00:01Z\" Id=\"5\" Size=\"10\">patches/x.xml</Load>",
+                "<Load Timestamp=\"2024-01-01T00:00:01Z\" Id=\"6\" Size=\"200\" Destination=\"RES_MODS\\VERSION\">mods/y.zip</Load>",
             };
             loads.AddRange(extraLoads);
             Write("server/cache/.Configurations",
-                $"<Configurations><Configuration Version=\"{Version}\" Transactions=\"{loads.Count}\"><Releases><Release Realm=\"RU\">2020-01-01T00:00:00Z</Release></Releases></Configuration></Configurations>");
+                "<Configurations><Configuration Version=\"Shared\" Transactions=\"4\"><Releases/></Configuration>" +
+                $"<Configuration Version=\"{Version}\" Transactions=\"{loads.Count}\"><Releases><Release Realm=\"RU\">2020-01-01T00:00:00Z</Release></Releases></Configuration></Configurations>");
             Write($"server/cache/{Version}/.Transactions",
                 $"<Configuration Version=\"{Version}\"><Transactions>{string.Concat(loads)}</Transactions></Configuration>");
         }
@@ -98,19 +106,34 @@ namespace Most.Background.Tests
             Write($"server/cache/{Version}/.Configuration",
                 $"<Configuration Version=\"{Version}\" Name=\"Root\"><Items><Item Name=\"Group\"><Items>" +
                 "<Item Name=\"ModX\"><Paths><Path>mods/x.zip</Path></Paths><Patches><Patch>patches/x.xml</Patch></Patches></Item>" +
+                "<Item Name=\"ModY\"><Paths><Path>mods/y.zip</Path></Paths></Item>" +
                 "</Items></Item></Items></Configuration>");
             Write($"server/cache/{Version}/.Localizations",
-                $"<Configuration Version=\"{Version}\"><Items><Item Name=\"ModX\"><Localizations><Localization Language=\"ru-RU\" Name=\"Мод Икс\"/></Localizations></Item></Items></Configuration>");
+                $"<Configuration Version=\"{Version}\"><Items><Item Name=\"ModX\"><Localizations><Localization Language=\"ru-RU\" Name=\"Мод Икс\"/></Localizations></Item>" +
+                "<Item Name=\"ModY\"><Localizations><Localization Language=\"ru-RU\" Name=\"Мод Игрек\"/></Localizations></Item></Items></Configuration>");
             Write($"server/cache/{Version}/.Additions", $"<Configuration Version=\"{Version}\"><Additions/></Configuration>");
             Write($"server/cache/{Version}/patches/x.xml",
                 "<XDocuments><XDocument Source=\"Client\" From=\"res/engine_config.xml\" To=\"engine_config.xml\" Encoding=\"utf-8\">" +
                 "<XElement XPath=\"engine_config.xml/customization\"><Add><mod>x</mod></Add></XElement></XDocument></XDocuments>");
             Directory.CreateDirectory(Path.Combine(Root, "server/cache", Version, "mods"));
-            using (var zip = ZipFile.Open(Path.Combine(Root, "server/cache", Version, "mods/x.zip"), ZipArchiveMode.Create))
-            using (var writer = new StreamWriter(zip.CreateEntry("gui/x.txt").Open()))
+            foreach (var name in new[] { "x", "y" })
             {
-                writer.Write("x");
+                using (var zip = ZipFile.Open(Path.Combine(Root, "server/cache", Version, $"mods/{name}.zip"), ZipArchiveMode.Create))
+                using (var writer = new StreamWriter(zip.CreateEntry($"gui/{name}.txt").Open()))
+                {
+                    writer.Write(name);
+                }
             }
+            Write("server/cache/Shared/.Transactions",
+                "<Configuration Version=\"Shared\"><Transactions>" +
+                "<Load Timestamp=\"2024-01-01T00:00:00Z\" Id=\"1\" IsRequired=\"true\">.Configuration</Load>" +
+                "<Load Timestamp=\"2024-01-01T00:00:00Z\" Id=\"2\" IsRequired=\"true\">.Localizations</Load>" +
+                "<Load Timestamp=\"2024-01-01T00:00:00Z\" Id=\"3\" IsRequired=\"true\">.Additions</Load>" +
+                "<Load Timestamp=\"2024-01-01T00:00:01Z\" Id=\"4\" Size=\"5\" IsRequired=\"true\">Video/MK.mp4</Load></Transactions></Configuration>");
+            Write("server/cache/Shared/.Configuration", "<Configuration Version=\"Shared\" Name=\"Shared\"/>");
+            Write("server/cache/Shared/.Localizations", "<Configuration Version=\"Shared\"><Items/></Configuration>");
+            Write("server/cache/Shared/.Additions", "<Configuration Version=\"Shared\"><Additions/></Configuration>");
+            Write("server/cache/Shared/Video/MK.mp4", "video");
         }
 
         /// <summary>
@@ -123,28 +146,6 @@ namespace Most.Background.Tests
                 var target = Path.Combine(Cache, Path.GetRelativePath(Path.Combine(Root, "server/cache"), file));
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target, true);
-            }
-        }
-
-        /// <summary>
-        /// What Background.Downloader.Execute does without its progress model: under the cache lock,
-        /// every Load at once, then the other transactions one at a time, in order.
-        /// </summary>
-        public static void Execute(Engine.Model.Transactions transactions, bool lockStorageRequired = true)
-        {
-            Assert.True(!lockStorageRequired || Configuration.Storage.Raw.Storage.Cache.Locker.Lock());
-            try
-            {
-                var loads = transactions.Where(transaction => transaction is Engine.Model.Load).ToList();
-                Task.WhenAll(loads.Select(transaction => transaction.Execute())).Wait();
-                foreach (var transaction in transactions.Except(loads))
-                {
-                    transaction.Execute().Wait();
-                }
-            }
-            finally
-            {
-                if (lockStorageRequired) Configuration.Storage.Raw.Storage.Cache.Locker.Unlock();
             }
         }
 
