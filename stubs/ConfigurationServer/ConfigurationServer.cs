@@ -105,8 +105,8 @@ namespace Stubs
             WriteVersion();
             Write($"server/cache/{Version}/.Configuration",
                 $"<Configuration Version=\"{Version}\" Name=\"Root\"><Items><Item Name=\"Group\"><Items>" +
-                "<Item Name=\"ModX\"><Paths><Path>mods/x.zip</Path></Paths><Patches><Patch>patches/x.xml</Patch></Patches></Item>" +
-                "<Item Name=\"ModY\"><Paths><Path>mods/y.zip</Path></Paths></Item>" +
+                "<Item Name=\"ModX\" Enabled=\"true\"><Paths><Path>mods/x.zip</Path></Paths><Patches><Patch>patches/x.xml</Patch></Patches></Item>" +
+                "<Item Name=\"ModY\" Enabled=\"true\"><Paths><Path>mods/y.zip</Path></Paths></Item>" +
                 "</Items></Item></Items></Configuration>");
             Write($"server/cache/{Version}/.Localizations",
                 $"<Configuration Version=\"{Version}\"><Items><Item Name=\"ModX\"><Localizations><Localization Language=\"ru-RU\" Name=\"Мод Икс\"/></Localizations></Item>" +
