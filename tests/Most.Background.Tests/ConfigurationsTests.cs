@@ -13,28 +13,6 @@ namespace Most.Background.Tests
     /// </summary>
     public class ConfigurationsTests
     {
-        private static void LoadRoot()
-        {
-            using (var client = new WebClient())
-            {
-                Web.Host.Load(client);
-            }
-        }
-
-        /// <summary>
-        /// Downloader.Download: clear the cache, fetch the index and each version's entries, plan
-        /// and run them.
-        /// </summary>
-        private static void Download()
-        {
-            LoadRoot();
-            Configuration.Storage.Raw.Storage.Cache.Clear();
-            Web.Configurations.DownloadAsync(CancellationToken.None).Wait();
-            var configurations = Configuration.Storage.Raw.Configurations.Deserialize();
-            var transactions = Web.Transactions.DownloadAsync(configurations, CancellationToken.None).Result;
-            Steps.Execute(Engine.Factory.Model.Download.Transactions.Generate(transactions, CancellationToken.None));
-        }
-
         [Fact]
         public void Download_fills_the_cache_from_the_root_document_and_Loader_reads_it()
         {
@@ -43,7 +21,7 @@ namespace Most.Background.Tests
                 Steps.Start(server);
                 server.Write("data/.Cache/stale.txt", "stale");
 
-                Download();
+                Steps.Download();
 
                 Assert.False(File.Exists(Path.Combine(server.Cache, "stale.txt")));
                 Assert.True(File.Exists(Path.Combine(server.Cache, ConfigurationServer.Version, ".Localizations")));
@@ -66,7 +44,7 @@ namespace Most.Background.Tests
             {
                 Steps.Start(server);
                 server.CopyCache();
-                LoadRoot();
+                Steps.LoadRoot();
                 var local = Configuration.Storage.Configurations.Deserialize();
                 server.WriteVersion("<Load Timestamp=\"2024-01-02T00:00:00Z\" Id=\"7\" IsRequired=\"true\">news.txt</Load>");
                 server.Write("server/cache/" + ConfigurationServer.Version + "/news.txt", "news");
@@ -92,7 +70,7 @@ namespace Most.Background.Tests
             {
                 Steps.Start(server);
                 // From what Download left: Shared/.Transactions, its meta files and the video.
-                Download();
+                Steps.Download();
                 server.Requests.Clear();
 
                 // Shared.Check; its filter is private and its worker cannot be built here.
