@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,6 +13,7 @@ using Most.Common.Services.AuthenticationService;
 using Most.Common.Services.AuthenticationService.Challenge;
 using Most.Common.Services.SystemInfo;
 using Talritra.Application;
+using Talritra.Tests;
 using Xunit;
 using Auth = Most.Common.Services.AuthenticationService.AuthenticationService;
 
@@ -29,50 +29,35 @@ namespace Most.Common.Tests
         private const string ChallengePath = "/id/api/v2/account/credentials/create/oauth/token/challenge/create/";
         private const string KeyHeader = "X-WG-Challenge-Key";
 
-        private readonly HttpListener _listener = new HttpListener();
+        private readonly LocalServer _server;
         private Func<HttpListenerRequest, Dictionary<string, string>, (int Status, string Json, string Key)> _respond;
 
         public AuthenticationServiceTests()
         {
             Talritra.ServiceLocator.ConfigureServices(s => s.AddSingleton<CurrentApplication>());
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            _listener.Start();
-            Auth.BaseUrl = $"http://127.0.0.1:{port}/id";
-            Task.Run(ServeAsync);
+            _server = new LocalServer(Answer);
+            Auth.BaseUrl = _server.Url + "id";
         }
 
-        private async Task ServeAsync()
+        private void Answer(HttpListenerContext context)
         {
-            while (_listener.IsListening)
+            var body = new StreamReader(context.Request.InputStream).ReadToEnd();
+            var form = new Dictionary<string, string>();
+            foreach (var pair in body.Split('&', StringSplitOptions.RemoveEmptyEntries))
             {
-                HttpListenerContext context;
-                try { context = await _listener.GetContextAsync(); }
-                catch { return; }
-                var body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                var form = new Dictionary<string, string>();
-                foreach (var pair in body.Split('&', StringSplitOptions.RemoveEmptyEntries))
-                {
-                    var parts = pair.Split('=');
-                    form[HttpUtility.UrlDecode(parts[0])] = parts.Length > 1 ? HttpUtility.UrlDecode(parts[1]) : string.Empty;
-                }
-                var (status, json, key) = _respond(context.Request, form);
-                context.Response.StatusCode = status;
-                if (key != null)
-                {
-                    context.Response.Headers[KeyHeader] = key;
-                }
-                var bytes = Encoding.UTF8.GetBytes(json ?? string.Empty);
-                context.Response.ContentType = "application/json";
-                await context.Response.OutputStream.WriteAsync(bytes);
-                context.Response.Close();
+                var parts = pair.Split('=');
+                form[HttpUtility.UrlDecode(parts[0])] = parts.Length > 1 ? HttpUtility.UrlDecode(parts[1]) : string.Empty;
             }
+            var (status, json, key) = _respond(context.Request, form);
+            if (key != null)
+            {
+                context.Response.Headers[KeyHeader] = key;
+            }
+            context.Response.ContentType = "application/json";
+            LocalServer.Write(context, status, json ?? string.Empty);
         }
 
-        public void Dispose() => _listener.Close();
+        public void Dispose() => _server.Dispose();
 
         private static string TokenJson()
         {

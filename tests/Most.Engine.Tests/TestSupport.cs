@@ -1,9 +1,7 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
+using Talritra.Tests;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -102,7 +100,7 @@ namespace Most.Engine.Tests
     internal static class CsisStandIn
     {
         private static readonly object Lock = new object();
-        private static HttpListener listener;
+        private static LocalServer server;
 
         public static int Requests;
 
@@ -110,33 +108,16 @@ namespace Most.Engine.Tests
         {
             lock (Lock)
             {
-                if (listener != null)
+                if (server != null)
                     return;
 
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-
-                var prefix = $"http://127.0.0.1:{port}/csis/";
-                listener = new HttpListener();
-                listener.Prefixes.Add(prefix);
-                listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
-                Talritra.CSIS.Address = prefix;
-            }
-        }
-
-        private static void Serve()
-        {
-            var body = Encoding.UTF8.GetBytes($"<cluster><version>{GameClientFolder.Version}</version></cluster>");
-            while (true)
-            {
-                var context = listener.GetContext();
-                Interlocked.Increment(ref Requests);
-                context.Response.ContentType = "text/xml";
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
+                server = new LocalServer(context =>
+                {
+                    Interlocked.Increment(ref Requests);
+                    context.Response.ContentType = "text/xml";
+                    LocalServer.Write(context, 200, $"<cluster><version>{GameClientFolder.Version}</version></cluster>");
+                });
+                Talritra.CSIS.Address = server.Url + "csis/";
             }
         }
     }

@@ -1,14 +1,12 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Most.Web;
 using Talritra;
 using Talritra.Application;
 using Talritra.Application.Model;
+using Talritra.Tests;
 using Xunit;
 
 namespace Most.Modification.Tests
@@ -18,41 +16,19 @@ namespace Most.Modification.Tests
     /// </summary>
     public class HostTests
     {
-        private static string Serve(string body)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            var prefix = $"http://127.0.0.1:{port}/";
-            var listener = new HttpListener();
-            listener.Prefixes.Add(prefix);
-            listener.Start();
-            Task.Run(async () =>
-            {
-                var context = await listener.GetContextAsync();
-                var data = Encoding.UTF8.GetBytes(body);
-                context.Response.OutputStream.Write(data, 0, data.Length);
-                context.Response.Close();
-                listener.Stop();
-            });
-            return prefix + "root.xml";
-        }
-
         [Fact]
         public void LoadAppliesThePreferredConfigurationOfTheRootDocument()
         {
             var application = new CurrentApplication { Upgrade = new Upgrade() };
             ServiceLocator.ConfigureServices(services => services.AddSingleton(application));
             Most.Configuration.Storage.Raw.Storage.Path = "data";
-            var url = Serve(
+            using var server = new LocalServer(context => LocalServer.Write(context, 200,
                 "<Most><Configurations>" +
                 "<Configuration Version=\"1.0\"><Setup Version=\"0.0.0.1\" Url=\"http://127.0.0.1:1/one.exe\" Size=\"1\"/><Cache Url=\"http://127.0.0.1:1/one\"/></Configuration>" +
                 "<Configuration Available=\"false\" Version=\"2.0\"><Setup Url=\"http://127.0.0.1:1/two.exe\" Size=\"2\"/><Cache Url=\"http://127.0.0.1:1/two\"/></Configuration>" +
-                "</Configurations></Most>");
+                "</Configurations></Most>"));
 
-            Host.Initialize(null, url, "2.0");
+            Host.Initialize(null, server.Url + "root.xml", "2.0");
             using (var client = new WebClient()) Host.Load(client);
 
             Assert.Equal("http://127.0.0.1:1/two", Host.Cache.Url);
