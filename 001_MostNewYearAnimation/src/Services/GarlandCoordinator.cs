@@ -187,7 +187,7 @@ namespace Most.NewYearAnimation.Services
 
         public async Task StopAsync()
         {
-            if (_isDisposed)
+            if (_isDisposed || _hostPanel == null)
                 return;
 
             // Останавливаем CTS
@@ -251,8 +251,8 @@ namespace Most.NewYearAnimation.Services
         }
 
         /// <summary>
-        /// Releases only the render service and does not remove the frame handler. StopAsync
-        /// returns at once after Dispose, so call it before Dispose.
+        /// Releases the render service and removes the frame and paint handlers, but leaves the
+        /// element in the panel. StopAsync returns at once after Dispose, so call it before Dispose.
         /// </summary>
         public void Dispose()
         {
@@ -260,6 +260,9 @@ namespace Most.NewYearAnimation.Services
                 return;
 
             _isDisposed = true;
+            CompositionTarget.Rendering -= OnCompositionTargetRendering;
+            if (_skiaElement != null)
+                _skiaElement.PaintSurface -= OnPaintSurface;
             _renderService?.Dispose();
         }
 
