@@ -17,6 +17,7 @@ namespace Most.NewYearAnimation.Services.Physics
         private bool _isSnowStarting;
         private DateTime _snowStartTime;
         private float _snowStartProgress;
+        private double _spawnAccumulator;
         private SnowAnimationConfig _config;
         /// <summary>
         /// Raised with the flake's final state just before it leaves the list.
@@ -57,9 +58,11 @@ namespace Most.NewYearAnimation.Services.Physics
         private void GenerateSnowflakes(double deltaTime, double canvasWidth, double canvasHeight)
         {
             float generationProgress = _isSnowStarting ? _snowStartProgress : 1.0f;
-            // Ceiling spawns at least one flake per frame whenever the product is positive. 30 per
-            // second at 60 fps gives 0.5, rounded up to 1, so 60 per second.
-            int flakesToGenerate = (int)Math.Ceiling(_config.SnowflakesPerSecond * deltaTime * generationProgress);
+            // Fractional spawns carry over between frames, so 30 per second at 60 fps gives one
+            // flake every second frame.
+            _spawnAccumulator += _config.SnowflakesPerSecond * deltaTime * generationProgress;
+            int flakesToGenerate = (int)_spawnAccumulator;
+            _spawnAccumulator -= flakesToGenerate;
 
             for (int i = 0; i < flakesToGenerate; i++)
             {
