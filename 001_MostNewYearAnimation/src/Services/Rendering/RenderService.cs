@@ -373,6 +373,10 @@ namespace Most.NewYearAnimation.Services.Rendering
         /// </summary>
         private void UpdateRenderCache(List<AnimatedBulb> bulbs)
         {
+            var currentIndexes = new HashSet<int>(bulbs.Select(b => b.Index));
+            foreach (var staleIndex in _cachedBulbs.Keys.Where(k => !currentIndexes.Contains(k)).ToList())
+                _cachedBulbs.Remove(staleIndex);
+
             foreach (var bulb in bulbs)
             {
                 // An entry is created the first time an Index appears. Position, Color and the
