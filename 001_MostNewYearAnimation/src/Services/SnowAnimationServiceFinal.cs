@@ -167,12 +167,18 @@ namespace Most.NewYearAnimation.Services
             _lastUpdateTime = DateTime.Now;
             _animationCts = new CancellationTokenSource();
             // Rendering fires once per WPF frame on the UI thread. It is a static event, so the
-            // handler keeps this instance alive until StopAsync removes it.
+            // handler keeps this instance alive until StopAsync removes it, or until the handler
+            // removes itself on the first frame after Dispose.
             CompositionTarget.Rendering += OnCompositionTargetRendering;
         }
 
         private void OnCompositionTargetRendering(object sender, EventArgs e)
         {
+            if (_isDisposed)
+            {
+                CompositionTarget.Rendering -= OnCompositionTargetRendering;
+                return;
+            }
             UpdateAnimation();
             _skiaElement?.InvalidateVisual();
         }
@@ -243,7 +249,8 @@ namespace Most.NewYearAnimation.Services
 
         public async Task StopAsync()
         {
-            if (_isDisposed) return;
+            // Nothing was started while the host panel is unset.
+            if (_isDisposed || _hostPanel == null) return;
 
             _animationCts?.Cancel();
             _animationCts?.Dispose();
