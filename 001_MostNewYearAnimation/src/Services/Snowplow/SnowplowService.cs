@@ -1004,8 +1004,11 @@ namespace Most.NewYearAnimation.Services.Snowplow
         {
             if (_currentSnowplow == null) return;
 
-            _currentSnowplow.SnowCollected++;
-            SnowCollectedChanged?.Invoke(_currentSnowplow.SnowCollected);
+            if (!_config.EnableSnowBall || _snowBall == null)
+            {
+                _currentSnowplow.SnowCollected++;
+                SnowCollectedChanged?.Invoke(_currentSnowplow.SnowCollected);
+            }
 
             // Добавляем снег в снежный шар
             AddSnowToBall();
