@@ -15,22 +15,29 @@ namespace Most.Web
             var files = new Files();
             try
             {
-                // The first failing URL ends the loop, so the result keeps only the headers
-                // collected up to that point.
+                // A failing URL is logged and skipped, so the result keeps the headers of the
+                // URLs that responded.
                 foreach (var url in urls)
                 {
-                    using (var webClient = new WebClient())
+                    try
                     {
-                        // The stream is opened only to receive response headers; the body is never
-                        // read.
-                        using (var stream = webClient.OpenRead(url))
+                        using (var webClient = new WebClient())
                         {
-                        }
+                            // The stream is opened only to receive response headers; the body is never
+                            // read.
+                            using (var stream = webClient.OpenRead(url))
+                            {
+                            }
 
-                        // Copied because the headers belong to the client, which is disposed at
-                        // the end of the block.
-                        var headers = new NameValueCollection(webClient.ResponseHeaders);
-                        files.Add(url, headers);
+                            // Copied because the headers belong to the client, which is disposed at
+                            // the end of the block.
+                            var headers = new NameValueCollection(webClient.ResponseHeaders);
+                            files.Add(url, headers);
+                        }
+                    }
+                    catch (Exception exception)
+                    {
+                        Logger.Log(exception);
                     }
                 }
             }
