@@ -41,6 +41,8 @@ namespace Most.Configuration.Model.Raw
             // Updates and Conflicts are not copied, so the clone has them null.
             return new Configuration
             {
+                Name = Name,
+                Kind = Kind,
                 Version = Version,
                 HashCodeRules = Clone(HashCodeRules),
                 Items = Clone(Items),
