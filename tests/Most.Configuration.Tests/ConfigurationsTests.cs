@@ -92,6 +92,11 @@ namespace Most.Configuration.Tests
 
             // RU is released; the group without a .Localizations entry is kept, ModY (BY only) dropped.
             var actual = configurations.Actual("RU");
+            // The copy's update notes are its own: removing one leaves the loaded configuration's.
+            var notes = actual.Updates.Values.Single(u => u.UpdateDateTime.Month == 3);
+            Assert.Equal("new", notes["ru-RU"].HTML);
+            notes.Remove("ru-RU");
+            Assert.Equal("new", loaded.Updates.Values.Single(u => u.UpdateDateTime.Month == 3)["ru-RU"].HTML);
             Assert.Equal(new[] { "mods/x_ru.zip" }, actual.Path("RU", "ModX"));
             Assert.NotNull(actual.Find("Group"));
             Assert.Null(actual.Find("ModY"));

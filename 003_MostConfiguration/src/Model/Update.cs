@@ -8,12 +8,17 @@ namespace Most.Configuration.Model
 		public DateTime UpdateDateTime { get; set; }
 
 		/// <summary>
-		/// Shallow copy: the clone starts with no localizations, since a memberwise copy of a
+		/// Copies each localization into a new dictionary, since a memberwise copy of a
 		/// Dictionary shares its buckets.
 		/// </summary>
 		public Update Clone()
 		{
-			return (Update)MemberwiseClone();
+			var clone = Copy();
+			foreach (var pair in this)
+			{
+				clone.Add(pair.Key, pair.Value.Clone());
+			}
+			return clone;
 		}
 
 		public Update Copy()
