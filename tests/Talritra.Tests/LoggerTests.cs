@@ -30,6 +30,16 @@ namespace Talritra.Tests
                 Assert.Equal(1, metrics.Count);
                 using (var archive = ZipFile.OpenRead(package))
                     Assert.Equal(AppLogger.FileName, Assert.Single(archive.Entries).Name);
+
+                // Packed while the file is held open: the package still holds the last line.
+                using (new AppLogger.Buffered())
+                {
+                    Logger.Log("late line");
+                    Logger.Pack(out package);
+                }
+                using (var archive = ZipFile.OpenRead(package))
+                using (var reader = new StreamReader(archive.Entries[0].Open()))
+                    Assert.Contains("late line", reader.ReadToEnd());
             }
             finally
             {

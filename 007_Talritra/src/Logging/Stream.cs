@@ -92,6 +92,9 @@ namespace Talritra.Logging
                 // packed log.
                 var metrics = Exception.Metrics;
 
+                // The writer is closed so the whole log is flushed and the file can be read.
+                Close();
+
                 try
                 {
                     if (!string.IsNullOrEmpty(Path))
@@ -108,6 +111,7 @@ namespace Talritra.Logging
                 {
                     Console.WriteLine(exception.ToString());
                 }
+                Open();
                 return metrics;
             }
         }
