@@ -12,7 +12,14 @@ namespace Talritra.Model
     {
         public object Clone()
         {
-            var executables = new Executables();
+            var executables = new Executables
+            {
+                VersionInfo = VersionInfo,
+                ProductVersion = ProductVersion,
+                Version = Version,
+                SubPath = SubPath,
+                Path = Path
+            };
 
             foreach (var executable in this)
                 executables.Add((Executable)executable.Clone());
