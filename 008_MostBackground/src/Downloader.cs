@@ -40,11 +40,12 @@ namespace Most.Background
         /// </summary>
         protected void Execute(Engine.Model.Transactions transactions, bool lockStorageRequired = true)
         {
+            bool locked = false;
             try
             {
                 Model.Reset(transactions.Size, transactions.DownloadSize);
 
-                if (lockStorageRequired && !Most.Configuration.Storage.Raw.Storage.Cache.Locker.Lock())
+                if (lockStorageRequired && !(locked = Most.Configuration.Storage.Raw.Storage.Cache.Locker.Lock()))
                 {
                     throw new CannotLockCache();
                 }
@@ -78,7 +79,7 @@ namespace Most.Background
             }
             finally
             {
-                if (lockStorageRequired && !Most.Configuration.Storage.Raw.Storage.Cache.Locker.Unlock())
+                if (locked && !Most.Configuration.Storage.Raw.Storage.Cache.Locker.Unlock())
                 {
                     throw new CannotUnlockCache();
                 }
