@@ -394,7 +394,7 @@ namespace Most.Background
                 }
             }
 
-            public bool IsActive { get { return (model.Processed < model.Total); } }
+            public bool IsActive { get { return (model != null) && (model.Processed < model.Total); } }
 
             public long Total
             {
