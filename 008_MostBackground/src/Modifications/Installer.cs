@@ -189,11 +189,19 @@ namespace Most.Background.Modifications
             try
             {
                 Most.Configuration.Storage.Raw.Storage.Cache.File.Remove(path);
-                Most.Configuration.Storage.Raw.Storage.Cache.Locker.Unlock();
             }
             catch (Exception e)
             {
                 Logger.Log(string.IsNullOrEmpty(path) ? e : new CannotRemovePath(path, e));
+            }
+
+            try
+            {
+                Most.Configuration.Storage.Raw.Storage.Cache.Locker.Unlock();
+            }
+            catch (Exception e)
+            {
+                Logger.Log(e);
             }
         }
 
