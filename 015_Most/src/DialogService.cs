@@ -95,12 +95,11 @@ public class DialogService : IDialogService
         MessageBoxResult cancelResult = MessageBoxResult.None,
         IDictionary<MessageBoxResult, string> buttonLabels = null)
     {
-        var dialogView = SetUpMessageBox(message, title, buttons, image, defaultResult, cancelResult, buttonLabels);
-
         MessageBoxResult result = MessageBoxResult.None;
 
         Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
         {
+            var dialogView = SetUpMessageBox(message, title, buttons, image, defaultResult, cancelResult, buttonLabels);
             CallDialog(dialogView, out result);
         }));
 
@@ -119,12 +118,11 @@ public class DialogService : IDialogService
         MessageBoxResult cancelResult = MessageBoxResult.None,
         IDictionary<MessageBoxResult, string> buttonLabels = null)
     {
-        var _dialogView = SetUpMessageBox(message, title, buttons, image, defaultResult, cancelResult, buttonLabels);
-
         MessageBoxResult result = MessageBoxResult.None;
 
         await Application.Current.Dispatcher.InvokeAsync(new Action(() =>
         {
+            var _dialogView = SetUpMessageBox(message, title, buttons, image, defaultResult, cancelResult, buttonLabels);
             CallDialog(_dialogView, out result);
         }), DispatcherPriority.Normal);
 
@@ -140,10 +138,16 @@ public class DialogService : IDialogService
         ControlWithProgress?.ShowProgress(message);
 
         // progressAction вызываем на другом потоке потоке.
-        await Task.Run(progressAction);
-        // Hidden only after progressAction has completed on the pool thread.
-        ControlWithProgress?.HideProgress();
-        ResetToner();
+        try
+        {
+            await Task.Run(progressAction);
+        }
+        finally
+        {
+            // Hidden only after progressAction has completed on the pool thread.
+            ControlWithProgress?.HideProgress();
+            ResetToner();
+        }
     }
 
     public async Task<MessageBoxResult> ShowEmbeddedMessageBoxAsync(
