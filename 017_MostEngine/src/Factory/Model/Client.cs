@@ -137,6 +137,7 @@ namespace Most.Engine.Factory.Model
 			catch (Exception exception)
 			{
 				TalritraLogger.Log(new Talritra.InvalidPath(path, exception));
+				client = null;
 			}
 
 			return client;
