@@ -309,6 +309,7 @@ namespace Most.Engine.Handler.Model
 
 				if (string.IsNullOrEmpty(path))
 				{
+					IsClientAlreadyRunning = false;
 					return;
 				}
 
@@ -325,9 +326,14 @@ namespace Most.Engine.Handler.Model
 				{
 					System.Windows.Application.Current?.Shutdown();
 				}
+				else
+				{
+					IsClientAlreadyRunning = false;
+				}
 			}
 			catch (Exception exception)
 			{
+				IsClientAlreadyRunning = false;
 				TalritraLogger.Log(new ApplicationException("StartClient failed", exception));
 			}
 		}
@@ -343,6 +349,7 @@ namespace Most.Engine.Handler.Model
 			}
 			catch (Exception exception)
 			{
+				IsClientAlreadyRunning = false;
 				TalritraLogger.Log(new ApplicationException("SwitchToClient failed", exception));
 			}
 		}
