@@ -36,13 +36,13 @@ namespace Most.UI.Behaviors
             // Only unhandled wheel events are forwarded. Marking the preview handled stops the
             // element's own MouseWheel, and a fresh MouseWheel copying device, timestamp and delta
             // is raised on the parent.
-            if (e.Handled == false)
+            if (e.Handled == false && (sender as FrameworkElement)?.Parent is UIElement parent)
             {
                 e.Handled = true;
                 var eventArgument = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
                 eventArgument.RoutedEvent = UIElement.MouseWheelEvent;
                 eventArgument.Source = sender;
-                ((sender as FrameworkElement).Parent as UIElement).RaiseEvent(eventArgument);
+                parent.RaiseEvent(eventArgument);
             }
         }
     }
