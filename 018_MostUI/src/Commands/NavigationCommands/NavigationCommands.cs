@@ -31,8 +31,6 @@ namespace Most.UI.Commands.NavigationCommands
             var can = state == Model.States.Done && !frozen;
 
             Logger.Log($"[Menu:Clients] {can} (Configurations.State. Expected: {Model.States.Done}. Actual: {state}. Frozen: {frozen})");
-
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             return can;
         }
 
@@ -73,8 +71,6 @@ namespace Most.UI.Commands.NavigationCommands
             var can = ((state == Model.States.Done) & value & hasConfiguration & hasModifications) && !frozen;
 
             Logger.Log($"[Menu:Modifications] {can} (Configurations.State. Expected: {Model.States.Done}. Actual: {state}. Client: {value}. Configuration: {hasConfiguration}. Modifications: {hasModifications}. Frozen: {frozen})");
-
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             return can;
         }
 
@@ -104,8 +100,6 @@ namespace Most.UI.Commands.NavigationCommands
 
             var can = (state == Model.States.Done & hasClient) && !frozen;
             Logger.Log($"[Menu:Settings] {can} (Configurations.State. Expected: {Model.States.Done}. Actual: {state}. Frozen: {frozen})");
-
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             return can;
         }
 
@@ -130,8 +124,6 @@ namespace Most.UI.Commands.NavigationCommands
         public bool CanExecute(object parameter)
         {
             Logger.Log($"[Menu:Diagnosis]");
-
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             return true;
         }
 

@@ -19,8 +19,6 @@ namespace Most.UI.Commands.SettingsCommands
         public bool CanExecute(object parameter)
         {
             Logger.Log($"[Settings.Menu:Information]");
-
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             return true;
         }
 
@@ -41,8 +39,6 @@ namespace Most.UI.Commands.SettingsCommands
         public bool CanExecute(object parameter)
         {
             Logger.Log($"[Settings.Menu:Settings]");
-
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             return true;
         }
 
@@ -63,8 +59,6 @@ namespace Most.UI.Commands.SettingsCommands
         public bool CanExecute(object parameter)
         {
             Logger.Log($"[Settings.Menu:Updates]");
-
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             return true;
         }
 
@@ -85,8 +79,6 @@ namespace Most.UI.Commands.SettingsCommands
         public bool CanExecute(object parameter)
         {
             Logger.Log($"[Settings.Menu:TraceRoute]");
-
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             return true;
         }
 
