@@ -45,6 +45,7 @@ namespace Most.UI.Handlers.Groups
             // modifications container.
             Clients = null;
             View = null;
+            Modifications = null;
         }
         #endregion
 
