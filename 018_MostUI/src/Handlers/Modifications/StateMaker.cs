@@ -39,7 +39,8 @@ namespace Most.UI.Handlers.Modifications
                     Unsubscribe(view);
                     view = value;
                     Subscribe(view);
-                    Update();
+                    if (view != null)
+                        Update();
                 }
             }
         }
