@@ -18,7 +18,7 @@ namespace Most.UI.Helpers.Comparers
                 // Null hashes to 0.
                 return 0;
             }
-            return item.Name.GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(item.Name);
         }
 
         public bool Equals(ModificationItemModel x1, ModificationItemModel x2)
