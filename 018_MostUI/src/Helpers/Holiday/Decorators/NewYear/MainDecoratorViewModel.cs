@@ -48,8 +48,16 @@ public class MainDecoratorViewModel : ViewModelBase, IDecoratorWithAnimationView
 
         SnowPanel = panel;
 
-        IsSnowRunning = true;
-        await _snowService.StartAsync(panel);
+        try
+        {
+            IsSnowRunning = true;
+            await _snowService.StartAsync(panel);
+        }
+        catch (Exception ex)
+        {
+            Logger.Log($"[Snow] Ошибка запуска анимации: {ex}");
+            IsSnowRunning = false;
+        }
     }
 
     private async void OnGarlandStart(object obj)
@@ -61,8 +69,16 @@ public class MainDecoratorViewModel : ViewModelBase, IDecoratorWithAnimationView
 
         GarlandPanel = panel;
 
-        IsGarlandRunning = true;
-        await _garlandService.StartAsync(panel);
+        try
+        {
+            IsGarlandRunning = true;
+            await _garlandService.StartAsync(panel);
+        }
+        catch (Exception ex)
+        {
+            Logger.Log($"[Garland] Ошибка запуска гирлянды: {ex}");
+            IsGarlandRunning = false;
+        }
     }
 
 

@@ -54,8 +54,16 @@ public class MainDecoratorViewModel : ViewModelBase, IDecoratorWithAnimationView
 
         AnimationPanel = panel;
 
-        IsAnimationRunning = true;
-        await _animationService.StartAsync(panel);
+        try
+        {
+            IsAnimationRunning = true;
+            await _animationService.StartAsync(panel);
+        }
+        catch (Exception ex)
+        {
+            Logger.Log($"[February23] Ошибка запуска анимации: {ex}");
+            IsAnimationRunning = false;
+        }
     }
 
     public async void ExecuteToggleAnimation(Panel animationHostPanel)
