@@ -18,7 +18,7 @@ namespace Most.Modification.Model
             Modifications copy = new Modifications
             {
                 Timestamp = this.Timestamp,
-                Files = (FileCollection)this.Files.Clone()
+                Files = (FileCollection)this.Files?.Clone()
             };
             // Each modification is deep-copied, so the copy can change without touching this set.
             foreach (var item in this)
@@ -60,7 +60,7 @@ namespace Most.Modification.Model
             Suspend();
             Timestamp = DateTime.UtcNow;
             Clear();
-            Files.Reset();
+            Files?.Reset();
             NotifyContainerChanged();
             Resume();
         }

@@ -239,9 +239,9 @@ namespace Most.UI.Model
 			if (this != null && modifications != null && hashCodeRules != null)
 			{
 				CheckFiles(modifications, hashCodeRules, client,
-					modifications.Files.ResModsActual, modifications.Files.ResModsExpected, client.Extensions?.ResModsPath);
+					modifications.Files?.ResModsActual, modifications.Files?.ResModsExpected, client.Extensions?.ResModsPath);
 				CheckFiles(modifications, hashCodeRules, client,
-					modifications.Files.ModsActual, modifications.Files.ModsExpected, client.Extensions?.ModsPath);
+					modifications.Files?.ModsActual, modifications.Files?.ModsExpected, client.Extensions?.ModsPath);
 
 				if (logUnidentifiedFiles)
 				{
@@ -254,11 +254,16 @@ namespace Most.UI.Model
 			Game.Model.HashCodeRules hashCodeRules, Engine.Model.Client client,
 			Game.Model.Files actualFiles, Game.Model.Files expectedFiles, string folderPath)
 		{
+			if (actualFiles == null)
+			{
+				return;
+			}
+
 			foreach (var pair in actualFiles)
 			{
 				var name = pair.Key;
 				var actualSize = pair.Value;
-				if (expectedFiles.TryGetValue(name, out var expectedSize))
+				if (expectedFiles != null && expectedFiles.TryGetValue(name, out var expectedSize))
 				{
 					if (actualSize != expectedSize)
 					{
