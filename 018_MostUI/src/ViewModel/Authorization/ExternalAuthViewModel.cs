@@ -133,6 +133,10 @@ namespace Most.UI.ViewModel.Authorization
                     await HideLoginPageElementsAsync();
                 }
             }
+            catch ( Exception ex )
+            {
+                Talritra.Logger.Log($"[ExternalAuthView] Ошибка во время обработки завершения навигации", ex);
+            }
             finally
             {
                 // Cleared on every path, so the loading indicator does not stay on after a
