@@ -100,67 +100,67 @@ namespace Most.UI.ViewModel.Debug
             ApplyAccentPrimaryCommand = new RelayCommand(() =>
                 ApplyColor(c => c.AccentPrimary = AccentPrimary));
             ResetAccentPrimaryCommand = new RelayCommand(() =>
-                ResetColor(c => c.AccentPrimary));
+                ResetColor(c => c.AccentPrimary = AccentPrimary = _originalConfig.AccentPrimary));
 
             ApplyAccentSecondaryCommand = new RelayCommand(() =>
                 ApplyColor(c => c.AccentSecondary = AccentSecondary));
             ResetAccentSecondaryCommand = new RelayCommand(() =>
-                ResetColor(c => c.AccentSecondary));
+                ResetColor(c => c.AccentSecondary = AccentSecondary = _originalConfig.AccentSecondary));
 
             ApplyAccentPressedCommand = new RelayCommand(() =>
                 ApplyColor(c => c.AccentPressed = AccentPressed));
             ResetAccentPressedCommand = new RelayCommand(() =>
-                ResetColor(c => c.AccentPressed));
+                ResetColor(c => c.AccentPressed = AccentPressed = _originalConfig.AccentPressed));
 
             ApplyBackgroundPrimaryCommand = new RelayCommand(() =>
                 ApplyColor(c => c.BackgroundPrimary = BackgroundPrimary));
             ResetBackgroundPrimaryCommand = new RelayCommand(() =>
-                ResetColor(c => c.BackgroundPrimary));
+                ResetColor(c => c.BackgroundPrimary = BackgroundPrimary = _originalConfig.BackgroundPrimary));
 
             ApplyBackgroundSecondaryCommand = new RelayCommand(() =>
                 ApplyColor(c => c.BackgroundSecondary = BackgroundSecondary));
             ResetBackgroundSecondaryCommand = new RelayCommand(() =>
-                ResetColor(c => c.BackgroundSecondary));
+                ResetColor(c => c.BackgroundSecondary = BackgroundSecondary = _originalConfig.BackgroundSecondary));
 
             ApplyBackgroundTertiaryCommand = new RelayCommand(() =>
                 ApplyColor(c => c.BackgroundTertiary = BackgroundTertiary));
             ResetBackgroundTertiaryCommand = new RelayCommand(() =>
-                ResetColor(c => c.BackgroundTertiary));
+                ResetColor(c => c.BackgroundTertiary = BackgroundTertiary = _originalConfig.BackgroundTertiary));
 
             ApplyTextPrimaryCommand = new RelayCommand(() =>
                 ApplyColor(c => c.TextPrimary = TextPrimary));
             ResetTextPrimaryCommand = new RelayCommand(() =>
-                ResetColor(c => c.TextPrimary));
+                ResetColor(c => c.TextPrimary = TextPrimary = _originalConfig.TextPrimary));
 
             ApplyTextSecondaryCommand = new RelayCommand(() =>
                 ApplyColor(c => c.TextSecondary = TextSecondary));
             ResetTextSecondaryCommand = new RelayCommand(() =>
-                ResetColor(c => c.TextSecondary));
+                ResetColor(c => c.TextSecondary = TextSecondary = _originalConfig.TextSecondary));
 
             ApplyBackgroundDarkCommand = new RelayCommand(() =>
                 ApplyColor(c => c.BackgroundDark = BackgroundDark));
             ResetBackgroundDarkCommand = new RelayCommand(() =>
-                ResetColor(c => c.BackgroundDark));
+                ResetColor(c => c.BackgroundDark = BackgroundDark = _originalConfig.BackgroundDark));
 
             ApplyStatusWarningCommand = new RelayCommand(() =>
                 ApplyColor(c => c.StatusWarning = StatusWarning));
             ResetStatusWarningCommand = new RelayCommand(() =>
-                ResetColor(c => c.StatusWarning));
+                ResetColor(c => c.StatusWarning = StatusWarning = _originalConfig.StatusWarning));
 
             ApplyStatusErrorCommand = new RelayCommand(() =>
                 ApplyColor(c => c.StatusError = StatusError));
             ResetStatusErrorCommand = new RelayCommand(() =>
-                ResetColor(c => c.StatusError));
+                ResetColor(c => c.StatusError = StatusError = _originalConfig.StatusError));
 
             ApplyUpdatedHighlightCommand = new RelayCommand(() =>
                 ApplyColor(c => c.UpdatedHighlight = UpdatedHighlight));
             ResetUpdatedHighlightCommand = new RelayCommand(() =>
-                ResetColor(c => c.UpdatedHighlight));
+                ResetColor(c => c.UpdatedHighlight = UpdatedHighlight = _originalConfig.UpdatedHighlight));
 
             ApplyHolidayButtonCommand = new RelayCommand(() =>
                 ApplyColor(c => c.HolidayButton = HolidayButton));
             ResetHolidayButtonCommand = new RelayCommand(() =>
-                ResetColor(c => c.HolidayButton));
+                ResetColor(c => c.HolidayButton = HolidayButton = _originalConfig.HolidayButton));
         }
 
         #endregion
@@ -713,13 +713,9 @@ namespace Most.UI.ViewModel.Debug
             StatusMessage = "Цвет применён";
         }
 
-        private void ResetColor(Func<ThemeConfiguration, Color> getColor)
+        private void ResetColor(Action<ThemeConfiguration> resetColor)
         {
-            getColor(_originalConfig);
-            var current = (ThemeConfiguration)_configService.Current.Clone();
-            LoadFromConfiguration(_originalConfig);
-
-            ApplyColor(_ => { });
+            ApplyColor(resetColor);
             StatusMessage = "Цвет сброшен";
         }
 
