@@ -43,7 +43,7 @@ namespace Most.UI.ViewModel
 
         public static int ActualSelectedModsCount(this GroupViewModel groupVM)
         {
-            var group = ActualInstalledModsGroup();
+            var group = ActualSelectedModsGroup();
             // Returns 0 when there is no active client or when no group's name equals the view
             // model's key.
             return group?.FirstOrDefault(item => item.Name.Equals(groupVM.Key))?.Count ?? 0;
