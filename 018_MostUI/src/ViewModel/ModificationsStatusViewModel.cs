@@ -122,7 +122,7 @@ namespace Most.UI.ViewModel
         /// </summary>
         private void OnMetricsChanged(object sender, Most.Modification.Install.Model e)
         {
-            Metrics = Logger.Generate(e);
+            Metrics = e == null ? string.Empty : Logger.Generate(e);
             // A null model maps to the default state 0.
             Action = e?.State ?? 0;
             OnPropertyChanged(nameof(Metrics));
@@ -137,7 +137,7 @@ namespace Most.UI.ViewModel
             model.MetricsChanged += OnMetricsChanged;
             // Built from the model's current metrics, so the text is correct before the first
             // MetricsChanged event.
-            Metrics = Logger.Generate(model.Metrics);
+            Metrics = model.Metrics == null ? string.Empty : Logger.Generate(model.Metrics);
         }
 
         #endregion Constructor
