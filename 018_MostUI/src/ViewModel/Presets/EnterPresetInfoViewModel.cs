@@ -129,7 +129,7 @@ namespace Most.UI.ViewModel.Presets
 
             if(!Name.Equals(_preset.Name, StringComparison.InvariantCulture))
             {
-                return true;
+                return string.IsNullOrEmpty(ErrorMessage);
             }
 
             // With the name unchanged, only a non-empty description that differs from the stored
