@@ -32,6 +32,11 @@ namespace Most.UI.ViewModel.Presets
             {
                 // Columns follow the group count up to 4. For example, 2 groups give 2 columns and
                 // 9 groups give 4.
+                if(GroupedMods == null)
+                {
+                    return 0;
+                }
+
                 return GroupedMods.Count <= _maxColumnsCount ? GroupedMods.Count : _maxColumnsCount;
             }
         }
