@@ -23,6 +23,7 @@ namespace Most.UI.ViewModel
         public event EventHandler<Window> WindowChanged;
 
         private Clients gClients;
+        private Client gActiveClient;
         private enum HTMLType { Full, Short}
 
         public MainWindowOptions WindowOptions { get; set; }
@@ -42,7 +43,8 @@ namespace Most.UI.ViewModel
 
                 if (gClients.Active != null)
                 {
-                    gClients.Active.ConfigurationChanged += (s, e) => OnConfigurationChanged(s, e);
+                    gActiveClient = gClients.Active;
+                    gActiveClient.ConfigurationChanged += OnConfigurationChanged;
                 }
 
                 Talritra.Application.Language.NameChanged += (s, e) => OnLanguageChanged(s, e);
@@ -202,8 +204,16 @@ namespace Most.UI.ViewModel
 
         private void OnActiveChanged(object sender, Client e)
         {
+            if (gActiveClient != null)
+            {
+                gActiveClient.ConfigurationChanged -= OnConfigurationChanged;
+            }
+
+            gActiveClient = gClients.Active;
+
             if (gClients.Active != null)
             {
+                gClients.Active.ConfigurationChanged += OnConfigurationChanged;
                 ConfigurationChanged?.Invoke(this, gClients.Active.Configuration);
             }
         }
