@@ -399,13 +399,13 @@ namespace Most.UI.ViewModels
         public void OnAuthServiceLogout(object sender, EventArgs e)
         {
             // Запускаем асинхронную обработку.
-            _ = Task.Run(async () => await this.OnAuthServiceLogoutAsync(sender, e));
+            _ = Common.Utilities.ExecuteInUiHelper.ExecuteInUiThreadAsync(() => this.OnAuthServiceLogoutAsync(sender, e));
         }
 
 
 
         /// <summary>
-        /// Runs on a thread-pool thread started by OnAuthServiceLogout.
+        /// Started by OnAuthServiceLogout on the UI thread, also when a timer raised the logout.
         /// </summary>
         private async Task OnAuthServiceLogoutAsync(object sender, EventArgs e)
         {
@@ -451,6 +451,10 @@ namespace Most.UI.ViewModels
             this._cts?.Cancel();
             this._cts?.Dispose();
             this._orchestrator.StateChanged -= this.OnOrchestratorStateChanged;
+            if (this._authService != null)
+            {
+                this._authService.OnLogout -= this.OnAuthServiceLogout;
+            }
             // Passes whether the user is still signed in to DeleteUserDataFolder.
             this._settingsService.DeleteUserDataFolder(this._authService.IsAuthenticated);
         }
