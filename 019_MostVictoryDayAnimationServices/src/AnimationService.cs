@@ -376,8 +376,8 @@ namespace Most.VictoryDayAnimation.Services
 
         /// <summary>
         /// CompositionTarget.Rendering is a static event that fires on the UI thread once per
-        /// frame. It keeps this instance alive until it is removed in StopAsync or
-        /// StopImmediateAsync. The time is reset here so the first delta is small.
+        /// frame. It keeps this instance alive until it is removed in StopAsync,
+        /// StopImmediateAsync or Dispose. The time is reset here so the first delta is small.
         /// </summary>
         private void StartAnimationLoop()
         {
@@ -459,7 +459,7 @@ namespace Most.VictoryDayAnimation.Services
         /// </summary>
         public async Task StopAsync()
         {
-            if (_isDisposed)
+            if (_isDisposed || _hostPanel == null)
             {
                 return;
             }
@@ -506,7 +506,7 @@ namespace Most.VictoryDayAnimation.Services
         /// </summary>
         public async Task StopImmediateAsync()
         {
-            if (_isDisposed)
+            if (_isDisposed || _hostPanel == null)
             {
                 return;
             }
@@ -556,9 +556,9 @@ namespace Most.VictoryDayAnimation.Services
         }
 
         /// <summary>
-        /// Does not detach the canvas or the Rendering handler. StopAsync or StopImmediateAsync
-        /// must run first, because both return early once disposed. The bitmaps are released after
-        /// the engine and renderer that were given them.
+        /// Detaches the Rendering handler but not the canvas. StopAsync or StopImmediateAsync
+        /// must run first to remove the canvas, because both return early once disposed. The
+        /// bitmaps are released after the engine and renderer that were given them.
         /// </summary>
         public void Dispose()
         {
@@ -567,6 +567,8 @@ namespace Most.VictoryDayAnimation.Services
                 return;
             }
             _isDisposed = true;
+
+            _hostPanel?.Dispatcher.Invoke(() => CompositionTarget.Rendering -= OnCompositionTargetRendering);
 
             _engine?.Dispose();
             _renderer?.Dispose();
