@@ -199,7 +199,7 @@ namespace Most.CosmonauticsDay.Services
         {
             try
             {
-                _mediaPlayer.Open(new Uri(filePath));
+                _mediaPlayer.Open(new Uri(Path.GetFullPath(filePath)));
                 return true;
             }
             catch (Exception ex)

@@ -179,7 +179,7 @@ namespace Most.VictoryDayAnimation.Services
         {
             try
             {
-                _mediaPlayer.Open(new Uri(filePath));
+                _mediaPlayer.Open(new Uri(Path.GetFullPath(filePath)));
                 return true;
             }
             catch (Exception ex)

@@ -176,7 +176,7 @@ namespace Most.WomensDayAnimation.Services
         {
             try
             {
-                _mediaPlayer.Open(new Uri(filePath));
+                _mediaPlayer.Open(new Uri(Path.GetFullPath(filePath)));
                 return true;
             }
             catch (Exception ex)

@@ -143,7 +143,7 @@ namespace Most.NewYearAnimation.Services
         {
             try
             {
-                _mediaPlayer.Open(new Uri(filePath));
+                _mediaPlayer.Open(new Uri(System.IO.Path.GetFullPath(filePath)));
                 return true;
             }
             catch (Exception ex)
