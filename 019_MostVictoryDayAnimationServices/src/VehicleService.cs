@@ -388,7 +388,7 @@ public void EnsureSoundIsLoaded()
             {
                 try
                 {
-                   await PlayVehicleSound(canvasWidth);
+                   _ = PlayVehicleSound(canvasWidth);
                 }
                 catch (Exception ex)
                 {

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Most.VictoryDayAnimation.Config;
+using Most.VictoryDayAnimation.Services.Core.Interfaces;
 using Most.VictoryDayAnimation.Services.Engine;
 using Most.VictoryDayAnimation.Services.Rendering;
 using Most.VictoryDayAnimation.ViewModels;
@@ -12,7 +14,7 @@ namespace Most.VictoryDayAnimation.Tests
 {
     /// <summary>
     /// The Victory Day column as AnimationService joins it (engine, view model, SkRenderer), without the
-    /// WPF host: no sound service, and the renderer is handed plain bitmaps in place of the service's
+    /// WPF host: no sound service or a silent one, and the renderer is handed plain bitmaps in place of the service's
     /// loaded or drawn ones.
     /// </summary>
     public class VictoryColumnTests
@@ -21,9 +23,9 @@ namespace Most.VictoryDayAnimation.Tests
         private const int Width = 1280;
         private const int Height = 720;
 
-        private static MainViewModel CreateColumn(AnimationConfig config, SkRenderer renderer)
+        private static MainViewModel CreateColumn(AnimationConfig config, SkRenderer renderer, ISoundService sound = null)
         {
-            var engine = new AnimationEngine(null, renderer);
+            var engine = new AnimationEngine(sound, renderer);
             var viewModel = new MainViewModel(config, engine);
             try
             {
@@ -93,12 +95,30 @@ namespace Most.VictoryDayAnimation.Tests
             Assert.True(Math.Max(smokePixel.Red, Math.Max(smokePixel.Green, smokePixel.Blue)) < 200, smokePixel.ToString());
         }
 
-        [Fact]
-        public void CalledColumn_EndsPastTheRightEdge()
+        /// <summary>
+        /// A sound that loads at once and plays silently.
+        /// </summary>
+        private sealed class LoadedSound : ISoundService
+        {
+            public Task<bool> LoadAsync(string soundPath) => Task.FromResult(true);
+            public void PlayWithFade(double targetVolume, double fadeInDuration) { }
+            public void StopWithFade(double fadeOutDuration) { }
+            public void StopImmediate() { }
+            public void SetVolume(double volume) { }
+            public bool IsLoaded => true;
+            public bool IsPlaying => false;
+            public void Dispose() { }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CalledColumn_EndsPastTheRightEdge(bool withSound)
         {
             var config = new AnimationConfig(VehicleTypeEnum.Tank);
             using var renderer = new SkRenderer();
-            var viewModel = CreateColumn(config, renderer);
+            // With a sound, the column runs while the sound plays, not after it.
+            var viewModel = CreateColumn(config, renderer, withSound ? new LoadedSound() : null);
             viewModel.StartAnimation();
 
             viewModel.CallVehicleCommand.Execute(null);

@@ -172,9 +172,7 @@ namespace Most.NewYearAnimation.Services.Snowplow
             {
                 try
                 {
-                    // PlaySnowplowSound returns only after waiting out the sound's main part, so
-                    // execution stays here for that long.
-                    await PlaySnowplowSound(canvasWidth);
+                    _ = PlaySnowplowSound(canvasWidth);
                 }
                 catch (Exception ex)
                 {
@@ -189,7 +187,7 @@ namespace Most.NewYearAnimation.Services.Snowplow
                               $"Loaded={isSoundReady}");
             }
 
-            // This is raised only after the sound load and PlaySnowplowSound finish. The caller of
+            // This is raised only after the sound load finishes. The caller of
             // this async void method regains control at the first await. Until the machine object
             // is created above, Update sees no machine.
             SnowplowStarted?.Invoke();
