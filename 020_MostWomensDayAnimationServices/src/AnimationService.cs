@@ -186,13 +186,19 @@ namespace Most.WomensDayAnimation.Services
             _animationCts = new CancellationTokenSource();
 
             // Fires once per WPF frame on the UI thread. The handler is static-event subscribed,
-            // so this service stays referenced until StopAsync removes it.
+            // so this service stays referenced until StopAsync or Dispose removes it.
             CompositionTarget.Rendering += OnCompositionTargetRendering;
         }
 
         // ==================== Рендеринг ====================
         private void OnCompositionTargetRendering(object sender, EventArgs e)
         {
+            if (_isDisposed)
+            {
+                CompositionTarget.Rendering -= OnCompositionTargetRendering;
+                return;
+            }
+
             // Обновление анимации
             UpdateAnimation();
 
@@ -263,7 +269,7 @@ namespace Most.WomensDayAnimation.Services
         // ==================== Остановка ====================
         public async Task StopAsync()
         {
-            if (_isDisposed)
+            if (_isDisposed || _hostPanel == null)
                 return;
 
             _animationCts?.Cancel();
@@ -326,12 +332,18 @@ namespace Most.WomensDayAnimation.Services
         // ==================== Очистка ресурсов ====================
         public void Dispose()
         {
-            // Dispose does not detach the frame handler or the canvas element; StopAsync removes
-            // those.
+            // Dispose detaches the frame handler but not the canvas element; StopAsync removes
+            // that.
             if (_isDisposed)
                 return;
 
             _isDisposed = true;
+
+            try
+            {
+                CompositionTarget.Rendering -= OnCompositionTargetRendering;
+            }
+            catch { }
 
             _engine?.Dispose();
             _renderer?.Dispose();
