@@ -50,7 +50,7 @@ namespace Talritra.Application.Model
                 {
                     T newValue = values.Peek();
 
-                    if (!newValue.Equals(this.value))
+                    if (!EqualityComparer<T>.Default.Equals(newValue, this.value))
                     {
                         Console.WriteLine($"[{Name}] {newValue}");
 
