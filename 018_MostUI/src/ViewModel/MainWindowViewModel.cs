@@ -307,7 +307,7 @@ namespace Most.UI.ViewModel
                 {
                     if (retryCount > 0)
                     {
-                        int delay = UtiPuti.CalculateExponentialBackoff(retryCount, 1000, 8000);
+                        int delay = RetryHelper.CalculateExponentialBackoff(retryCount, 1000, 8000);
                         Talritra.Logger.Log($"[ExecuteInformationMenu] Повторная попытка {retryCount}/{maxRetries} через {delay}мс...");
                         await Task.Delay(delay);
                     }
@@ -315,7 +315,7 @@ namespace Most.UI.ViewModel
                     await ExecuteGoToInformationMenu();
                     return; // Успешное выполнение - выходим
                 }
-                catch (Exception ex) when (retryCount < maxRetries - 1 && !UtiPuti.IsFatalException(ex))
+                catch (Exception ex) when (retryCount < maxRetries - 1 && !RetryHelper.IsFatalException(ex))
                 {
                     Talritra.Logger.Log($"[ExecuteInformationMenu] Ошибка (попытка {retryCount + 1}): {ex.Message}");
                 }

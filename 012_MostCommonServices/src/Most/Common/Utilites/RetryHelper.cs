@@ -5,7 +5,7 @@ namespace Most.Common.Utilites
     /// <summary>
     /// Класс, содержащий вспомогательные статические методы
     /// </summary>
-    public static class UtiPuti
+    public static class RetryHelper
     {
         /// <summary>
         /// Вычисляет задержку с экспоненциальным увеличением и джиттером.
