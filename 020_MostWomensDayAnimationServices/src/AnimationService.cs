@@ -332,18 +332,12 @@ namespace Most.WomensDayAnimation.Services
         // ==================== Очистка ресурсов ====================
         public void Dispose()
         {
-            // Dispose detaches the frame handler but not the canvas element; StopAsync removes
-            // that.
+            // Dispose does not detach the canvas element; StopAsync removes it. The frame handler
+            // removes itself on the first frame after Dispose.
             if (_isDisposed)
                 return;
 
             _isDisposed = true;
-
-            try
-            {
-                CompositionTarget.Rendering -= OnCompositionTargetRendering;
-            }
-            catch { }
 
             _engine?.Dispose();
             _renderer?.Dispose();
