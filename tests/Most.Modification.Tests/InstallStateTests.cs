@@ -91,6 +91,23 @@ namespace Most.Modification.Tests
         }
 
         [Fact]
+        public void SetsWhosePackagesDifferInFileOrderOrARepeatedFileDiffer()
+        {
+            M.Modification Packed(params int[] transactions)
+            {
+                var modification = Mod("A", 1, "a.zip", 10);
+                modification.Package.Clear();
+                foreach (var transaction in transactions)
+                    modification.Package.Add(new M.Modification.File { Transaction = transaction });
+                return modification;
+            }
+
+            Assert.False(Selection(Packed(1, 2)).Equals(Selection(Packed(2, 1))));
+            Assert.False(Selection(Packed(5, 5)).Match(Selection(Packed())));
+            Assert.True(Selection(Packed(1, 2)).Equals(Selection(Packed(1, 2))));
+        }
+
+        [Fact]
         public void DamagedInstallIsRestoredWithMissingDownloads()
         {
             Install();

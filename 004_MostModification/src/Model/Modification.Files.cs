@@ -44,15 +44,15 @@ namespace Most.Modification.Model
                 return false;
             }
             /// <summary>
-            /// XOR ignores order and cancels pairs, so lists that Equals calls different can share
-            /// a hash.
+            /// Combined in order, as Equals compares: [10,11] and [11,10] hash differently, and a
+            /// repeated file does not cancel out.
             /// </summary>
             public override int GetHashCode()
             {
                 int code = int.MaxValue;
 
                 foreach (var file in this)
-                    code ^= file.GetHashCode();
+                    code = unchecked(code * 31 + file.GetHashCode());
 
                 return code;
             }
