@@ -105,7 +105,13 @@ namespace Most.NewYearAnimation.ViewModels
 
         private ISnowAnimationEngine CreateDefaultEngine()
         {
-            return new SnowAnimationEngine(new SoundService());
+            var engine = new SnowAnimationEngine(new SoundService());
+            engine.Initialize(_config, null);
+            if (!_config.IsSnowEnabled)
+            {
+                engine.SetSnowEnabled(false);
+            }
+            return engine;
         }
 
         public void StartAnimation()
