@@ -66,7 +66,8 @@ namespace Most.Background.TraceRoute
         }
 
         /// <summary>
-        /// Pings with the given TTL and recurses with TTL + 1, one hop per call, up to MaxHops.
+        /// Pings with the given TTL and recurses with TTL + 1, one hop per call, up to MaxHops or
+        /// until the run is cancelled.
         /// TtlExpired adds the hop's address and continues. TimedOut adds nothing but continues.
         /// Success adds the target and stops. Any other status throws.
         /// </summary>
@@ -93,7 +94,7 @@ namespace Most.Background.TraceRoute
                     result.Add(reply.Address);
                 }
 
-                if (ttl < MaxHops)
+                if (ttl < MaxHops && !IsCancelled)
                 {
                     var next_result = Resolve(hostNameOrAddress, ttl + 1);
 
