@@ -43,6 +43,14 @@ namespace Talritra.Application.Tests
             b.IsActive = true;
             items.Remove(b);
             Assert.Null(items.Active);
+
+            // Items taken out no longer drive Active.
+            b.IsActive = true;
+            Assert.Null(items.Active);
+            a.IsActive = true;
+            items.Clear();
+            a.IsActive = true;
+            Assert.Null(items.Active);
         }
 
         [Fact]
@@ -55,6 +63,8 @@ namespace Talritra.Application.Tests
             items[0] = c;
 
             Assert.True(c.IsActive);
+            Assert.Same(c, items.Active);
+            a.IsActive = true;
             Assert.Same(c, items.Active);
         }
 

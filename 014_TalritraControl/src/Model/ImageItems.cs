@@ -11,11 +11,12 @@ namespace Talritra.Control.Model {
 
 		
 		protected override void ClearItems() {
+			// Clearing Active also marks the previously active item inactive. It runs before the
+			// handlers are detached, because the setter re-attaches the item it changes.
+			this.Active = default(T);
 			foreach (T item in this) {
 				item.IsActiveChanged -= OnIsActiveChanged;
 			}
-			// Clearing Active also marks the previously active item inactive.
-			this.Active = default(T);
 			base.ClearItems();
 		}
 
@@ -32,23 +33,23 @@ namespace Talritra.Control.Model {
 
 		protected override void RemoveItem(int index) {
 			T item = this[index];
-			item.IsActiveChanged -= OnIsActiveChanged;
 			if(item.IsActive) {
 				this.Active = default(T);
 			}
+			item.IsActiveChanged -= OnIsActiveChanged;
 			base.RemoveItem(index);
 		}
 
 		protected override void SetItem(int index, T item) {
 			if(item != null) {
 				T old = this[index];
-				old.IsActiveChanged -= OnIsActiveChanged;
 				base.SetItem(index, item);
+				item.IsActiveChanged += OnIsActiveChanged;
 				// If the replaced item was active, the replacement takes over as Active.
 				if(old.IsActive || item.IsActive) {
 					this.Active = item;
 				}
-				item.IsActiveChanged += OnIsActiveChanged;
+				old.IsActiveChanged -= OnIsActiveChanged;
 			}
 		}
 		
