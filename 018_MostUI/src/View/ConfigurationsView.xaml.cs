@@ -34,22 +34,23 @@ namespace Most.UI.View
                 lock (this)
                 {
                     // Raises ModelChanged only when the reference actually changes.
-                    if (model != value)
+                    if (model == value)
                     {
-                        model = value;
-                        System.Windows.Application application = System.Windows.Application.Current;
-                        // With no WPF Application, for example during shutdown, the model still
-                        // updates but no event is raised.
-                        if (application == null)
-                        {
-                            return;
-                        }
-
-                        // Invoke runs the handlers on the UI thread and blocks until they finish,
-                        // while the lock is still held.
-                        application.Dispatcher.Invoke(new Action(() => ModelChanged?.Invoke(this, value)));
+                        return;
                     }
+                    model = value;
                 }
+                System.Windows.Application application = System.Windows.Application.Current;
+                // With no WPF Application, for example during shutdown, the model still
+                // updates but no event is raised.
+                if (application == null)
+                {
+                    return;
+                }
+
+                // Invoke runs the handlers on the UI thread and blocks until they finish. The lock
+                // is released first, so a UI-thread set does not wait on a thread that waits on it.
+                application.Dispatcher.Invoke(new Action(() => ModelChanged?.Invoke(this, value)));
             }
         }
 
