@@ -785,6 +785,8 @@ namespace Most.NewYearAnimation.Services.Animation
         public void SetVisible(bool visible)
         {
             _isVisible = visible;
+            // Drawing scales every alpha by _visibility, and a hidden garland is not drawn.
+            _visibility = visible ? 1f : 0f;
         }
 
         public void SetMode(int mode)
