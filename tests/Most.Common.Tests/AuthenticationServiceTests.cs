@@ -59,11 +59,11 @@ namespace Most.Common.Tests
 
         public void Dispose() => _server.Dispose();
 
-        private static string TokenJson()
+        private static string TokenJson(int expiresIn = 3600)
         {
             static string B64(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
             var idToken = B64("{\"alg\":\"none\"}") + "." + B64("{\"nickname\":\"tester\",\"aud\":\"client\",\"sub\":42}") + ".sig";
-            return "{\"access_token\":\"at\",\"refresh_token\":\"rt\",\"id_token\":\"" + idToken + "\",\"expires_in\":3600}";
+            return "{\"access_token\":\"at\",\"refresh_token\":\"rt\",\"id_token\":\"" + idToken + "\",\"expires_in\":" + expiresIn + "}";
         }
 
         private const string PowJson = "{\"pow\":{\"timestamp\":1700000000,\"complexity\":3,\"random_string\":\"abc\",\"algorithm\":{\"version\":1,\"resourse\":\"wgni\",\"extension\":\"\"}}}";
@@ -146,6 +146,23 @@ namespace Most.Common.Tests
 
             Assert.True(await auth.AuthenticateAsync("user", "pass", false, "ABCDEFG", null, ChallengeType.MODULE));
             Assert.Equal(AuthenticationState.Success, auth.AuthState);
+        }
+
+        [Fact]
+        public async Task RememberedSessionUnderAMinuteFromExpiry_IsRefreshedAtOnce_AndKeepsItsIdentity()
+        {
+            _respond = (request, form) => form.GetValueOrDefault("grant_type") == "refresh_token"
+                ? (200, "{\"access_token\":\"at2\",\"refresh_token\":\"rt2\",\"expires_in\":3600}", null)
+                : (200, TokenJson(30), null);
+            var auth = new Auth(new Storage(), new Solver(), new SystemInfo());
+            var refreshed = new TaskCompletionSource<UserSession>();
+            auth.OnSessionRefreshed += (s, session) => refreshed.TrySetResult(session);
+
+            Assert.True(await auth.AuthenticateAsync("user", "pass", true, null, null, ChallengeType.NONE, true));
+
+            var session = await refreshed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(("at2", "tester", 42, "client"), (session.AccessToken, session.Username, session.AccountID, session.OAuthClientID));
+            auth.Close();
         }
 
         [Theory]

@@ -164,10 +164,8 @@ namespace Most.Common.Services.AuthenticationService
                         OnAuthenticated?.Invoke(this, EventArgs.Empty);
 
                         // The timer fires one minute before ExpiresAt. If expires_in was missing
-                        // or under 60 seconds, this span is zero or negative, and
-                        // System.Timers.Timer throws ArgumentException for an interval that is not
-                        // positive. The finally block below still resets ActualPowCount when that
-                        // happens.
+                        // or under 60 seconds, this span is zero or negative, and the timer fires
+                        // at once.
                         var timeBeforeCheck = _userSession.ExpiresAt.AddMinutes(-1) - DateTime.UtcNow;
                         // The session is kept alive only when the user asked to be remembered or a
                         // session is being restored or refreshed. Otherwise the timer logs the
@@ -1476,7 +1474,8 @@ namespace Most.Common.Services.AuthenticationService
         {
             StopRefreshTimer();
 
-            RefreshTimer = new System.Timers.Timer(timeBeforeCheck.TotalMilliseconds)
+            // System.Timers.Timer throws for an interval that is not positive.
+            RefreshTimer = new System.Timers.Timer(Math.Max(1, timeBeforeCheck.TotalMilliseconds))
             {
                 AutoReset = false
             };
@@ -1567,9 +1566,14 @@ namespace Most.Common.Services.AuthenticationService
 
             if (newSession != null && error == RefreshErrorType.Success)
             {
-                // The refresh response carries only tokens. Cookies from the old session must be
-                // copied before the session is replaced, or they are lost.
+                // The refresh response carries only tokens. Cookies and identity from the old
+                // session must be copied before the session is replaced, or they are lost, as in
+                // RefreshUserSession.
                 CopyCookiesToRefreshedSession(UserSession, newSession);
+                newSession.Username = UserSession?.Username;
+                newSession.IdToken = UserSession?.IdToken;
+                newSession.AccountID = UserSession?.AccountID ?? -1;
+                newSession.OAuthClientID = UserSession?.OAuthClientID;
                 UserSession = newSession;
                 await _sessionStorage.SaveSessionAsync(UserSession);
                 DebugLogger.Log(string.Format(RefreshTimerLogFormat, "Обновление успешно, cookie сохранены"));
