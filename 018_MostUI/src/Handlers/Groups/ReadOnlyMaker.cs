@@ -183,6 +183,11 @@ namespace Most.UI.Handlers.Groups
         /// </summary>
         private void Subscribe(Engine.Model.Client client)
         {
+            // A replaced or removed configuration changes IsEnabled.
+            if (client != null)
+            {
+                client.ConfigurationChanged += OnConfigurationChanged;
+            }
             // A client without a modifications container is still tracked but raises no container
             // events.
             if ((client != null) && (client.Modifications != null))
@@ -196,6 +201,10 @@ namespace Most.UI.Handlers.Groups
         /// </summary>
         private void Unsubscribe(Engine.Model.Client client)
         {
+            if (client != null)
+            {
+                client.ConfigurationChanged -= OnConfigurationChanged;
+            }
             if ((client != null) && (client.Modifications != null))
             {
                 client.Modifications.ContainerChanged -= OnModificationsChanged;
@@ -212,6 +221,11 @@ namespace Most.UI.Handlers.Groups
         }
 
         private void OnModificationsChanged()
+        {
+            Update();
+        }
+
+        private void OnConfigurationChanged(object sender, Most.Configuration.Model.Configuration e)
         {
             Update();
         }
