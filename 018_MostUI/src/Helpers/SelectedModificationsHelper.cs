@@ -154,23 +154,23 @@ namespace Most.UI.Helpers
             }
             //Здесь ищем в генерируемом вью, т.к. может быть нужно показать моды на другом клиенте
             var selectedMod = generatedViewModel.Find(modToUncheck.Name);
-            selectedMod.Suspend();
+            selectedMod?.Suspend();
             // Status is seeded from the model's IsReady before switching, so view and model start
-            // from the same state.
+            // from the same state. A mod missing from the view only switches in the model.
             if (modToUncheck.IsReady)
             {
-                selectedMod.Status = ModificationsItemViewModel.ItemStatus.Checked;
+                selectedMod?.Status = ModificationsItemViewModel.ItemStatus.Checked;
             }
             else
             {
-                selectedMod.Status = ModificationsItemViewModel.ItemStatus.Unchecked;
+                selectedMod?.Status = ModificationsItemViewModel.ItemStatus.Unchecked;
             }
             if (selectedMod != null && selectedMod.IsEnabled && selectedMod.IsLeaf)
             {
                 selectedMod.SwitchStatus(); // нужно для того чтобы перетянуть статус 
             }
             modToUncheck.SwitchReadyState();
-            selectedMod.Resume();
+            selectedMod?.Resume();
         }
 
         /// <summary>
