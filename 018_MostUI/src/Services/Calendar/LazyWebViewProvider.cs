@@ -11,17 +11,18 @@ namespace Most.UI.Services.Calendar
         private bool _disposed;
         private CoreWebView2? _webView;
         /// <summary>
-        /// Created once and never replaced. It completes on the first registration, and from then
-        /// on every caller gets that WebView.
+        /// Completes on registration, and from then on every caller gets that WebView. It is
+        /// replaced by a pending one when the WebView is unregistered or its process fails, so
+        /// callers wait for the next registration.
         /// </summary>
-        private readonly TaskCompletionSource<CoreWebView2> _webViewTcs;
+        private TaskCompletionSource<CoreWebView2> _webViewTcs;
         private readonly object _lock = new object();
 
         public event EventHandler? WebViewReady;
 
         /// <summary>
-        /// Follows the stored reference, not the task. It turns false after an unregister or a
-        /// process failure even though the task stays completed.
+        /// Follows the stored reference: false after an unregister or a process failure until the
+        /// next registration.
         /// </summary>
         public bool IsReady => _webView != null;
 
@@ -83,6 +84,7 @@ namespace Most.UI.Services.Calendar
                 {
                     _webView.ProcessFailed -= OnWebViewProcessFailed;
                     _webView = null;
+                    _webViewTcs = new TaskCompletionSource<CoreWebView2>();
                 }
             }
         }
@@ -98,10 +100,11 @@ namespace Most.UI.Services.Calendar
                 // Инвалидируем ссылку на старый WebView.
                 if (tcs.Task.IsCompleted && !tcs.Task.IsFaulted)
                 {
-                    // Only detaches the handler and drops the reference. The completed task keeps
-                    // the old WebView.
+                    // Detaches the handler, drops the reference and leaves a pending task for
+                    // the next WebView.
                     _webView!.ProcessFailed -= OnWebViewProcessFailed;
                     _webView = null;
+                    _webViewTcs = new TaskCompletionSource<CoreWebView2>();
                 }
             }
         }
