@@ -132,7 +132,8 @@ namespace Most.UI.ViewModel.Presets
         protected override void OnViewLoaded()
         {
             base.OnViewLoaded();
-            UpdateActualModifications(_activeClientModifications.Selected);
+            // With no active client there is nothing to show; UpdateActualModifications logs it.
+            UpdateActualModifications(_activeClientModifications?.Selected);
         }
 
         protected override void OnFirstTimeViewLoaded()
