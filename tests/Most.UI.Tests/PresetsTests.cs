@@ -69,6 +69,7 @@ namespace Most.UI.Tests
             Assert.Equal(preset.Id, listed.Id);
             Assert.Equal(preset.FilePath, listed.FilePath);
             Assert.True(listed.IsModificationsEquals(preset.Modifications));
+            Assert.False(listed.IsModificationsEquals(null));
 
             // What applying the preset does to it: a selection whose files come from the client's
             // configuration; a mod the configuration no longer has comes out disabled.

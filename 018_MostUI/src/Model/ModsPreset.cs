@@ -298,8 +298,12 @@ public class ModsPreset : PropertyChangedBase, IModsPreset
 
     private int GetModificationsHash(IReadOnlyList<Game.Model.Raw.Modification> modifications)
     {
-        // An empty list folds to 0.
+        // An empty or missing list folds to 0.
         int result = 0;
+        if (modifications is null)
+        {
+            return result;
+        }
         foreach (var modification in modifications)
         {
             result ^= GetModificationHash(modification);
