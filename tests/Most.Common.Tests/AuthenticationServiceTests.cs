@@ -152,7 +152,7 @@ namespace Most.Common.Tests
         public async Task RememberedSessionUnderAMinuteFromExpiry_IsRefreshedAtOnce_AndKeepsItsIdentity()
         {
             _respond = (request, form) => form.GetValueOrDefault("grant_type") == "refresh_token"
-                ? (200, "{\"access_token\":\"at2\",\"refresh_token\":\"rt2\",\"expires_in\":3600}", null)
+                ? (200, "{\"access_token\":\"at2\",\"expires_in\":3600}", null)
                 : (200, TokenJson(30), null);
             var auth = new Auth(new Storage(), new Solver(), new SystemInfo());
             var refreshed = new TaskCompletionSource<UserSession>();
@@ -161,7 +161,8 @@ namespace Most.Common.Tests
             Assert.True(await auth.AuthenticateAsync("user", "pass", true, null, null, ChallengeType.NONE, true));
 
             var session = await refreshed.Task.WaitAsync(TimeSpan.FromSeconds(10));
-            Assert.Equal(("at2", "tester", 42, "client"), (session.AccessToken, session.Username, session.AccountID, session.OAuthClientID));
+            // The response leaves the refresh token out, so the old one is kept for the next refresh.
+            Assert.Equal(("at2", "rt", "tester", 42, "client"), (session.AccessToken, session.RefreshToken, session.Username, session.AccountID, session.OAuthClientID));
             auth.Close();
         }
 

@@ -1349,7 +1349,7 @@ namespace Most.Common.Services.AuthenticationService
                 }
 
                 var responseContent = await response.Content.ReadAsStringAsync();
-                var session = ParseRefreshResponse(responseContent);
+                var session = ParseRefreshResponse(responseContent, refreshToken);
 
                 if (session == null)
                 {
@@ -1374,7 +1374,7 @@ namespace Most.Common.Services.AuthenticationService
                 return (null, RefreshErrorType.ServerError);
             }
         }
-        private UserSession? ParseRefreshResponse(string json)
+        private UserSession? ParseRefreshResponse(string json, string refreshToken)
         {
             try
             {
@@ -1383,7 +1383,7 @@ namespace Most.Common.Services.AuthenticationService
                 var session = new UserSession
                 {
                     AccessToken = root["access_token"]?.ToString() ?? string.Empty,
-                    RefreshToken = root["refresh_token"]?.ToString() ?? string.Empty,
+                    RefreshToken = root["refresh_token"]?.ToString() ?? refreshToken,
                     IdToken = root["id_token"]?.ToString() ?? string.Empty,
                     ExpiresAt = DateTime.UtcNow.AddSeconds(root["expires_in"]?.Value<int>() ?? 0)
                 };
@@ -1443,8 +1443,8 @@ namespace Most.Common.Services.AuthenticationService
         private async Task<bool> RefreshUserSession(UserSession session)
         {
             Logger.Log(string.Format(SessionLogFormat, "Обновление сессии по RefreshToken"));
-            // RefreshTokenAsync keeps the old refresh token when the response leaves it out.
-            // ParseRefreshResponse, used by the timer path, falls back to an empty string instead.
+            // RefreshTokenAsync keeps the old refresh token when the response leaves it out, as
+            // ParseRefreshResponse, used by the timer path, does.
             var refreshed = await RefreshTokenAsync(session.RefreshToken);
             if (refreshed != null)
             {
