@@ -150,7 +150,7 @@ namespace Most.UI.ViewModel.Presets
                 }
 
                 _activeClientModifications.SelectedChanged += OnSelectedChanged;
-                _activeClientModifications.Selected.ContainerChanged += OnSelectedContainerChanged;
+                _activeClientModifications.ContainerChanged += OnSelectedContainerChanged;
                 LoadLocalPresets();
                 RestoreAppliedPreset();
 
